@@ -1,0 +1,56 @@
+using EastWestWalk.NetFrameWork.Common.Extension;
+using Go.Wallet.Api.Common;
+using Go.Wallet.Api.Models;
+using Go.WechatBusiness.Common;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http.Controllers;
+using System.Web.Http.Filters;
+
+namespace Go.Wallet.Api.Filters
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
+    public class CustomActionAttribute : ActionFilterAttribute
+    {
+        /// <summary>
+        /// 调用前执行
+        /// </summary>
+        /// <param name="actionContext"></param>
+        public override void OnActionExecuting(HttpActionContext actionContext)
+        {
+            #region redis校验
+
+            string userName = null;
+            string walletId = null;
+            IEnumerable<string> authorizationHeaders;
+            IEnumerable<string> walletKeys;
+
+            if (actionContext.Request.Headers.TryGetValues("Authorization", out authorizationHeaders))
+            {
+                userName = authorizationHeaders?.FirstOrDefault();
+                userName = Redis.GetHashValue(userName, "user", "redisUserConfiguration");
+            }
+
+            if (actionContext.Request.Headers.TryGetValues("WalletKey", out walletKeys))
+            {
+                walletId = walletKeys?.FirstOrDefault();
+                walletId = new RedisHelper().GetParmRedis<string>(walletId, "WalletId", RedisConfig.redisWalletConfiguration);
+            }
+
+            if (userName.IsNullOrEmpty() && walletId.IsNullOrEmpty())
+            {
+                actionContext.Response = new HttpResponseMessage(HttpStatusCode.OK)
+                {
+                    Content = new StringContent(new Response { Code = 401, Mesg = "Unauthorized" }.SerializeObject())
+                };
+            }
+
+            #endregion
+
+            base.OnActionExecuting(actionContext);
+        }
+    }
+}
