@@ -4,9 +4,7 @@ using System;
 using System.Collections.Generic;
 using SoltaLin.NetFrameWork.Common.Extension;
 using SoltaLin.NetFrameWork.Redis;
-using SoltaLin.NetFrameWork.Common.Model;
 using Go.WechatBusiness.Common;
-using Go.Wallet.Api.Models.ClearSheet;
 using SoltaLin.NetFrameWork.Common.Code;
 using SoltaLin.NetFrameWork.Common;
 

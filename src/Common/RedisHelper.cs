@@ -1,5 +1,5 @@
-using EastWestWalk.NetFrameWork.Common.Code;
-using EastWestWalk.NetFrameWork.Redis;
+using SoltaLin.NetFrameWork.Common.Code;
+using SoltaLin.NetFrameWork.Redis;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

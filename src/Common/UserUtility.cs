@@ -1,7 +1,6 @@
 using ArxOne.MrAdvice.Annotation;
 using SoltaLin.NetFrameWork.Common.Code;
 using SoltaLin.NetFrameWork.Common.Extension;
-using SoltaLin.NetFrameWork.Common.Utility;
 using SoltaLin.NetFrameWork.Enum;
 using SoltaLin.User.Service.Model.Model;
 using SoltaLin.User.Service.Model.View;

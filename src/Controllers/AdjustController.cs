@@ -1,6 +1,6 @@
-using EastWestWalk.NetFrameWork.Common.Code;
-using EastWestWalk.NetFrameWork.Common.Extension;
-using EastWestWalk.NetFrameWork.Common.Write;
+using SoltaLin.NetFrameWork.Common.Code;
+using SoltaLin.NetFrameWork.Common.Extension;
+using SoltaLin.NetFrameWork.Common.Write;
 using Go.Log.Core.AOP;
 using Go.Wallet.Api.Common;
 using Go.Wallet.Api.Models;
@@ -77,7 +77,7 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 //记录异常原因
-                EastWestWalk.NetFrameWork.Common.Write.LogService.WriteLog(ex, "下载调账列表异常，信息:" + val);
+                SoltaLin.NetFrameWork.Common.Write.LogService.WriteLog(ex, "下载调账列表异常，信息:" + val);
                 dtInfo = new DataTable("dataTable");
                 dtInfo.Columns.Add("查询无数据导出", typeof(string));
 

@@ -1,4 +1,4 @@
-using EastWestWalk.NetFrameWork.Common.Extension;
+using SoltaLin.NetFrameWork.Common.Extension;
 using Go.Log.Core.Log;
 using Go.Wallet.Api.Models;
 using Go.Wallet.Model;

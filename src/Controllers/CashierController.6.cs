@@ -1,5 +1,5 @@
-using EastWestWalk.NetFrameWork.Common.Code;
-using EastWestWalk.NetFrameWork.Common.Extension;
+using SoltaLin.NetFrameWork.Common.Code;
+using SoltaLin.NetFrameWork.Common.Extension;
 using Go.Log.Core;
 using Go.Wallet.Api.Common;
 using Go.Wallet.Api.Models;
@@ -181,7 +181,7 @@ namespace Go.Wallet.Api.Controllers
                     ThirdExtParam = ""
                 };
 
-                param.Sign = EastWestWalk.NetFrameWork.Common.Encrypt.RSA.RSASign(param, Common.Config.GetWxShopAppPriKey());
+                param.Sign = SoltaLin.NetFrameWork.Common.Encrypt.RSA.RSASign(param, Common.Config.GetWxShopAppPriKey());
 
 
 

@@ -3,7 +3,6 @@ using SoltaLin.NetFrameWork.Common.Write;
 using Go.Log.Core.AOP;
 using Go.Log.Core.Log;
 using Go.Wallet.Api.Models;
-using Go.Wallet.Model.Request;
 using Go.Wallet.WcfHelper;
 using System;
 using System.Web;

@@ -1,11 +1,6 @@
 using SoltaLin.NetFrameWork.Common.Code;
 using SoltaLin.NetFrameWork.Common.Extension;
-using SoltaLin.NetFrameWork.Enum.AccountInfo;
-using SoltaLin.NetFrameWork.Enum.MyCenter;
-using SoltaLin.NetFrameWork.Enum.User;
-using SoltaLin.User.Service.Model.TWalletModel;
 using Go.Log.Core.AOP;
-using Go.Wallet.Model.Constants;
 using Go.Wallet.Model.View;
 using System;
 using System.Net;

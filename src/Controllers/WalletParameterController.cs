@@ -4,7 +4,6 @@ using Go.Log.Core.Log;
 using Go.Wallet.Api.Filters;
 using Go.Wallet.Api.Models;
 using Go.Wallet.Model.Assist;
-using Go.Wallet.Model.Constants;
 using Go.Wallet.WcfHelper;
 using System;
 using System.Net;

@@ -1,4 +1,4 @@
-using EastWestWalk.NetFrameWork.Common.Extension;
+using SoltaLin.NetFrameWork.Common.Extension;
 using Go.Wallet.Api.Common;
 using Go.Wallet.Api.Models;
 using Go.WechatBusiness.Common;

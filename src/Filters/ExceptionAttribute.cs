@@ -1,4 +1,4 @@
-using EastWestWalk.NetFrameWork.Common.Extension;
+using SoltaLin.NetFrameWork.Common.Extension;
 using Go.Wallet.Api.Models;
 using System;
 using System.Net;
@@ -17,7 +17,7 @@ namespace Go.Wallet.Api.Filters
             string Param = actionExecutedContext.Request.Content.ToString();
 
             //记录异常原因
-            EastWestWalk.NetFrameWork.Common.Write.LogService.WriteLog(actionExecutedContext.Exception, "请求异常，信息：" + Param);
+            SoltaLin.NetFrameWork.Common.Write.LogService.WriteLog(actionExecutedContext.Exception, "请求异常，信息：" + Param);
             Go.Log.Core.Log.LogManager.Exception(actionExecutedContext.Exception, "全局异常捕获", Param,null, null);
 
             actionExecutedContext.Response = new HttpResponseMessage(HttpStatusCode.OK)

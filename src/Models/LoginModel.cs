@@ -1,5 +1,5 @@
-using EastWestWalk.User.Service.Model.Model;
-using EastWestWalk.User.Service.Model.View;
+using SoltaLin.User.Service.Model.Model;
+using SoltaLin.User.Service.Model.View;
 using Newtonsoft.Json;
 using System.Web;
 
@@ -12,6 +12,6 @@ namespace Go.Wallet.Api.Models
         public SupplierManager Supplier { get; set; }
 
         [JsonProperty(PropertyName = "partner")]
-        public EastWestWalk.User.Service.Model.Model.Partner Partner { get; set; }
+        public SoltaLin.User.Service.Model.Model.Partner Partner { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-using EastWestWalk.NetFrameWork.Common.Code;
+using SoltaLin.NetFrameWork.Common.Code;
 
 namespace Go.Wallet.Api.Models
 {

@@ -1,4 +1,4 @@
-using EastWestWalk.NetFrameWork.Common.Code;
+using SoltaLin.NetFrameWork.Common.Code;
 using Go.Wallet.Api.Common;
 using Go.Log.Core.Log;
 using System;

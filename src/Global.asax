@@ -1,0 +1,1 @@
+<%@ Application Inherits="Go.Wallet.Api.WebApiApplication" Language="C#" %>
