@@ -31,6 +31,17 @@ namespace Go.Wallet.Api.Tests
             return JObject.Parse(client.SendAsync(message).Result.Content.ReadAsStringAsync().Result);
         }
 
+        /// <summary>Signs in through Unauthorized/Login (the captcha written straight to Redis) and returns the token.</summary>
+        public static string Login(string user, string password)
+        {
+            var key = "test-captcha-" + Guid.NewGuid().ToString("N");
+            Redis(2).StringSet(key, "ABCDE", TimeSpan.FromMinutes(5));
+            var response = Post("Unauthorized/Login", new { username = user, password, validatecode = "abcde", validatecodekey = key });
+            return (string)JObject.Parse((string)response["data"])["Token"];
+        }
+
+        public static Dictionary<string, string> Auth(string token) => new Dictionary<string, string> { { "Authorization", token } };
+
         public static HttpResponseMessage Send(HttpRequestMessage message)
         {
             message.RequestUri = new Uri(BaseUrl + message.RequestUri.OriginalString);

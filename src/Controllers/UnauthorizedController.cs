@@ -4,7 +4,6 @@ using SoltaLin.NetFrameWork.Common.Code;
 using SoltaLin.NetFrameWork.Common.Extension;
 using SoltaLin.NetFrameWork.Common.Write;
 using SoltaLin.NetFrameWork.Enum;
-using Go.Wallet.Api.Filter;
 using Go.Wallet.Api.Models;
 using System;
 using System.Collections.Generic;

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SoltaLin.NetFrameWork.Common.Code;
 using SoltaLin.NetFrameWork.Enum;
 using SoltaLin.User.Service.Model.Model;
 using SoltaLin.User.Service.Model.View;
@@ -59,6 +60,42 @@ namespace SoltaLin.User.Service.WcfHelper
                 .OrderBy(m => m.Sort).Cast<MenuManage_NoEnum>().ToList();
         }
 
+        public static Result SendValidateCode(string phone, SmsType type)
+        {
+            if (!Store.Data.Users.Any(u => u.Phone == phone)) return new Result(false, "手机号未注册");
+            SmsOutbox.Send(phone, type.ToString());
+            return new Result(true, "验证码已发送");
+        }
+
+        public static bool IsValidateCodeCorrect(string phone, string code, SmsType type) => SmsOutbox.Check(phone, type.ToString(), code);
+
+        public static Result UpdateLoginPassword(UpdateLoginPasswordInfo info, Operational operation)
+        {
+            lock (Store.Lock)
+            {
+                var user = Store.User(info.UserId);
+                if (user == null) return new Result(false, "用户不存在");
+                if (user.Password != info.OldPassword) return new Result(false, "原密码错误");
+                if (string.IsNullOrEmpty(info.NewPassword)) return new Result(false, "新密码不能为空");
+                user.Password = info.NewPassword;
+                LogFile.Write("USER", "UpdateLoginPassword", info.UserId, operation);
+                return new Result(true, "修改成功");
+            }
+        }
+
+        public static bool IsExistByLoginId(string loginId) => Store.Data.Users.Any(u => u.LoginID == loginId || u.Phone == loginId);
+
+        public static Employee LoginWithValidateCode(LogInWithCodeInfo info)
+        {
+            lock (Store.Lock)
+            {
+                var user = Store.Data.Users.FirstOrDefault(u => u.Phone == info.Phone || u.LoginID == info.Phone);
+                if (user == null) return new Employee { IsSucceed = false, Message = "该账号不存在" };
+                if (!IsValidateCodeCorrect(user.Phone, info.Code, SmsType.登陆验证码)) return new Employee { IsSucceed = false, Message = "验证码错误" };
+                return NewSession(user);
+            }
+        }
+
         internal static Employee NewSession(UserRow user)
         {
             var session = new SessionRow { Token = Guid.NewGuid().ToString("N"), UserID = user.UserID, Expiration = DateTime.Now.Add(SessionLifetime) };
@@ -89,5 +126,38 @@ namespace SoltaLin.User.Service.WcfHelper
             UserTel = user.Phone,
             Telephone = user.Phone
         };
+    }
+}
+
+namespace SoltaLin.User.Service.WcfHelper
+{
+    public static class UserHelperV2
+    {
+        public static SupplerListView QuerySupplierInfoByUserIdWithShop(int userId)
+        {
+            var company = Store.Company(Store.User(userId)?.CompanyID ?? 0);
+            return company == null ? null : new SupplerListView { MerchantID = company.CompanyID, MerchantName = company.Name, IsPartner = company.IsPartner, MerchantStatus = company.MerchantStatus, CompanyType = company.CompanyType, HeadType = company.CompanyType };
+        }
+
+        public static Partner GetPartnerModelByCompanyId(int companyId)
+        {
+            var company = Store.Company(companyId);
+            return company == null ? null : new Partner { CompanyID = company.CompanyID, PartnerName = company.Name, CompanyType = company.CompanyType };
+        }
+    }
+}
+
+namespace SoltaLin.User.Service.UserHelper
+{
+    public static class UserData
+    {
+        /// <summary>Ends the session of the current Authorization token, in Redis and in the user centre.</summary>
+        public static void Logoff()
+        {
+            var token = System.Web.HttpContext.Current?.Request.Headers["Authorization"];
+            if (string.IsNullOrEmpty(token)) return;
+            Go.WechatBusiness.Common.Redis.RemoveKey(token, "redisUserConfiguration");
+            lock (Store.Lock) Store.Data.Sessions.RemoveAll(s => s.Token == token);
+        }
     }
 }

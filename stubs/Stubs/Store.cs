@@ -68,7 +68,7 @@ namespace Stubs
         public DateTime ApplyTime { get; set; }
     }
 
-    internal class StoreData
+    internal partial class StoreData
     {
         public List<CompanyRow> Companies { get; set; } = new List<CompanyRow>();
         public List<UserRow> Users { get; set; } = new List<UserRow>();
