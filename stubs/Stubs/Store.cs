@@ -12,7 +12,7 @@ using SoltaLin.User.Service.Model.View;
 
 namespace Stubs
 {
-    internal class CompanyRow
+    internal partial class CompanyRow
     {
         public int CompanyID { get; set; }
         public string Name { get; set; }
@@ -21,7 +21,7 @@ namespace Stubs
         public SupplierStatus MerchantStatus { get; set; }
     }
 
-    internal class UserRow
+    internal partial class UserRow
     {
         public int UserID { get; set; }
         public string LoginID { get; set; }
@@ -33,19 +33,19 @@ namespace Stubs
         public bool IsAdmin { get; set; }
     }
 
-    internal class SessionRow
+    internal partial class SessionRow
     {
         public string Token { get; set; }
         public int UserID { get; set; }
         public DateTime Expiration { get; set; }
     }
 
-    internal class MenuRow : MenuManage_NoEnum
+    internal partial class MenuRow : MenuManage_NoEnum
     {
         public int CompanyID { get; set; }
     }
 
-    internal class TradeRow
+    internal partial class TradeRow
     {
         public string TradeNo { get; set; }
         public DateTime TradeTime { get; set; }
@@ -57,7 +57,7 @@ namespace Stubs
         public decimal Refunded { get; set; }
     }
 
-    internal class RefundRow
+    internal partial class RefundRow
     {
         public string RefundNo { get; set; }
         public string TradeNo { get; set; }
@@ -103,6 +103,26 @@ namespace Stubs
         public static UserRow User(int userId) => Data.Users.FirstOrDefault(u => u.UserID == userId);
 
         public static CompanyRow Company(int companyId) => Data.Companies.FirstOrDefault(c => c.CompanyID == companyId);
+
+        /// <summary>
+        /// Moves money between two wallets of the store (a null side is money from or to outside the wallets)
+        /// and writes the trade row that bills, records and reports read. Business codes follow the
+        /// dictionary 钱包_wallet_busins (1 商品消费, 2 充值, 3 提现, 4 退款, 5 调账, 6 转账).
+        /// Returns null, moving nothing, when a wallet is unknown or the payer's available balance is short.
+        /// Call it inside lock (Store.Lock).
+        /// </summary>
+        public static TradeRow Move(string payWalletId, string payeeWalletId, decimal amount, int businessCode, string remark, string tradeNo = null)
+        {
+            var payer = payWalletId == null ? null : Wallet(payWalletId);
+            var payee = payeeWalletId == null ? null : Wallet(payeeWalletId);
+            if ((payWalletId != null && payer == null) || (payeeWalletId != null && payee == null) || amount <= 0) return null;
+            if (payer != null && payer.AvailableBalance < amount) return null;
+            if (payer != null) payer.AvailableBalance -= amount;
+            if (payee != null) payee.AvailableBalance += amount;
+            var trade = new TradeRow { TradeNo = tradeNo ?? NewNumber("T"), TradeTime = DateTime.Now, PayWalletId = payWalletId, PayeeWalletId = payeeWalletId, Amount = amount, BusinessCode = businessCode, Remark = remark };
+            Data.Trades.Add(trade);
+            return trade;
+        }
 
         /// <summary>A new number of the given prefix, time-ordered and unique in this process.</summary>
         public static string NewNumber(string prefix) => prefix + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();

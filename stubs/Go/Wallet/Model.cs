@@ -16,7 +16,7 @@ namespace Go.Wallet.Model.Enums
 
 namespace Go.Wallet.Model
 {
-    public class MWallet
+    public partial class MWallet
     {
         public string ID { get; set; }
         public string OutAccount { get; set; }
