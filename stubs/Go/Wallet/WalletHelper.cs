@@ -19,7 +19,8 @@ namespace Go.Wallet.WcfHelper
         {
             lock (Store.Lock)
             {
-                var trade = Store.Data.Trades.FirstOrDefault(t => t.TradeNo == param.TradeNo);
+                // The applying wallet must be a side of the trade.
+                var trade = Store.Data.Trades.FirstOrDefault(t => t.TradeNo == param.TradeNo && (t.PayWalletId == param.WalletId || t.PayeeWalletId == param.WalletId));
                 if (trade == null) return new Result(false, "交易不存在");
                 if (param.Amount <= 0) return new Result(false, "退款金额必须大于0");
                 var pending = Store.Data.Refunds.Where(r => r.TradeNo == trade.TradeNo && r.Status == 0).Sum(r => r.Amount);
