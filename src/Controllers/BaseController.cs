@@ -207,7 +207,7 @@ namespace Go.Wallet.Api.Controllers
         /// 获取钱包的VipId
         /// </summary>
         /// <returns></returns>
-        protected static dynamic GetWalletIdV2(int type = 0)
+        protected static dynamic GetWalletIdV2(int type = 2)
         {
             // Unlike GetWalletId, the key always comes from the header and cannot be passed in.
             string walletKey = GetValFromHead("WalletKey");

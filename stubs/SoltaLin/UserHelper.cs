@@ -56,9 +56,12 @@ namespace SoltaLin.User.Service.WcfHelper
         {
             var user = Store.User(userId);
             if (user == null) return new List<MenuManage_NoEnum>();
-            return Store.Data.Menus.Where(m => m.CompanyID == 0 || m.CompanyID == companyId)
-                .OrderBy(m => m.Sort).Cast<MenuManage_NoEnum>().ToList();
+            return Store.Data.Menus.Where(m => (m.CompanyID == 0 || m.CompanyID == companyId) && (menuType == null || m.MenuType.ToString() == menuType))
+                .OrderBy(m => m.Sort).Select(Copy).ToList();
         }
+
+        /// <summary>A copy of a stored menu, so that callers that prune the tree leave the store as it is.</summary>
+        static MenuManage_NoEnum Copy(MenuManage_NoEnum m) => new MenuManage_NoEnum { MenuName = m.MenuName, MenuIco = m.MenuIco, Sort = m.Sort, MenuUrl = m.MenuUrl, MenuDescribe = m.MenuDescribe, MenuType = m.MenuType, SubMenu = m.SubMenu.Select(Copy).ToList() };
 
         public static Result SendValidateCode(string phone, SmsType type)
         {
@@ -110,7 +113,7 @@ namespace SoltaLin.User.Service.WcfHelper
             Token = session.Token,
             TokenExpiration = session.Expiration,
             Model = ToInfo(user),
-            UserMenu_NoEnum = new UserAuthorMenu_NoEnum { IsSucceed = true, UserMenuList = GetMenusList(user.UserID, user.CompanyID, ((int)MenuType.WebUser).ToString()) },
+            UserMenu_NoEnum = new UserAuthorMenu_NoEnum { IsSucceed = true, UserMenuList = GetMenusList(user.UserID, user.CompanyID, null) },
             UserMenu = new UserAuthorMenu { IsSucceed = true }
         };
 
