@@ -939,7 +939,7 @@ namespace Go.Wallet.Api.Controllers
             //第2步调用捋一遍方法后传入从cookie获取到的openidinfo ，这时候返回的code = 0表示已经获取到code并已经取到用户信息
             string openidinfo = string.Empty;
             //获取openidinfo数据，这个值只可能是默认值null和“openid,公众号”Id这种形式的，如果是其他值属性用户有误传参
-            if (headers.AllKeys.Contains("openidinfo"))
+            if (headers.AllKeys.Contains("openidinfo", StringComparer.OrdinalIgnoreCase))
             {
                 openidinfo = headers["openidinfo"];
                 if (openidinfo == "-1")
@@ -948,7 +948,7 @@ namespace Go.Wallet.Api.Controllers
                 }
             }
             var url = string.Empty;
-            if (headers.AllKeys.Contains("url"))
+            if (headers.AllKeys.Contains("url", StringComparer.OrdinalIgnoreCase))
             {
                 url = headers["url"];
             }
@@ -968,7 +968,6 @@ namespace Go.Wallet.Api.Controllers
                 };
             }
             var data = WeiXinShopUserHelper.IsAuthorize(authorizeParam);
-            headers.Set("openidinfo", data?.OpenIdInfo ?? string.Empty);
             if (data.Code != 0 && data.Code != 2)
             {
                 return new Response()

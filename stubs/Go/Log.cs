@@ -7,11 +7,11 @@ namespace Go.Log.Core.Log
 {
     public static class LogManager
     {
-        public static void Info(string title, object input = null, object output = null, object extra = null) => Stubs.LogFile.Write("INFO", title, input, output, extra);
+        public static void Info(string title, object input = null, object response = null, object extra = null) => Stubs.LogFile.Write("INFO", title, input, response, extra);
 
-        public static void Debug(string title, object input = null, object output = null, object extra = null) => Stubs.LogFile.Write("DEBUG", title, input, output, extra);
+        public static void Debug(string title, object input = null, object response = null, object extra = null) => Stubs.LogFile.Write("DEBUG", title, input, response, extra);
 
-        public static void Exception(Exception ex, string title, object input = null, object output = null, object extra = null) => Stubs.LogFile.Write("ERROR", title, input, output, extra, ex);
+        public static void Exception(Exception ex, string title, object input = null, object response = null, object extra = null) => Stubs.LogFile.Write("ERROR", title, input, response, extra, ex);
     }
 }
 

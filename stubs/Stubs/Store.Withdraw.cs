@@ -1,0 +1,18 @@
+// The store's lists for withdrawals: the wallets' payment accounts, withdraw orders, pay passwords
+// (salted hashes, never the plain text) and the WeChat-shop members that withdraw accounts bind.
+using System.Collections.Generic;
+using Go.Wallet.Model.View;
+using Go.WeiXinShop.UserService.Model.Model;
+
+namespace Stubs
+{
+    internal partial class StoreData
+    {
+        public List<MPaymentAccountView> PaymentAccounts { get; set; } = new List<MPaymentAccountView>();
+        public List<WithdrawCashListView> Withdraws { get; set; } = new List<WithdrawCashListView>();
+        public Dictionary<string, string> PayPasswords { get; set; } = new Dictionary<string, string>();
+        public List<VipUser> VipUsers { get; set; } = new List<VipUser>();
+        /// <summary>OpenIds the WeChat sign-in stand-in has handed out, each "openid,officialAccountsId".</summary>
+        public HashSet<string> WechatOpenIds { get; set; } = new HashSet<string>();
+    }
+}
