@@ -31,7 +31,7 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 model = request.Data.DeserializeObject<PagingCondition<QueAdustsParam>>();
-                model.Params.PageInfo = new Paging() { GetRowsCount = true, PageSize = model.PageSize, PageIndex = model.PageNo, PageCount = 0, RowsCount = 0 };
+                model.Params.PageInfo = new Go.Wallet.Model.Response.Paging() { GetRowsCount = true, PageSize = model.PageSize, PageIndex = model.PageNo, PageCount = 0, RowsCount = 0 };
                 var result = Go.Wallet.WcfHelper.WalletManageHelper.QueAdjusts(model.Params);
                 response = this.GetResponse<QueAdustsMod>(result);
             }
@@ -59,7 +59,7 @@ namespace Go.Wallet.Api.Controllers
                 var paging_json = val.DeserializeObject<PagingCondition<QueAdustsParam>>();
                 var queryAdusts = paging_json.Params;
 
-                queryAdusts.PageInfo = new Paging() { GetRowsCount = false, PageSize = 60000, PageIndex = 0, PageCount = 0, RowsCount = 0 };
+                queryAdusts.PageInfo = new Go.Wallet.Model.Response.Paging() { GetRowsCount = false, PageSize = 60000, PageIndex = 0, PageCount = 0, RowsCount = 0 };
 
                 var result = Go.Wallet.WcfHelper.WalletManageHelper.QueAdjusts(paging_json.Params);
                 if (result == null || !result.IsSuccessed || result.Data.Count() == 0)

@@ -9,7 +9,6 @@ using Go.Wallet.Model;
 using Go.Wallet.Model.Enums;
 using Go.Wallet.Model.Query;
 using Go.Wallet.Model.Response;
-using Go.Wallet.Model.Response.Query;
 using Go.Wallet.Model.View;
 using System;
 using System.Collections.Generic;
@@ -68,7 +67,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                   
                     model.Operation = GetEmployee().Model.UserName;
-                    var result =  Wallet.WcfHelper.WalletManageHelper.AddCreditAccount(model);
+                    var result =  WalletManageHelper.AddCreditAccount(model);
                     response = GetResponse(result);
                 }
             }
@@ -107,7 +106,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                   
                     model.Operation = GetEmployee().Model.UserName;
-                    var result = Wallet.WcfHelper.WalletManageHelper.UpdateCreditAccount(model);
+                    var result = WalletManageHelper.UpdateCreditAccount(model);
                     response = GetResponse(result);
                 }
             }
@@ -152,7 +151,7 @@ namespace Go.Wallet.Api.Controllers
                 Stopwatch watch = new Stopwatch();
                 watch.Start();
 
-                var result = Wallet.WcfHelper.WalletManageHelper.QueryMWalletListViews(condition.Params);
+                var result = WalletManageHelper.QueryMWalletListViews(condition.Params);
                 watch.Stop();
                 TimeSpan time = watch.Elapsed;
                 Debug.WriteLine("打开窗口代码执行时间：{0}(毫秒)", time.TotalMilliseconds);
@@ -204,7 +203,7 @@ namespace Go.Wallet.Api.Controllers
                     condition.Params.OutAccounts = outAccount.Any() ? outAccount : new List<string>() { Guid.NewGuid().ToString() };
                 }
 
-                var result = Wallet.WcfHelper.WalletManageHelper.QueryMWalletListViewsV2(condition.Params);
+                var result = WalletManageHelper.QueryMWalletListViewsV2(condition.Params);
                 // Rows without a wallet ID or external account are dropped before enrichment.
                 // GetWalletListAndUserV2 keys a dictionary by WalletId, and GetUserByOutAccount
                 // needs a prefix character to read.
@@ -235,7 +234,7 @@ namespace Go.Wallet.Api.Controllers
             DataTable dtExel = null;
             // The export ignores the caller's paging and takes the first page of at most 20000
             // rows. Row counting is switched off because no pager is shown.
-            condition.Params.Paging = new Paging()
+            condition.Params.Paging = new Go.Wallet.Model.Response.Paging()
             {
                 PageSize = 20000,
                 PageIndex = 0,
@@ -258,7 +257,7 @@ namespace Go.Wallet.Api.Controllers
                 condition.Params.OutAccounts = outAccount.Any() ? outAccount : new List<string>() { Guid.NewGuid().ToString() };
             }
 
-            var result = Wallet.WcfHelper.WalletManageHelper.QueryMWalletListViewsV2(condition.Params);
+            var result = WalletManageHelper.QueryMWalletListViewsV2(condition.Params);
             result.Data = GetWalletListAndUserV2(result.Data);
             // An empty result still produces a workbook, holding a single "查询无数据导出" column, so the
             // download never fails on no data.
@@ -370,7 +369,7 @@ namespace Go.Wallet.Api.Controllers
                     // The operator is always taken from the logged-in employee, overwriting any
                     // Operation value the client sent.
                     model.Operation = GetEmployee().Model.UserName;
-                    var result = Wallet.WcfHelper.WalletManageHelper.UpdateFreezeStatus(model);
+                    var result = WalletManageHelper.UpdateFreezeStatus(model);
                     response = GetResponse(result);
                 }
             }
@@ -409,7 +408,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     // The user lookup has its own try block. If it fails, the detail is still
                     // returned, with the raw "V…"/"S…" external account left in place.
-                    var result = Wallet.WcfHelper.WalletManageHelper.QueryCreditOpeningById(model.WalletId, model.CreditAccountId);
+                    var result = WalletManageHelper.QueryCreditOpeningById(model.WalletId, model.CreditAccountId);
                     try
                     {
                         List<int> us = new List<int>();
@@ -818,7 +817,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 // An empty list is sent as null.
                 outAccounts = outAccounts.Any() ? outAccounts : null;
-                var result = Wallet.WcfHelper.WalletManageHelper.GetRepaymentNotifyGroupList(outAccounts);
+                var result = WalletManageHelper.GetRepaymentNotifyGroupList(outAccounts);
                 response = GetResponse(result);
             }
             catch (Exception ex)
@@ -857,7 +856,7 @@ namespace Go.Wallet.Api.Controllers
                    
                     // OperatorName always comes from the logged-in employee, not from the client.
                     model.OperatorName = GetEmployee().Model.UserName;
-                    var result = Wallet.WcfHelper.WalletManageHelper.CreateRepayment(model);
+                    var result = WalletManageHelper.CreateRepayment(model);
                     response = GetResponse(result);
                 }
             }
@@ -896,7 +895,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                   
                     model.OperatorName = GetEmployee().Model.UserName;
-                    var result = Wallet.WcfHelper.WalletManageHelper.UpdateRepayment(model);
+                    var result = WalletManageHelper.UpdateRepayment(model);
                     response = GetResponse(result);
                 }
             }
@@ -928,7 +927,7 @@ namespace Go.Wallet.Api.Controllers
                     response.Mesg = "参数错误";
                     return response;
                 }
-                var result = Wallet.WcfHelper.WalletManageHelper.DeleteRepayment(request.Data);
+                var result = WalletManageHelper.DeleteRepayment(request.Data);
                 response = GetResponse(result);
             }
             catch (Exception ex)
@@ -964,7 +963,7 @@ namespace Go.Wallet.Api.Controllers
                     return response;
                 }
                 // The request body is the group ID, as in DeleteRepayment.
-                var result = Wallet.WcfHelper.WalletManageHelper.GetRepaymentNotifyDetails(request.Data);
+                var result = WalletManageHelper.GetRepaymentNotifyDetails(request.Data);
                 response = GetResponse<EditorRepaymentNotify>(result);
             }
             catch (Exception ex)
@@ -999,7 +998,7 @@ namespace Go.Wallet.Api.Controllers
                     response.Mesg = "账号信息过期，请重新登录";
                     return response;
                 }
-                result = Wallet.WcfHelper.WalletManageHelper.GetCreditInfoByWalletId(wallet.ID);
+                result = WalletManageHelper.GetCreditInfoByWalletId(wallet.ID);
                 response.Code = result.IsSucceed ? 200 : 400;
                 response.Mesg = result.Message;
                 response.Data = result.Data.SerializeObject();
@@ -1134,7 +1133,7 @@ namespace Go.Wallet.Api.Controllers
                 var phone = Config.GetAdminPhone();
                 // "0.####" drops trailing zeros and rounds to at most four decimals. For example,
                 // 3.00 becomes "3", 12.50 becomes "12.5" and 1.23456 becomes "1.2346".
-                var result = WalletManageHelper.SendSmsCode(model.WalletId, phone, SmsType.授信账号调账验证其手机号, new Go.Wallet.Model.Assist.MWalletOperation(), model.Amount.ToString("0.####"));
+                var result = WalletManageHelper.SendSmsCode(model.WalletId, phone, Go.Wallet.Model.Enums.SmsType.授信账号调账验证其手机号, new Go.Wallet.Model.Assist.MWalletOperation(), model.Amount.ToString("0.####"));
                 LogManager.Info("WalletManageHelper.SendSmsCode", new { request = request.Data, phone = phone }, result);
                 response.Code = result.IsSuccessed ? 200 : 400;
                 response.Mesg = result.Message;

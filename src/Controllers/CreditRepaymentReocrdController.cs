@@ -1,5 +1,4 @@
 using Go.Wallet.Api.Filters;
-using Go.Wallet.Api.Helper;
 using Go.Wallet.Api.Models;
 using Go.Wallet.Model;
 using Go.Wallet.Model.View;

@@ -63,7 +63,7 @@ namespace Go.Wallet.Api.Controllers
                         result.Data.Add(model);
                     }
                 }
-                response = GetResponse2<QueryBillDetailModel2>(result, new DetailTotalView2()
+                response = GetResponseV2<QueryBillDetailModel2>(result, new DetailTotalView2()
                 {
                     MBillDetailListView = result.Data,
                     TotalView = resw.TotalView,

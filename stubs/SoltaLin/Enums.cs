@@ -2,9 +2,9 @@
 // the code names.
 namespace SoltaLin.NetFrameWork.Enum
 {
-    public enum CompanyType { ObvoNia = 1, BusinessPartner = 2, Merchant = 3, TmallCity = 4, UmPay = 5, Administration = 6, Jigou = 7, Platform = 8, Wallet = 9 }
+    public enum CompanyType { ObvoNia = 1, BusinessPartner = 2, Merchant = 3, TmallCity = 4, UmPay = 5, Administration = 6, Jigou = 7, Platform = 8, Wallet = 9, 易出行 = ObvoNia, 写长 = ObvoNia }
 
-    public enum UserType { 普通用户 = 1, MemberVip = 2, Employee = 3, Salesman = 4, square = 5 }
+    public enum UserType { 普通用户 = 1, MemberVip = 2, Employee = 3, Salesman = 4, square = 5, 用户 = MemberVip }
 
     public enum SmsType { Unknown = 0, 登陆验证码 = 1, Register = 2, Withdraw = 3, SetPayPassword = 4, NullPwdSmsCode = 5, NullPwdBindCardCode = 6, WalletYiBao = 7, ActivityRegister = 8, 授信账号调账验证其手机号 = 9 }
 

@@ -131,7 +131,7 @@ namespace SoltaLin.User.Service.WcfHelper
 
 namespace SoltaLin.User.Service.WcfHelper
 {
-    public static class UserHelperV2
+    public static partial class UserHelperV2
     {
         public static SupplerListView QuerySupplierInfoByUserIdWithShop(int userId)
         {

@@ -141,7 +141,7 @@ namespace Go.Wallet.Model.View
         public string Sign { get; set; }
     }
 
-    public class MBillDetailView2 : MBillDetailView { }
+    public partial class MBillDetailView2 : MBillDetailView { }
 
     public class InsertUpdateWalletExtendParam
     {
