@@ -12,7 +12,6 @@ using System.Web.Http;
 using SoltaLin.NetFrameWork.Common.Code;
 using SoltaLin.NetFrameWork.Common.Extension;
 using SoltaLin.NetFrameWork.Enum;
-using SoltaLin.NetFrameWork.QrCode;
 using SoltaLin.User.Service.Model.View;
 using SoltaLin.User.Service.WcfHelper;
 using Go.Log.Core.AOP;
@@ -23,7 +22,6 @@ using Go.Log.Service.WcfHelper;
 using Go.Wallet.Api.Common;
 using Go.Wallet.Api.Filters;
 using Go.Wallet.Api.Models;
-using Go.Wallet.Api.Service.WebSocket;
 using Go.Wallet.Model;
 using Go.Wallet.Model.Assist;
 using Go.Wallet.Model.Enums;
@@ -59,7 +57,7 @@ namespace Go.Wallet.Api.Controllers
                     return response;
                 }
 
-                var check = Validate.CheckMRechargeInfoParam(model);
+                var check = Common.Validate.CheckMRechargeInfoParam(model);
 
                 if (!check.IsSucceed)
                 {
@@ -489,7 +487,7 @@ namespace Go.Wallet.Api.Controllers
             {
                 var model = val.DeserializeObject<PagingCondition<QueryRechargeCondition>>();
 
-                model.Params.Paging =new Paging() { PageSize=60000,PageIndex=0,GetRowsCount=false,PageCount=0,RowsCount=0};
+                model.Params.Paging =new Model.Response.Paging() { PageSize=60000,PageIndex=0,GetRowsCount=false,PageCount=0,RowsCount=0};
 
                 // 身份验证
                 if (token.IsNullOrEmpty() || WechatBusiness.Common.Redis.GetHashValue(token, "user", "redisUserConfiguration").IsNullOrEmpty())
@@ -532,6 +530,7 @@ namespace Go.Wallet.Api.Controllers
             string fileName = "充值记录报表" + DateTime.Now.ToString("yyyy-MM-dd-hhss") + ".xls";
             HttpResponseMessage result1 = new HttpResponseMessage(HttpStatusCode.OK);
             result1.Content = new StreamContent(stream);
+            {
             var result = result1;
             result.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
             result.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
@@ -540,6 +539,7 @@ namespace Go.Wallet.Api.Controllers
             };
 
             return result;
+            }
         }
 
         private DataTable toWithdrawTable(List<RechargeListView> data)
@@ -565,7 +565,7 @@ namespace Go.Wallet.Api.Controllers
                 dr["充值金额"] = item.Amount;
                 dr["充值方式"] = GetRechargeType(item.RechargeType);
                 dr["充值渠道"] = GetGatheringType(item.GatheringType);
-                dr["付款账号"] = $"{item.PaymentType}/{item.PaymentAccountName}/{item.OutAccount}";
+                dr["付款账号"] = $"{GetGatheringTypeV2(item.PaymentType.Toint())}/{item.PaymentAccountName}/{item.OutAccount}";
                 dr["收款账号"] = $"{GetGatheringType(item.GatheringType)}/{item.GatheringPaymentName}/{item.GatheringPaymentAccount}";
                 dr["状态"] = GetStatus(item.Status);
                 dr["审核意见"] = item.AuditRemark;

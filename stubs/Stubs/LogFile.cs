@@ -17,7 +17,7 @@ namespace Stubs
             {
                 var path = ConfigurationManager.AppSettings["LogFile"];
                 if (!string.IsNullOrEmpty(path)) return path;
-                var site = System.Web.Hosting.HostingEnvironment.MapPath("~/App_Data");
+                var site = System.Web.Hosting.HostingEnvironment.IsHosted ? System.IO.Path.Combine(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath, "App_Data") : null;
                 return System.IO.Path.Combine(site ?? AppDomain.CurrentDomain.BaseDirectory, "wallet.log");
             }
         }

@@ -11,7 +11,7 @@ namespace Go.Wallet.Model.Enums
 
     public enum ApplyStatus { Waiting = 0, Approved = 1, DisApproved = 2, Revoke = 3, Lock = 4 }
 
-    public enum PaymentType { BankCard = 0, Alipay = 1, Weixin = 2, UnionPay = 3, Alipay_H5 = 4 }
+    public enum PaymentType { BankCard = 0, Alipay = 1, Weixin = 2, UnionPay = 3, Alipay_H5 = 4, yeepay = 5, WEICHARTPAYMENT = 6, WECHARTPAYMENTV2 = 7, PREWITHDRAWLCREDIT = 8, ChannelAlipayUser = 9, WeiXinWithdraw = 10, MerchantHeadOfficeBankCard = 11 }
 }
 
 namespace Go.Wallet.Model
