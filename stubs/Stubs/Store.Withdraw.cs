@@ -1,4 +1,4 @@
-// The store's lists for withdrawals: the wallets' payment accounts, withdraw orders, pay passwords
+// The store's lists for withdrawals (the payment accounts are in Store.Recharge.cs): withdraw orders, pay passwords
 // (salted hashes, never the plain text) and the WeChat-shop members that withdraw accounts bind.
 using System.Collections.Generic;
 using Go.Wallet.Model.View;
@@ -8,7 +8,6 @@ namespace Stubs
 {
     internal partial class StoreData
     {
-        public List<MPaymentAccountView> PaymentAccounts { get; set; } = new List<MPaymentAccountView>();
         public List<WithdrawCashListView> Withdraws { get; set; } = new List<WithdrawCashListView>();
         public Dictionary<string, string> PayPasswords { get; set; } = new Dictionary<string, string>();
         public List<VipUser> VipUsers { get; set; } = new List<VipUser>();

@@ -6,11 +6,6 @@ using Go.Wallet.Model.Assist;
 using Go.Wallet.Model.Enums;
 using SoltaLin.NetFrameWork.Enum;
 
-namespace Go.Wallet.Model.Enums
-{
-    public enum InOrOut { In = 0, Out = 1 }
-}
-
 namespace Go.Wallet.Model.Request
 {
     public class MWithdrawCashInfo
@@ -59,19 +54,6 @@ namespace Go.Wallet.Model.Query
 
 namespace Go.Wallet.Model.View
 {
-    /// <summary>A payment account of a wallet: In accounts collect money (the platform's), Out accounts receive withdrawals.</summary>
-    public partial class MPaymentAccountView
-    {
-        public string Id { get; set; }
-        public string WalletId { get; set; }
-        public PaymentType PaymentType { get; set; }
-        public string Account { get; set; }
-        public string AccountName { get; set; }
-        public string BankName { get; set; }
-        public int BranchBankInfoId { get; set; }
-        public InOrOut InOrOut { get; set; }
-    }
-
     public partial class MPaymentAccountView
     {
         /// <summary>The Out account that receives the wallet's withdrawals of this payment type.</summary>
