@@ -1,60 +1,40 @@
-using SoltaLin.Coupon.Model;
-using SoltaLin.Coupon.WcfHelper;
 using SoltaLin.Integral.Model;
 using SoltaLin.ModelExtension;
 using SoltaLin.NetFrameWork.Common;
 using SoltaLin.NetFrameWork.Common.Code;
-using SoltaLin.NetFrameWork.Common.Config;
 using SoltaLin.NetFrameWork.Common.Encrypt;
 using SoltaLin.NetFrameWork.Common.Extension;
 using SoltaLin.NetFrameWork.Common.FileService;
 using SoltaLin.NetFrameWork.Common.Hash;
-using SoltaLin.NetFrameWork.Common.Interface;
 using SoltaLin.NetFrameWork.Common.Web;
 using SoltaLin.NetFrameWork.Common.Write;
-using SoltaLin.NetFrameWork.Config;
 using SoltaLin.NetFrameWork.Enum;
 using SoltaLin.NetFrameWork.QrCode.Core;
-using SoltaLin.NetFrameWork.QrCode.Model;
-using SoltaLin.Qualification.Servics.UserHelper;
 using SoltaLin.User.Service.Model;
-using SoltaLin.User.Service.UserHelper;
 using SoltaLin.User.Service.WcfHelper;
 using Go.Log.Core.AOP;
 using Go.Log.Service.Model;
-using Go.UnifiedOrderService;
 using Go.Wallet.Api.App_Start;
 using Go.Wallet.Api.Common;
-using Go.Wallet.Api.Common.Redis;
 using Go.Wallet.Api.Filters;
 using Go.Wallet.Api.Models;
 using Go.Wallet.BaseService.WcfHelper;
 using Go.Wallet.Common;
-using Go.Wallet.CouponPayHelper;
-using Go.Wallet.EncryptionService.WcfHelper;
 using Go.Wallet.Model;
 using Go.Wallet.Model.Admin;
 using Go.Wallet.Model.Assist;
-using Go.Wallet.Model.Cashier;
-using Go.Wallet.Model.Couponkage;
 using Go.Wallet.Model.Enums;
-using Go.Wallet.Model.Gift;
 using Go.Wallet.Model.Response;
-using Go.Wallet.SortingService.Model.Request;
 using Go.Wallet.WcfHelper;
 using Go.WechatBusiness.Common;
-using Go.WechatBusiness.UserMiniappHelper;
-using Go.WechatBusiness.UserMiniappHelper.Entity.BaseInfo.Request;
-using Go.WechatBusiness.UserMiniappHelper.Entity.Msg;
-using Go.WechatBusiness.UserMiniappHelper.Entity.PayRiskManage.Request;
-using Go.WechatBusiness.UserMiniappHelper.Entity.Standard;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
 using System.Web.Http;
-using static SoltaLin.Coupon.Model.CouponModel;
+using SmsType = SoltaLin.NetFrameWork.Enum.SmsType;
+using RedisConfig = Go.Wallet.Api.Common.RedisConfigMap;
 
 namespace Go.Wallet.Api.Controllers
 {
@@ -253,52 +233,7 @@ namespace Go.Wallet.Api.Controllers
         [CustomAction]
         public Response QueryPaymentAccountList([FromBody] Request request)
         {
-            Response response = new Response();
-            response.Code = 400;
-            try
-            {
-                //获取当前登录的账户的 访问令牌 做操作
-                var opention = GetOperationNoCashierKey(request.Encry);
-                if (opention == null)
-                {
-                    response.Code = 900;
-                    response.Mesg = "请求异常";
-                    return response;
-                }
-                // 获取当前钱包账户下的 状态良好的支付账户 列表
-                PaymentAccountNPager pager = new PaymentAccountNPager();
-                pager.WalletID = opention.WalletId;
-                pager.PageIndex = 1;
-                pager.PageSize = 100;
-                var payment = WalletManageHelper.GetPaymentAccountList(pager, opention);
-                if (payment != null)
-                {
-                    if (payment.DataList.Count > 0)
-                    {
-                        response.Data = payment.DataList.SerializeObject();
-                        response.Mesg = "查询成功";
-                        response.Code = 200;
-                    }
-                    else
-                    {
-                        response.Mesg = "未查询到";
-                    }
-                }
-                else
-                {
-                    response.Mesg = "查询失败";
-                    response.Code = 900;
-                }
-                LogService.WriteLog(Common.MyJSON.ToJSON(response), "QueryPaymentAccountList结束");
-            }
-            catch (Exception ex)
-            {
-                response.Mesg = ex.Message;
-                response.Code = 900;
-                WriteLog(ex, "查询支付账户列表异常");
-            }
-
-            return response;
+            return NewQueryPaymentAccountListImpl(request);
         }
 
         /// <summary>
@@ -329,7 +264,7 @@ namespace Go.Wallet.Api.Controllers
                         response.Mesg = "设置支付密码失败";
                         return response;
                     }
-                    long fivem = Utility.MathHelper.GetTimeStampSeconds();
+                    long fivem = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                     if (fivem - long.Parse(timestamp) > 10) //超过10s算请求逻辑超时，判断为接口攻击 
                     {
                         response.Mesg = "操作超时，请检查网络是否正常";
@@ -384,10 +319,10 @@ namespace Go.Wallet.Api.Controllers
                     }
 
                 }
-                MWalletResult wallet_backs = WalletManageHelper.SetWalletPayPassword(MExchange.SetWalletPaymentPasswordRequest(opention.Phone, pwd, "", oldpwd), opention);
+                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(opention.WalletId, pwd);
 
                 response.Mesg = wallet_backs.Message;
-                response.Code = wallet_backs.IsSuccessed == true ? 200 : 900;
+                response.Code = wallet_backs.IsSucceed == true ? 200 : 900;
 
             }
             catch (Exception ex)
@@ -440,20 +375,7 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response QueryCellphoneV2([FromBody] Request request)
         {
-            Response response = new Response();
-            response.Code = 200;
-            try
-            {
-                var operation = GetOperationNoCashierKey(request.Encry);
-                response.Data = operation.Phone;
-                response.Code = 200;
-            }
-            catch (Exception ex)
-            {
-                response.Mesg = ex.Message;
-                WriteLog(ex, "QueryCellphone异常");
-            }
-            return response;
+            return GetPhoneImpl(request);
         }
 
 
@@ -463,21 +385,7 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response QueryCellphoneByWalletKey([FromBody] Request request)
         {
-            Response response = new Response();
-            response.Code = 200;
-            try
-            {
-                var operation = GetOperationV4(request.Encry);
-                var userModel = SoltaLin.User.Service.WcfHelper.UserManagerService.UserService.GetModelByWalletId(operation.WalletId);
-                response.Data = userModel.CellPhone;
-                response.Code = 200;
-            }
-            catch (Exception ex)
-            {
-                response.Mesg = ex.Message;
-                WriteLog(ex, "QueryCellphoneByWalletId异常");
-            }
-            return response;
+            return GetPhoneByAssetsImpl(request);
         }
 
         /// <summary>
@@ -487,7 +395,6 @@ namespace Go.Wallet.Api.Controllers
         public Response SetPaymentAccount([FromBody] Request request)
         {
             MPaymentAccount mpa = request.Data.DeserializeObject<MPaymentAccount>();
-            mpa.LygMemberId = GetLygMemberIdByEnencry(request.Encry);
             return SetPaymentAccountWorker(mpa);
         }
 
@@ -583,7 +490,7 @@ namespace Go.Wallet.Api.Controllers
         /// 钱包绑卡/换卡  发送短信验证码 (绑定实名认证)
         /// </summary>
         [HttpPost]
-        public Response SendSmsCode([FromBody] Request request)
+        public Response SendBindCardSmsCode([FromBody] Request request)
         {
             Response response = new Response();
             response.Code = 400;
@@ -664,36 +571,15 @@ namespace Go.Wallet.Api.Controllers
         /// 收银台专用
         /// </summary>
         /// <returns></returns>
-        private Result<object> GetWalletIdAndPhone()
+        private Result<WalletIdAndPhone> GetWalletIdAndPhone()
         {
-            Result<MUserModel> result = Go.Wallet.WcfHelper.BaseServiceHelper.GetNewWXAPPUserInfo(Operator);
-            if (result == null)
-            {
-                return null;
-            }
-
-            return Go.Wallet.DataConvert.MUserDC.ConvertFullCopyToCashier(result);
+            var walletId = Operator.WalletId;
+            var phone = GetPhoneByWalletId(walletId);
+            return new Result<WalletIdAndPhone>(phone.IsSucceed, phone.Message, new WalletIdAndPhone { walletId = walletId, Phone = phone.Data });
         }
         private Result<string> GetPhone(string walletId)
         {
-            Result<string> r = new Result<string>();
-            r.ret = 400;
-            r.msg = "获取手机号失败！";
-            r.data = string.Empty;
-            if (string.IsNullOrWhiteSpace(Operator.Phone))
-            {
-                var us = UserManagerService.UserService.GetModelByWalletId(walletId);
-                if (us == null)
-                {
-                    return r;
-                }
-                r.data = us.CellPhone;
-            }
-            else
-                r.data = Operator.Phone;
-            r.ret = 200;
-            r.msg = "查询成功";
-            return r;
+            return GetPhoneByWalletId(walletId);
         }
         /// <summary>
         /// 收银台发验证码
@@ -706,7 +592,7 @@ namespace Go.Wallet.Api.Controllers
             response.Code = 400;
             try
             {
-                Result<object> result_query = GetWalletIdAndPhone();
+                Result<WalletIdAndPhone> result_query = GetWalletIdAndPhone();
                 if (result_query == null || result_query.ret != 200)
                 {
                     response.Code = result_query.ret;
@@ -714,19 +600,17 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    MUserModel userModel = result_query.data as MUserModel;
+                    WalletIdAndPhone userModel = result_query.data;
                     MWalletOperation @operator = new MWalletOperation()
                     {
-                        AccessToken = userModel.WalletAccessToken,
                         Phone = userModel.Phone,
-                        UserId = userModel.ID,
-                        WalletId = userModel.WalletID
+                        WalletId = userModel.walletId
                     };
 
-                    Result result_validate = SoltaLin.NetFrameWork.Common.Hash.SafeValidateLogic.CanSendSmsCode(userModel.CellPhone, SmsType.WalletYiBao, @operator.WalletId);
+                    Result result_validate = SoltaLin.NetFrameWork.Common.Hash.SafeValidateLogic.CanSendSmsCode(userModel.Phone, SmsType.WalletYiBao, @operator.WalletId);
                     if (result_validate != null && result_validate.ret == 200)
                     {
-                        Result<string> result = HttpHelper.SendSmsCode(userModel.CellPhone, @operator.WalletId, SmsType.WalletYiBao);
+                        Result<string> result = HttpHelper.SendSmsCode(userModel.Phone, @operator.WalletId, SmsType.WalletYiBao);
                         response.Mesg = result.msg;
                         response.Code = result.ret;
                     }
@@ -750,7 +634,7 @@ namespace Go.Wallet.Api.Controllers
         /// 验证短信验证码
         /// </summary>
         [HttpPost]
-        public Response ValidateSmsCode([FromBody] Request request)
+        public Response ValidateBindCardSmsCode([FromBody] Request request)
         {
             Response response = new Response();
             response.Code = 400;
@@ -852,13 +736,13 @@ namespace Go.Wallet.Api.Controllers
         /// 验证空密码短信
         /// </summary>
         [HttpPost]
-        public Response ValidateNullPwdSmsCodeV3([FromBody] Request request)
+        public Response ValidateNullPwdSmsCodeApplyV3([FromBody] Request request)
         {
             Response response = new Response();
             response.Code = 400;
             try
             {
-                var oper = GetOperationV3(request.Encry);
+                var oper = GetOperationNoCashierKey(request.Encry);
                 var appId = oper.AppId;
                 var userId = oper.userModel.ID;
                 var i = request.Data.DeserializeObject<Dictionary<string, dynamic>>();
@@ -1003,10 +887,10 @@ namespace Go.Wallet.Api.Controllers
                 mpaentity.Phone = oper.Phone;
                 mpaentity.PaymentPassword = pwd;
                 mpaentity.OldPaymentPassword = oldpwd;
-                MWalletResult wallet_backs = WalletManageHelper.SetWalletPayPassword(MExchange.SetWalletPaymentPasswordRequest(mpaentity.Phone, mpaentity.PaymentPassword, "", mpaentity.OldPaymentPassword), oper);
+                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(mpaentity.WalletID, mpaentity.PaymentPassword);
 
                 response.Mesg = wallet_backs.Message;
-                response.Code = wallet_backs.IsSuccessed == true ? 200 : 900;
+                response.Code = wallet_backs.IsSucceed == true ? 200 : 900;
             }
             catch (Exception ex)
             {
@@ -1073,7 +957,7 @@ namespace Go.Wallet.Api.Controllers
                     smsType = (SmsType)Enum.Parse(typeof(SmsType), i["ActivityType"]?.ToString());
                 else
                     smsType = SmsType.ActivityRegister;
-                Result<string> result = HttpHelper.SendSmsCode(oper.Phone, oper.WalletId, smsType, null, oper.AppId);
+                Result<string> result = HttpHelper.SendSmsCode(r.data, oper.WalletId, smsType, null, oper.AppId);
                 response.Mesg = result.msg;
                 response.Code = result.ret;
             }
@@ -1089,7 +973,7 @@ namespace Go.Wallet.Api.Controllers
         /// 验证空密码短信
         /// </summary>
         [HttpPost]
-        public Response ValidateNullPwdSmsCodeV4([FromBody] Request request)
+        public Response ValidateActivitySmsCodeV4([FromBody] Request request)
         {
             Response response = new Response();
             response.Code = 400;

@@ -1,5 +1,4 @@
 using Go.Wallet.Api.Common;
-using Go.Wallet.Api.Dtos;
 using Go.Wallet.Api.Models;
 using Go.Wallet.Model;
 using Go.Wallet.Model.Assist;
@@ -22,7 +21,7 @@ using System.Web.Http;
 using SoltaLin.NetFrameWork.Common.Code;
 using SoltaLin.NetFrameWork.Common.Extension;
 using SoltaLin.NetFrameWork.Common.Write;
-using GFunction = Go.Wallet.Api.Common.Function;
+using Paging = Go.Wallet.Model.Response.Paging;
 namespace Go.Wallet.Api.Controllers
 {
     public partial class CashierController : BaseController
@@ -308,6 +307,7 @@ namespace Go.Wallet.Api.Controllers
         /// <param name="key">缓存建键</param>
         /// <param name="con">redis配置</param>
         /// <returns></returns>
+        [NonAction]
         public Dictionary<string, string> GetTable(string key, Common.RedisConfig con)
         {
             return new Common.RedisHelper().GetAllHash(key, con);
@@ -351,6 +351,7 @@ namespace Go.Wallet.Api.Controllers
             return response;
         }
 
+        [NonAction]
         public string En(Enum enumValue)
         {
             string value = enumValue.ToString();
@@ -400,6 +401,7 @@ namespace Go.Wallet.Api.Controllers
         /// </summary>
         /// <param name="walletId"></param>
         /// <returns></returns>
+        [NonAction]
         public Result<string> GetPhoneByWalletId(string walletId)
         {
             Result<string> result = new Result<string>();
@@ -447,6 +449,7 @@ namespace Go.Wallet.Api.Controllers
         {
            Models.Response response=new Models.Response();
             response.Mesg = Go.WechatBusiness.Common.Redis.GetRedis<string>("Wallet_UI_Version", "systemParamStringConfiguration");
+            response.Code = response.Mesg == null ? 400 : 200;
            return response;
         }
 
@@ -458,7 +461,7 @@ namespace Go.Wallet.Api.Controllers
         public Result<object> GetUIVersionAndPushPhone()
         {
             var repsonse = new Result<object>();
-            var wallet = BaseController.WalletV2.ID;
+            var wallet = BaseController.WalletV2?.ID;
             if (wallet.IsNullOrEmpty())
             {
                 repsonse.Message = "钱包id读取失败";

@@ -22,7 +22,8 @@ namespace Go.Wallet.Api.Controllers
         /// <param name="request"></param>
         /// <returns></returns>
         [ExecutionPoint]
-        private Response QueryPreCreateOrder([FromBody]Request request)
+        [HttpPost]
+        public Response QueryPreCreateOrder([FromBody]Request request)
         {
             // The response starts as BadRequest, so every early return and the catch path report
             // failure unless the lookup explicitly succeeds.

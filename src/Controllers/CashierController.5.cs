@@ -31,7 +31,8 @@ namespace Go.Wallet.Api.Controllers
         /// <param name="request"></param>
         /// <returns></returns>
         [ExecutionPoint]
-        private Response GetWalletUrl([FromBody] Request request)
+        [HttpPost]
+        public Response GetWalletUrl([FromBody] Request request)
         {
             // Starts as a 400 failure; every early return and the catch return this default unless
             // success sets 200.
@@ -105,7 +106,8 @@ namespace Go.Wallet.Api.Controllers
         /// <param name="request">参数</param>
         /// <returns></returns>
         [ExecutionPoint]
-        private Response Payment([FromBody] Request request)
+        [HttpPost]
+        public Response Payment([FromBody] Request request)
         {
             
             Response response = new Response() { Code = 400 };

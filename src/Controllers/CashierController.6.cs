@@ -239,7 +239,7 @@ namespace Go.Wallet.Api.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private Models.Response QueryBillSummary([FromBody] Models.Request request)
+        private Models.Response QueryBillSummaryImpl([FromBody] Models.Request request)
         {
             var responseModel = new Models.Response();
             responseModel.Code = (int)HttpStatusCode.BadRequest;
@@ -353,7 +353,7 @@ namespace Go.Wallet.Api.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private Models.Response QueryBillDetail([FromBody] Models.Request request)
+        private Models.Response QueryBillDetailByReptImpl([FromBody] Models.Request request)
         {
             var responseModel = new Models.Response();
             responseModel.Code = (int)HttpStatusCode.BadRequest;

@@ -16,7 +16,6 @@ namespace Go.Wallet.Api.Controllers
     using SoltaLin.User.Service.WcfHelper;
 
     using Go.Log.Core.Log;
-    using Go.WechatBusiness.Common.MyWeiXin;
     using Go.Wallet.Api.Common;
     using Go.Wallet.Api.Models;
     using Go.Wallet.Model;
@@ -325,10 +324,10 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 var query = request.Data.DeserializeObject<PagingCondition<Go.Wallet.Model.Query.MainOfficePayRecordCondition>>();
-                var thisEmployeeVip = this.GetEmployee().Model;
+                var thisEmployeeVip = GetEmployee().Model;
                 query.Params.Paging = ToPaging(query);
                 query.Params.Operation = GetOperation("查询个人交易列表");
-                query.Params.PaymentOwnWalletId = this.Wallet.ID;
+                query.Params.PaymentOwnWalletId = Wallet.ID;
                 query.Params.IsPlatform = (thisEmployeeVip.CompanyType == CompanyType.Platform
                                            && thisEmployeeVip.UserType != UserType.Employee);
                 query.Params.PayeeOutAccount = query.Params.Account;
@@ -393,7 +392,7 @@ namespace Go.Wallet.Api.Controllers
                     account.WalletID = operation.WalletId;
                 if (string.IsNullOrWhiteSpace(operation?.WalletId))
                 {
-                    account.WalletID = this.Wallet?.ID;
+                    account.WalletID = Wallet?.ID;
                     if (string.IsNullOrWhiteSpace(account?.WalletID))
                     {
                         result.Mesg = "获取钱包账户失败";

@@ -11,7 +11,6 @@ using Go.Wallet.Model.Enums;
 using Go.Wallet.Model.View;
 using Go.Wallet.Api.Common;
 using Go.Log.Core;
-using Go.Wallet.Model.Request;
 using System.Data;
 using Go.Wallet.Model.Response;
 using Go.Wallet.Model.Assist;
@@ -30,7 +29,8 @@ namespace Go.Wallet.Api.Controllers
         /// 提现验证
         /// </summary>
         /// <param name="request"></param>
-        private Response SendSmsCode([FromBody] Request request)
+        [HttpPost]
+        public Response SendWithdrawSmsCode([FromBody] Request request)
         {
             var result = new Response { Code = 400 };
             string phone = null;
@@ -104,7 +104,8 @@ namespace Go.Wallet.Api.Controllers
         /// 根据钱包ID发送提现短信验证码
         /// </summary>
         /// <param name="request"></param>
-        private Response GetNotarizeWithdrawalKey([FromBody] Request request)
+        [HttpPost]
+        public Response GetNotarizeWithdrawalKey([FromBody] Request request)
         {
             var result = new Response { Code = 400 };
             try
@@ -172,7 +173,8 @@ namespace Go.Wallet.Api.Controllers
         /// 修改钱包账户
         /// </summary>
         /// <param name="request"></param>
-        private Response SetPaymentAccount([FromBody] Request request)
+        [HttpPost]
+        public Response NewSetPaymentAccount([FromBody] Request request)
         {
             var result = new Response { Code = 400 };
             try
@@ -207,7 +209,8 @@ namespace Go.Wallet.Api.Controllers
         /// 设置钱包支付密码
         /// </summary>
         /// <param name="request"></param>
-        private Response SetWalletPayPassword([FromBody] Request request)
+        [HttpPost]
+        public Response SetWalletPayPassword([FromBody] Request request)
         {
             var result = new Response { Code = 400 };
             try
@@ -235,7 +238,8 @@ namespace Go.Wallet.Api.Controllers
         /// 验证短信验证码并设置钱包支付密码
         /// </summary>
         /// <param name="request"></param>
-        private Response ValidateSmsCode([FromBody] Request request)
+        [HttpPost]
+        public Response ValidateSmsCode([FromBody] Request request)
         {
             var result = new Response { Code = 400 };
             try
@@ -276,7 +280,8 @@ namespace Go.Wallet.Api.Controllers
         /// 忘记密码[重置交易密码]
         /// </summary>
         /// <param name="request"></param>
-        private Response SetPaymentPassword([FromBody] Request request)
+        [HttpPost]
+        public Response SetPaymentPassword([FromBody] Request request)
         {
             var result = new Response { Code = 400 };
             try

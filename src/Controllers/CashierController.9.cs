@@ -3,23 +3,20 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Http;
 using SoltaLin.User.Service.WcfHelper;
-using Go.Wallet.Api.HttpClient;
+using Go.Wallet.Api.Filters;
 using Go.Wallet.Api.Models;
 using Go.Wallet.WcfHelper;
-using SoltaLin.NetFrameWork.Helpers;
 using Go.Wallet.Model;
 using Go.Wallet.Api.Common;
 using SoltaLin.NetFrameWork.Common.Write;
 using SoltaLin.NetFrameWork.Common.Code;
 using SoltaLin.NetFrameWork.Common.Extension;
-using Go.Wallet.Model.Request;
 using SoltaLin.NetFrameWork.Common;
 using Go.Wallet.Model.Response;
 using Go.Wallet.Model.Enums;
 using SoltaLin.NetFrameWork.Common.Encrypt;
 using Go.Wallet.Model.View;
 using System.Data;
-using SoltaLin.NetFrameWork.Common.Geetest;
 
 namespace Go.Wallet.Api.Controllers
 {
@@ -207,8 +204,8 @@ namespace Go.Wallet.Api.Controllers
                     response = GetResponse(result2);
 
                 }
-               
-                response.Code = 200;
+                else
+                    response.Code = 200;
             }
             catch (CustomException ex)
             {
@@ -285,8 +282,8 @@ namespace Go.Wallet.Api.Controllers
                     response = GetResponse(result2);
 
                 }
-
-                response.Code = 200;
+                else
+                    response.Code = 200;
             }
             catch (CustomException ex)
             {

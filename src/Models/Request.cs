@@ -29,5 +29,14 @@ namespace Go.Wallet.Api.Models
         /// </summary>
         [JsonProperty(PropertyName = "data")]
         public string Data { get; set; }
+
+        [JsonProperty(PropertyName = "encry")]
+        public string Encry { get; set; }
+
+        [JsonProperty(PropertyName = "mc")]
+        public string MC { get; set; }
+
+        [JsonProperty(PropertyName = "s")]
+        public string S { get; set; }
     }
 }

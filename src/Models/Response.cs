@@ -5,6 +5,10 @@ namespace Go.Wallet.Api.Models
 {
     public class Response
     {
+        public Response() { }
+
+        public Response(int code, string mesg) { Code = code; Mesg = mesg; }
+
         ///<summary>
         ///错误代码
         ///</summary>

@@ -15,6 +15,10 @@ namespace SoltaLin.NetFrameWork.Common.Code
 
         public Result() { }
         public Result(bool isSucceed, string message = null) { IsSucceed = isSucceed; Message = message; }
+
+        /// <summary>The same result under the names some callers use: 200 on success, else the error code (400 when none).</summary>
+        [JsonIgnore] public int ret { get => IsSucceed ? 200 : (ErrorCode > 0 ? ErrorCode : 400); set { IsSucceed = value == 200; ErrorCode = value == 200 ? 0 : value; } }
+        [JsonIgnore] public string msg { get => Message; set => Message = value; }
     }
 
     public class Result<T> : Result
@@ -23,6 +27,8 @@ namespace SoltaLin.NetFrameWork.Common.Code
 
         public Result() { }
         public Result(bool isSucceed, string message = null, T data = default(T)) : base(isSucceed, message) { Data = data; }
+
+        [JsonIgnore] public T data { get => Data; set => Data = value; }
     }
 
     public class Paging
@@ -51,7 +57,7 @@ namespace SoltaLin.NetFrameWork.Common.Code
 
 namespace SoltaLin.NetFrameWork.Common.Extension
 {
-    public static class SerializerExtension
+    public static partial class SerializerExtension
     {
         public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
@@ -63,7 +69,7 @@ namespace SoltaLin.NetFrameWork.Common.Extension
 
 namespace SoltaLin.NetFrameWork.Common
 {
-    public static class CacheHelper
+    public static partial class CacheHelper
     {
         public static object GetCache(string key) => MemoryCache.Default.Get(key);
 
@@ -73,7 +79,7 @@ namespace SoltaLin.NetFrameWork.Common
 
 namespace SoltaLin.NetFrameWork.Common.Write
 {
-    public static class LogService
+    public static partial class LogService
     {
         public static void WriteLog(Exception ex, string message) => Stubs.LogFile.Write("ERROR", message, ex);
 

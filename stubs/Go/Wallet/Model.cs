@@ -48,7 +48,7 @@ namespace Go.Wallet.Model
 
 namespace Go.Wallet.Model.Assist
 {
-    public class MWalletOperation
+    public partial class MWalletOperation
     {
         public string Content { get; set; }
         public string OperatorCompanyId { get; set; }
