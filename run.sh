@@ -27,6 +27,9 @@ until redis-cli -p $REDIS_PORT ping > /dev/null 2>&1; do sleep 0.2; done
 redis-cli -p $REDIS_PORT flushall > /dev/null
 redis-cli -p $REDIS_PORT < "$ROOT/src/App_Data/redis-seed.txt" > /dev/null
 
+python3 "$ROOT/stubs/gateway.py" 8091 "$ROOT/src/App_Data/sms-outbox.txt" > "$RUN/gateway.log" 2>&1 &
+PIDS+=($!)
+
 fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
 PIDS+=($!)
 
