@@ -6,7 +6,7 @@
 set -euo pipefail
 ROOT=$(cd "$(dirname "$0")" && pwd)
 RUN="$ROOT/.run"
-HTTP_PORT=8080 FCGI_PORT=9000 REDIS_PORT=6390
+HTTP_PORT=8080 FCGI_PORT=9000 REDIS_PORT=6390 GATEWAY_PORT=8091
 export MONO_IOMAP=all
 mkdir -p "$RUN/nginx/logs" "$RUN/nginx/temp"
 PIDS=()
@@ -27,7 +27,8 @@ until redis-cli -p $REDIS_PORT ping > /dev/null 2>&1; do sleep 0.2; done
 redis-cli -p $REDIS_PORT flushall > /dev/null
 redis-cli -p $REDIS_PORT < "$ROOT/src/App_Data/redis-seed.txt" > /dev/null
 
-python3 "$ROOT/stubs/gateway.py" 8091 "$ROOT/src/App_Data/sms-outbox.txt" > "$RUN/gateway.log" 2>&1 &
+# The gateway stand-in (WdGatewayUrl in src/Web.config), a static entry point in the stubs library.
+MONO_PATH="$ROOT/src/bin" csharp -r:"$ROOT/src/bin/Stubs.dll" -e "Stubs.Gateway.Run(\"http://127.0.0.1:$GATEWAY_PORT/\", \"127.0.0.1:$REDIS_PORT,defaultDatabase=1\", \"$ROOT/src/App_Data/sms-outbox.txt\");" > "$RUN/gateway.log" 2>&1 &
 PIDS+=($!)
 
 fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN/fastcgi.log" 2>&1 &

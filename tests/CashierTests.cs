@@ -220,12 +220,12 @@ namespace Go.Wallet.Api.Tests
             // The gateway's codes: sent by wallet id or after the withdrawal check, checked by V3/V4.
             Ok("GetNotarizeWithdrawalKey", new { WalletId = Staff, PayPassword = Aes("444444", key) }, staff);
             Assert.StartsWith("短信验证码错误", (string)Post("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = "000000", PayPassword = "555555", ValidateType = 1 }, staff)["mesg"]);
-            Ok("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = Code(StaffPhone, "Gateway10"), PayPassword = "555555", ValidateType = 1 }, staff);
+            Ok("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = Code(StaffPhone, "SmsType10"), PayPassword = "555555", ValidateType = 1 }, staff);
             Assert.Equal("支付密码错误", (string)Post("PaymentByCashierForB2C2", new { Key = "PO-1006", PayType = 1, InputPsd = "444444" })["mesg"]);
             Ok("PaymentByCashierForB2C2", new { Key = "PO-1006", PayType = 1, InputPsd = "555555" });
             Assert.Equal("支付密码错误", (string)Post("SendWithdrawSmsCode", new { GraphicCodeKey = Captcha(), GraphicCode = "abcde", PayPassword = Aes("444444", key) }, staff)["mesg"]);
             Ok("SendWithdrawSmsCode", new { GraphicCodeKey = Captcha(), GraphicCode = "abcde", PayPassword = Aes("555555", key) }, staff);
-            Ok("ValidateNullPwdSmsCodeV3", new { SmsCode = Code(StaffPhone, "Gateway10"), ValidateType = 3 }, staff);
+            Ok("ValidateNullPwdSmsCodeV3", new { SmsCode = Code(StaffPhone, "SmsType10"), ValidateType = 3 }, staff);
 
             // Reset by SMS for a company wallet (.8 SetPaymentPassword), which the next payment of that wallet checks.
             var admin = Api.Auth(Api.Login("admin", "Admin@123"));

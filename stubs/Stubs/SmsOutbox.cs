@@ -14,8 +14,15 @@ namespace Stubs
         static readonly Random random = new Random();
         public static readonly TimeSpan Lifetime = TimeSpan.FromMinutes(5);
 
-        public static string Path => ConfigurationManager.AppSettings["SmsOutbox"]
-            ?? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(LogFile.Path), "sms-outbox.txt");
+        static string path;
+
+        /// <summary>Set by a process outside the site (the gateway stand-in) to write to the site's outbox.</summary>
+        public static string Path
+        {
+            get => path ?? ConfigurationManager.AppSettings["SmsOutbox"]
+                ?? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(LogFile.Path), "sms-outbox.txt");
+            set => path = value;
+        }
 
         /// <summary>Makes a six-digit code for the phone and purpose, stores it and writes it to the outbox.</summary>
         public static string Send(string phone, string purpose)
