@@ -52,9 +52,9 @@ namespace Go.Wallet.Api.Controllers
                 return bussins;
             });
             var jobj = json.DeserializeObject<dynamic>();
-            if (jobj["total"] == 0)
+            if (jobj["total"] != 0)
             {
-                var list = jobj[0]["content"];
+                var list = jobj["content"];
                 foreach (dynamic item in list)
                 {
                     var id = Convert.ToInt32(item["$id"].ToString());
@@ -100,7 +100,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     MWalletOperation operationModel = null;
                     if (!string.IsNullOrEmpty(request.Encry))
-                        operationModel = GetOperation(request.Encry);
+                        operationModel = GetOperationNoCashierKey(request.Encry);
                     if (operationModel == null || string.IsNullOrWhiteSpace(operationModel.WalletId))
                     {
                         response.Mesg = "请求异常";
@@ -534,7 +534,7 @@ namespace Go.Wallet.Api.Controllers
             response.Code = 400;
             try
             {
-                var oper = GetOperation(request.Encry);
+                var oper = GetOperationNoCashierKey(request.Encry);
                 var r = GetPhone(oper.WalletId);
                 if (r.ret != 200)
                 {

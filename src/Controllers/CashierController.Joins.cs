@@ -65,7 +65,7 @@ namespace Go.Wallet.Api.Controllers
 
         /// <summary>
         /// The caller's operation: the wallet of the encrypted wallet token when one is sent, else of the
-        /// signed-in employee or the WalletKey session; with that wallet's phone and holder.
+        /// signed-in employee or the WalletKey session; with that wallet's phone and holder and the holder's app pages.
         /// </summary>
         private MWalletOperation GetOperationNoCashierKey(string encry)
         {
@@ -74,6 +74,10 @@ namespace Go.Wallet.Api.Controllers
             var wallet = string.IsNullOrWhiteSpace(oper.WalletId) ? null : WalletManageHelper.GetWalletInfoById(oper.WalletId);
             oper.Phone = wallet == null ? null : GetPhoneByWalletId(wallet.ID).Data;
             oper.userModel = wallet == null ? null : new SoltaLin.User.Service.Model.MUserModel { ID = wallet.UserID, WalletID = wallet.ID, CellPhone = oper.Phone };
+            var appUser = wallet == null ? null : SoltaLin.UserWcf.Agent.Common.UserService.GetModelByWalletId(wallet.ID);
+            oper.RequestUrl = appUser?.RequestUrl;
+            oper.ReceivedCodeUrl = appUser?.ReceivedCodeUrl;
+            oper.SweepCodeUrl = appUser?.SweepCodeUrl;
             oper.AppId = Config.GetWxShopAppId().ToString();
             return oper;
         }
@@ -100,7 +104,16 @@ namespace Go.Wallet.Api.Controllers
 
         private static readonly JsonText dis = new JsonText();
 
-        /// <summary>Signed request data of SendSmsCodeV3: no signing scheme is set up here, so no request passes.</summary>
-        private bool verifySafeData(string appId, string data, string mc, string s, string ip) => false;
+        /// <summary>
+        /// Signed request data of SendSmsCodeV3: S must be the 16-character MD5 (BCodeUtilityTool.MD5Encypt16) of
+        /// data + "&" + MC + the signing key of the wallet holder's app (setting or system parameter
+        /// "Wallet_SafeDataKey_{appId}"); an app without a key signs nothing.
+        /// </summary>
+        private bool verifySafeData(string appId, string data, string mc, string s, string ip)
+        {
+            var key = string.IsNullOrEmpty(appId) ? null : RedisConfigMap.GetConfig()["Wallet_SafeDataKey_" + appId];
+            if (key.IsNullOrEmpty() || mc.IsNullOrEmpty() || s.IsNullOrEmpty()) return false;
+            return string.Equals(s, SoltaLin.Common.BCode.BCodeUtilityTool.MD5Encypt16(data + "&" + mc + key), StringComparison.OrdinalIgnoreCase);
+        }
     }
 }

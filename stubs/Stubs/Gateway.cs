@@ -2,6 +2,7 @@
 // server run in its own process by run.sh (Gateway.Run). It issues access tokens to the clients named by the
 // system parameter Micro_Wallet_TokenUser ("account1^key1^account2^password2") and serves the SMS API
 // behind a Bearer token: codes stored with an expiry and written to the outbox file (Stubs.SmsOutbox).
+// It also serves the merchant data service's paths (/MerchantData/, Stubs.MerchantData).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,6 +41,8 @@ namespace Stubs
                         Token(context, HttpUtility.ParseQueryString(body), (string)redis.StringGet("Micro_Wallet_TokenUser"));
                     else if (path.StartsWith("/SMSAPI/PhoneSms/", StringComparison.OrdinalIgnoreCase))
                         Sms(context, path.Substring("/SMSAPI/PhoneSms/".Length), body);
+                    else if (path.StartsWith("/MerchantData/", StringComparison.OrdinalIgnoreCase))
+                        MerchantData.Serve(context, path);
                     else
                         Reply(context, 404, new { error = "not_found" });
                 }
