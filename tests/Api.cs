@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -41,6 +44,32 @@ namespace Go.Wallet.Api.Tests
         }
 
         public static Dictionary<string, string> Auth(string token) => new Dictionary<string, string> { { "Authorization", token } };
+
+        /// <summary>A wallet key issued by Cashier/GetWalletKey from a pre-key, as the shop side writes it.</summary>
+        public static string WalletKey(string walletId)
+        {
+            var pre = "pre-" + Guid.NewGuid().ToString("N");
+            Redis(3).StringSet(pre, "{\"WalletId\":\"" + walletId + "\"}");
+            return (string)Post("Cashier/GetWalletKey", new { Key = pre })["data"];
+        }
+
+        /// <summary>The last code the SMS outbox holds for the phone (and purpose, when given).</summary>
+        public static string SentCode(string phone, string purpose = null)
+        {
+            var outbox = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/App_Data/sms-outbox.txt");
+            return File.ReadAllLines(outbox).Select(l => l.Split('\t')).Last(f => f[1] == phone && (purpose == null || f[2] == purpose))[3];
+        }
+
+        /// <summary>AES-256-ECB, PKCS7, Base64, keyed by the first 32 characters of key, as the site decrypts passwords.</summary>
+        public static string Aes(string text, string key)
+        {
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            {
+                aes.Mode = CipherMode.ECB; aes.Padding = PaddingMode.PKCS7; aes.Key = Encoding.UTF8.GetBytes(key.Substring(0, 32));
+                var bytes = Encoding.UTF8.GetBytes(text);
+                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
+            }
+        }
 
         public static HttpResponseMessage Send(HttpRequestMessage message)
         {

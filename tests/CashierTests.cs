@@ -26,35 +26,13 @@ namespace Go.Wallet.Api.Tests
         static JToken Data(JObject r) => JToken.Parse((string)r["data"]);
 
         /// <summary>A wallet session for the wallet, from a pre-key as the shop side writes it.</summary>
-        static Dictionary<string, string> WalletKey(string walletId)
-        {
-            var pre = "pre-" + Guid.NewGuid().ToString("N");
-            Api.Redis(3).StringSet(pre, "{\"WalletId\":\"" + walletId + "\"}");
-            return new Dictionary<string, string> { { "WalletKey", (string)Ok("GetWalletKey", new { Key = pre })["data"] } };
-        }
+        static Dictionary<string, string> WalletKey(string walletId) => new Dictionary<string, string> { { "WalletKey", Api.WalletKey(walletId) } };
 
         static string Captcha()
         {
             var key = "test-captcha-" + Guid.NewGuid().ToString("N");
             Api.Redis(2).StringSet(key, "ABCDE", TimeSpan.FromMinutes(5));
             return key;
-        }
-
-        /// <summary>The last code the outbox holds for the phone and purpose.</summary>
-        static string Code(string phone, string purpose)
-        {
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/App_Data/sms-outbox.txt");
-            return File.ReadAllLines(path).Select(l => l.Split('\t')).Last(f => f[1] == phone && f[2] == purpose)[3];
-        }
-
-        static string Aes(string text, string key)
-        {
-            using (var aes = System.Security.Cryptography.Aes.Create())
-            {
-                aes.Mode = CipherMode.ECB; aes.Padding = PaddingMode.PKCS7; aes.Key = Encoding.UTF8.GetBytes(key.Substring(0, 32));
-                var bytes = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
-            }
         }
 
         static decimal Balance(Dictionary<string, string> key) => (decimal)Data(Ok("GetMoney", "", key))["AvailableBalance"];
@@ -169,7 +147,7 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal(Merchant, (string)Data(Ok("GetMoney", new { CompanyId = 42 }, merchant))["ID"]);
             Ok("SendBindCardSmsCode", "{}", staff);
             Assert.Equal("短信验证码错误", (string)Post("QueryCellphone", new { Code = "000000" }, staff)["mesg"]);
-            Assert.Equal(StaffPhone, (string)Ok("QueryCellphone", new { Code = Code(StaffPhone, "WalletYiBao") }, staff)["data"]);
+            Assert.Equal(StaffPhone, (string)Ok("QueryCellphone", new { Code = Api.SentCode(StaffPhone, "WalletYiBao") }, staff)["data"]);
 
             Ok("SetWalletPayPassword", new { WalletId = Merchant, PayPassword = "654321" });
             Ok("BindPaymentAccount", new { PaymentAccount = "6222000011112222", AccountName = "商户", CardType = 0 }, merchant);
@@ -193,45 +171,45 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal("图形验证码输入错误", (string)Post("SendSmsCode", new { Phone = StaffPhone, GraphicCodeKey = Captcha(), GraphicCode = "xxxxx" })["mesg"]);
             Ok("SendSmsCode", new { Phone = StaffPhone, GraphicCodeKey = Captcha(), GraphicCode = "abcde" });
             Ok("SendSmsCodeWithoutPayPassword", StaffPhone);
-            Assert.NotNull(Code(StaffPhone, "Register"));
+            Assert.NotNull(Api.SentCode(StaffPhone, "Register"));
             Ok("SendSmsCodeV4", "{}", staff);
             Assert.Equal("短信验证码错误", (string)Post("ValidateActivitySmsCodeV4", new { Code = "000000" }, staff)["mesg"]);
-            Ok("ValidateActivitySmsCodeV4", new { Code = Code(StaffPhone, "ActivityRegister") }, staff);
+            Ok("ValidateActivitySmsCodeV4", new { Code = Api.SentCode(StaffPhone, "ActivityRegister") }, staff);
             Ok("SendSmsCodeForCashier", "{}", staff);
             Assert.NotEqual(200, (int)Post("SendSmsCodeForCashier", "{}", staff)["code"]);
-            Ok("ValidateBindCardSmsCode", new { Code = Code(StaffPhone, "WalletYiBao") }, staff);
+            Ok("ValidateBindCardSmsCode", new { Code = Api.SentCode(StaffPhone, "WalletYiBao") }, staff);
             Ok("SendBindCardSmsCode", new { ActivityType = "NullPwdBindCardCode" }, staff);
-            Ok("ValidateNullPwdSmsCode", new { Code = Code(StaffPhone, "NullPwdBindCardCode") }, staff);
+            Ok("ValidateNullPwdSmsCode", new { Code = Api.SentCode(StaffPhone, "NullPwdBindCardCode") }, staff);
             Ok("SendBindCardSmsCode", new { ActivityType = "NullPwdSmsCode" }, staff);
-            Ok("ValidateV2SmsUploadCode", new { Phone = StaffPhone, SmsCode = Code(StaffPhone, "NullPwdSmsCode") }, staff);
+            Ok("ValidateV2SmsUploadCode", new { Phone = StaffPhone, SmsCode = Api.SentCode(StaffPhone, "NullPwdSmsCode") }, staff);
             Ok("SendBindCardSmsCode", new { ActivityType = "NullPwdSmsCode" }, staff);
-            Assert.Equal("支付密码错误", (string)Post("ValidateNullPwdSmsCodeV2", new { WalletId = Staff, PayPassword = Aes("000000", key), Phone = StaffPhone, SmsCode = Code(StaffPhone, "NullPwdSmsCode") }, staff)["mesg"]);
+            Assert.Equal("支付密码错误", (string)Post("ValidateNullPwdSmsCodeV2", new { WalletId = Staff, PayPassword = Api.Aes("000000", key), Phone = StaffPhone, SmsCode = Api.SentCode(StaffPhone, "NullPwdSmsCode") }, staff)["mesg"]);
 
             // Set by SMS (.8), then change with the old password (.2), then with the cashier's form.
             Ok("SendBindCardSmsCode", new { ActivityType = "SetPayPassword" }, staff);
             Assert.Equal("短信验证码错误", (string)Post("ValidateSmsCode", new { WalletId = Staff, PayPassword = "111111", Phone = StaffPhone, SmsCode = "000000" })["mesg"]);
-            Ok("ValidateSmsCode", new { WalletId = Staff, PayPassword = "111111", Phone = StaffPhone, SmsCode = Code(StaffPhone, "SetPayPassword") });
-            var change = new { OldPaymentPassword = Aes("999999", key), PaymentPassword = Aes("222222", key), PaymentPasswordAgain = Aes("222222", key) };
+            Ok("ValidateSmsCode", new { WalletId = Staff, PayPassword = "111111", Phone = StaffPhone, SmsCode = Api.SentCode(StaffPhone, "SetPayPassword") });
+            var change = new { OldPaymentPassword = Api.Aes("999999", key), PaymentPassword = Api.Aes("222222", key), PaymentPasswordAgain = Api.Aes("222222", key) };
             Assert.Equal("测试原支付密码异常！", (string)Post("SetWalletPaymentPassword", change, staff)["mesg"]);
-            Ok("SetWalletPaymentPassword", new { OldPaymentPassword = Aes("111111", key), change.PaymentPassword, change.PaymentPasswordAgain }, staff);
-            Assert.Equal("原支付密码错误！", (string)Post("SetWalletPayPasswordForCashier", new { OldPaymentPassword = Aes("111111", key), PaymentPassword = Aes("444444", key), PaymentPasswordAgain = Aes("444444", key) }, staff)["mesg"]);
-            Ok("SetWalletPayPasswordForCashier", new { OldPaymentPassword = Aes("222222", key), PaymentPassword = Aes("444444", key), PaymentPasswordAgain = Aes("444444", key) }, staff);
+            Ok("SetWalletPaymentPassword", new { OldPaymentPassword = Api.Aes("111111", key), change.PaymentPassword, change.PaymentPasswordAgain }, staff);
+            Assert.Equal("原支付密码错误！", (string)Post("SetWalletPayPasswordForCashier", new { OldPaymentPassword = Api.Aes("111111", key), PaymentPassword = Api.Aes("444444", key), PaymentPasswordAgain = Api.Aes("444444", key) }, staff)["mesg"]);
+            Ok("SetWalletPayPasswordForCashier", new { OldPaymentPassword = Api.Aes("222222", key), PaymentPassword = Api.Aes("444444", key), PaymentPasswordAgain = Api.Aes("444444", key) }, staff);
 
             // The gateway's codes: sent by wallet id or after the withdrawal check, checked by V3/V4.
-            Ok("GetNotarizeWithdrawalKey", new { WalletId = Staff, PayPassword = Aes("444444", key) }, staff);
+            Ok("GetNotarizeWithdrawalKey", new { WalletId = Staff, PayPassword = Api.Aes("444444", key) }, staff);
             Assert.StartsWith("短信验证码错误", (string)Post("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = "000000", PayPassword = "555555", ValidateType = 1 }, staff)["mesg"]);
-            Ok("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = Code(StaffPhone, "SmsType10"), PayPassword = "555555", ValidateType = 1 }, staff);
+            Ok("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = Api.SentCode(StaffPhone, "SmsType10"), PayPassword = "555555", ValidateType = 1 }, staff);
             Assert.Equal("支付密码错误", (string)Post("PaymentByCashierForB2C2", new { Key = "PO-1006", PayType = 1, InputPsd = "444444" })["mesg"]);
             Ok("PaymentByCashierForB2C2", new { Key = "PO-1006", PayType = 1, InputPsd = "555555" });
-            Assert.Equal("支付密码错误", (string)Post("SendWithdrawSmsCode", new { GraphicCodeKey = Captcha(), GraphicCode = "abcde", PayPassword = Aes("444444", key) }, staff)["mesg"]);
-            Ok("SendWithdrawSmsCode", new { GraphicCodeKey = Captcha(), GraphicCode = "abcde", PayPassword = Aes("555555", key) }, staff);
-            Ok("ValidateNullPwdSmsCodeV3", new { SmsCode = Code(StaffPhone, "SmsType10"), ValidateType = 3 }, staff);
+            Assert.Equal("支付密码错误", (string)Post("SendWithdrawSmsCode", new { GraphicCodeKey = Captcha(), GraphicCode = "abcde", PayPassword = Api.Aes("444444", key) }, staff)["mesg"]);
+            Ok("SendWithdrawSmsCode", new { GraphicCodeKey = Captcha(), GraphicCode = "abcde", PayPassword = Api.Aes("555555", key) }, staff);
+            Ok("ValidateNullPwdSmsCodeV3", new { SmsCode = Api.SentCode(StaffPhone, "SmsType10"), ValidateType = 3 }, staff);
 
             // Reset by SMS for a company wallet (.8 SetPaymentPassword), which the next payment of that wallet checks.
             var admin = Api.Auth(Api.Login("admin", "Admin@123"));
             Ok("SendBindCardSmsCode", new { ActivityType = "SetPayPassword" }, admin);
             Assert.Equal("短信验证码错误", (string)Post("SetPaymentPassword", new { CompanyId = 1, phone = "13800000001", newpassword = "777777", validateCode = "000000" }, admin)["mesg"]);
-            Ok("SetPaymentPassword", new { CompanyId = 1, phone = "13800000001", newpassword = "777777", validateCode = Code("13800000001", "SetPayPassword") }, admin);
+            Ok("SetPaymentPassword", new { CompanyId = 1, phone = "13800000001", newpassword = "777777", validateCode = Api.SentCode("13800000001", "SetPayPassword") }, admin);
             Ok("PaymentByCashier", new { Key = "PO-1008", WalletId = Platform, PayPassword = "777777" });
         }
     }

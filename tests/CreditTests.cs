@@ -41,24 +41,6 @@ namespace Go.Wallet.Api.Tests
             return key;
         }
 
-        static string Encrypt(string text, string key)
-        {
-            using (var aes = Aes.Create())
-            {
-                aes.Mode = CipherMode.ECB;
-                aes.Key = Encoding.UTF8.GetBytes(key);
-                var bytes = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
-            }
-        }
-
-        static string LastSmsCode(string phone)
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "src", "App_Data", "sms-outbox.txt"))) dir = dir.Parent;
-            return File.ReadAllLines(Path.Combine(dir.FullName, "src", "App_Data", "sms-outbox.txt")).Last(l => l.Split('\t')[1] == phone).Split('\t')[3];
-        }
-
         static JToken V1002Row()
         {
             Post("Credit/Open", new { WalletId = V1002, CreditLimit = 2000, CreateBillType = 1, RepaymentDays = 3 }, admin.Value);
@@ -151,18 +133,18 @@ namespace Go.Wallet.Api.Tests
         public void AdjustmentNeedsPasswordAndCodeAndKeepsBalanceAboveZero()
         {
             var token = admin.Value;
-            var pwd = Encrypt("Adjust@123", token.Substring(0, 32));
-            Assert.Equal(" 密码错误", (string)Post("Credit/Adjust", new { WalletId = V1002, Amount = 50, Pwd = Encrypt("wrong", token.Substring(0, 32)) }, token)["mesg"]);
+            var pwd = Api.Aes("Adjust@123", token.Substring(0, 32));
+            Assert.Equal(" 密码错误", (string)Post("Credit/Adjust", new { WalletId = V1002, Amount = 50, Pwd = Api.Aes("wrong", token.Substring(0, 32)) }, token)["mesg"]);
             Assert.Equal(" 密码错误", (string)Post("Credit/Adjust", new { WalletId = V1002, Amount = 50, Pwd = "garbage" }, token)["mesg"]);
 
             Assert.Equal(200, (int)Post("Credit/SendAdjustSmsCode", new { WalletId = V1002, Amount = 50 })["code"]);
-            var code = LastSmsCode("13800000009");
+            var code = Api.SentCode("13800000009");
             var wrong = Post("Credit/Adjust", new { WalletId = V1002, Amount = 50, Pwd = pwd, SmsCode = code == "000000" ? "111111" : "000000" }, token);
             Assert.Equal(400, (int)wrong["code"]);
             Assert.Equal("验证码错误", (string)wrong["mesg"]);
 
             Post("Credit/SendAdjustSmsCode", new { WalletId = V1002, Amount = 50 });
-            Assert.Equal(200, (int)Post("Credit/Adjust", new { WalletId = V1002, Amount = 50, Pwd = pwd, SmsCode = LastSmsCode("13800000009"), Remark = "补款" }, token)["code"]);
+            Assert.Equal(200, (int)Post("Credit/Adjust", new { WalletId = V1002, Amount = 50, Pwd = pwd, SmsCode = Api.SentCode("13800000009"), Remark = "补款" }, token)["code"]);
             Assert.Equal(200, (int)Post("Credit/Adjust", new { WalletId = V1002, Amount = -20, Pwd = pwd }, token)["code"]);
             var shortBalance = Post("Credit/Adjust", new { WalletId = V1002, Amount = -1000, Pwd = pwd }, token);
             Assert.Equal(400, (int)shortBalance["code"]);

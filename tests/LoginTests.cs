@@ -31,12 +31,6 @@ namespace Go.Wallet.Api.Tests
         }
 
         /// <summary>The last code the outbox holds for the phone and purpose.</summary>
-        static string SentCode(string phone, string purpose)
-        {
-            var outbox = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/App_Data/sms-outbox.txt");
-            return File.ReadAllLines(outbox).Select(l => l.Split('\t')).Last(f => f[1] == phone && f[2] == purpose)[3];
-        }
-
         /// <summary>Runs body with the system parameter PlatformWhiteIPList set to loopback only, then restores it.</summary>
         static void WithWhiteList(Action body)
         {
@@ -110,7 +104,7 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal(0, (int)Post("CheckToken", "", temporary)["code"]);
             Assert.Equal("手机号验证不一致", (string)Post("SendLoginSMSCode", new { phone = "13800000001" }, temporary)["mesg"]);
 
-            var code = SentCode("13800000002", "登陆验证码");
+            var code = Api.SentCode("13800000002", "登陆验证码");
             var wrong = Post("ValidateLoginSmsCode", new { username = "partner", phone = "13800000002", smscode = "000000" }, temporary, FromOtherIp);
             Assert.Equal("短信验证码错误", (string)wrong["mesg"]);
             var valid = Post("ValidateLoginSmsCode", new { username = "partner", phone = "13800000002", smscode = code }, temporary, FromOtherIp);
@@ -128,7 +122,7 @@ namespace Go.Wallet.Api.Tests
             SendLoginCode();
             Assert.Equal(400, (int)Post("LoginWithValidateCode", new { username = "13800000002", validatecode = "000000" }, null)["code"]);
 
-            var login = Post("LoginWithValidateCode", new { username = "13800000002", validatecode = SentCode("13800000002", "登陆验证码") }, null);
+            var login = Post("LoginWithValidateCode", new { username = "13800000002", validatecode = Api.SentCode("13800000002", "登陆验证码") }, null);
             Assert.Equal(200, (int)login["code"]);
             Assert.Equal(200, (int)Post("CheckToken", "", (string)Data(login)["Token"])["code"]);
         });

@@ -20,13 +20,6 @@ namespace Go.Wallet.Api.Tests
         static string AppData(string file) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/App_Data", file);
 
         /// <summary>A wallet session for the wallet, from a pre-key as the shop side writes it.</summary>
-        static string WalletKey(string walletId)
-        {
-            var pre = "pre-" + Guid.NewGuid().ToString("N");
-            Api.Redis(3).StringSet(pre, "{\"WalletId\":\"" + walletId + "\"}");
-            return (string)Api.Post("Cashier/GetWalletKey", new { Key = pre })["data"];
-        }
-
         /// <summary>POST api/Cashier/{action} with the whole envelope (data, encry, mc, s) under the WalletKey session.</summary>
         static JObject Post(string action, string key, object envelope)
         {
@@ -59,7 +52,7 @@ namespace Go.Wallet.Api.Tests
         [Fact]
         public void MerchantHomePageShowsThePromotersDataOrSavesTheMerchantsQrCode()
         {
-            var key = WalletKey(Promoter);
+            var key = Api.WalletKey(Promoter);
             var page = Post("QueryMerchantFirstPageInfo", key, new { data = "", encry = key });
             Assert.Equal(200, (int)page["code"]);
             var home = Data(page);
@@ -95,7 +88,7 @@ namespace Go.Wallet.Api.Tests
         [Fact]
         public void SecurityCheckSmsGoesToTheWalletsPhoneOnlyForASignedRequest()
         {
-            var key = WalletKey(Promoter);
+            var key = Api.WalletKey(Promoter);
             var data = JsonConvert.SerializeObject(new { data = "SecurityCheck" });
             var appKey = (string)Api.Redis(1).StringGet("Wallet_SafeDataKey_4");
             int Sent() => File.Exists(AppData("sms-outbox.txt")) ? File.ReadAllLines(AppData("sms-outbox.txt")).Count(l => l.Contains(PromoterPhone + "\tSecurityCheck\t")) : 0;
@@ -115,7 +108,7 @@ namespace Go.Wallet.Api.Tests
         [Fact]
         public void SchoolPartnersAreTheAllianceMerchantsOfTheCallersSchool()
         {
-            var partners = Data(Post("GetSchoolPartner", WalletKey(School), new { data = "{}" }));
+            var partners = Data(Post("GetSchoolPartner", Api.WalletKey(School), new { data = "{}" }));
             Assert.Equal(new[] { "示例商户", "校园书店" }, partners["Data"].Select(p => (string)p["Name"]));
             Assert.Equal("学校不存在", (string)Data(Post("GetSchoolPartner", null, new { data = "{}" }))["Message"]);
         }

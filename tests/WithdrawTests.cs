@@ -28,16 +28,7 @@ namespace Go.Wallet.Api.Tests
         }
 
         /// <summary>The pay password as the page sends it: AES (ECB, PKCS7) keyed by the token's first 32 characters.</summary>
-        static string Encrypt(string text)
-        {
-            using (var aes = Aes.Create())
-            {
-                aes.Mode = CipherMode.ECB;
-                aes.Key = Encoding.UTF8.GetBytes(token.Substring(0, 32));
-                var bytes = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
-            }
-        }
+        static string Encrypt(string text) => Api.Aes(text, token);
 
         static JObject Accounts() => Data(Post("QueryWithdrawAccounts", new { CompanyId = 60 }));
 
@@ -59,14 +50,6 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal("image/jpg", response.Content.Headers.ContentType.MediaType);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, image.Take(2));
             return key;
-        }
-
-        static string LastSmsCode(string phone)
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "src", "App_Data", "sms-outbox.txt"))) dir = dir.Parent;
-            return File.ReadAllLines(Path.Combine(dir.FullName, "src", "App_Data", "sms-outbox.txt")).Select(l => l.Split('\t'))
-                .Last(f => f[1] == phone && f[2] == "Withdraw")[3];
         }
 
         [Fact]
@@ -149,7 +132,7 @@ namespace Go.Wallet.Api.Tests
             var key = Captcha();
             string captcha = Api.Redis(2).StringGet(key);
             Assert.Equal(200, (int)Post("SendSmsCode", new { WalletId, PayPassword = Encrypt(Pwd), GraphicCodeKey = key, GraphicCode = captcha.ToLower(), Phone })["code"]);
-            var check = new { Phone, SmsCode = LastSmsCode(Phone) };
+            var check = new { Phone, SmsCode = Api.SentCode(Phone, "Withdraw") };
             Assert.Equal(200, (int)Post("ValidateSmsCode", check)["code"]);
             Assert.Equal("短信验证码错误", (string)Post("ValidateSmsCode", check)["mesg"]);
         }
