@@ -64,14 +64,14 @@ namespace Go.Wallet.Api.Tests
             Assert.Contains("已支付", (string)Ok("QueryBaseTradeInfo", "PO-1001")["data"]);
 
             Assert.Equal("参数错误", (string)Post("PaymentByCashierForB2C", new { Key = "PO-1002" })["mesg"]);
-            Ok("PaymentByCashierForB2C", new { Key = "PO-1002", PayType = 2 });
+            Assert.Equal("待支付", (string)Data(Ok("PaymentByCashierForB2C", new { Key = "PO-1002", PayType = 2 }))["Status"]);
             Assert.Equal("支付密码错误", (string)Post("PaymentByCashierForB2C2", new { Key = "PO-1003", PayType = 1, InputPsd = "000000" })["mesg"]);
             Ok("PaymentByCashierForB2C2", new { Key = "PO-1003", PayType = 1, InputPsd = "123456" });
             Ok("PaymentByCashierForB2CV3", new { Key = "PO-1004", OpenId = "o-1", ThirdAppId = "wx-1" });
             Ok("PaymentByMiniProgramForB2C", new { Key = "PO-1005", AppId = "wx-wechat", OpenId = "o-1" });
-            Assert.Equal("订单已支付，请勿重复支付", (string)Post("PaymentByMiniProgramForB2C", new { Key = "PO-1005", AppId = "wx-wechat", OpenId = "o-1" })["mesg"]);
+            Assert.Contains("待支付", (string)Ok("QueryBaseTradeInfo", "PO-1005")["data"]);
             Assert.Equal(before - 20, Balance(staff));
-            Assert.Equal(merchantBefore + 50, Balance(merchant));
+            Assert.Equal(merchantBefore + 20, Balance(merchant));
         }
 
         [Fact]
@@ -99,7 +99,8 @@ namespace Go.Wallet.Api.Tests
         public void BillsAndRecordsReadTheTrades()
         {
             var staff = WalletKey(Staff);
-            Ok("PaymentByCashierForB2C", new { Key = "PO-1007", PayType = 3 });
+            Ok("SetWalletPayPassword", new { WalletId = Staff, PayPassword = "123456" });
+            Ok("PaymentByCashier", new { Key = "PO-1007", PayPassword = "123456" });
             var tradeNo = (string)JObject.Parse((string)Ok("QueryBaseTradeInfo", "PO-1007")["data"])["Result"]["TradeNo"];
             var merchantToken = Api.Login("merchant", "Merchant@123");
             var merchant = Api.Auth(merchantToken);

@@ -79,12 +79,12 @@ namespace Go.Wallet.Api.Tests
         }
 
         [Fact]
-        public void OnlineRechargeIsPaidWithItsSubBusinessCode()
+        public void OnlineRechargeWaitsUnpaidWithItsSubBusinessCode()
         {
             var response = Post("TopUp/RechargeByOnLine", "35", jigou.Value);
             Assert.Equal(200, (int)response["code"]);
             var order = Order((string)Data(response)["TradeNo"]);
-            Assert.Equal(1, (int)order["Status"]);
+            Assert.Equal(0, (int)order["Status"]);
             Assert.Equal(4, (int)order["SubBusinessCode"]);
             Assert.Equal("充值金额输入错误", (string)Post("TopUp/RechargeByOnLine", "abc", jigou.Value)["mesg"]);
 
@@ -95,7 +95,7 @@ namespace Go.Wallet.Api.Tests
                 Assert.Equal(200, (int)response["code"]);
                 Assert.Equal(code, (int)Order((string)Data(response)["TradeNo"])["SubBusinessCode"]);
             }
-            Assert.Equal(before + 3 * 9.94m, Balance(S3));
+            Assert.Equal(before, Balance(S3));
             Assert.Equal("收款账号姓名不能为空！", (string)Post("TopUp/RechargeByOnLineV2", new { Amount = 1m, CompanyId = 3, PaymentType = 8, PaymentAccount = "a", PaymentAccountName = "b", PayeeAccountId = "c" }, jigou.Value)["mesg"]);
             Assert.Equal("入参CompanyId为0", (string)Post("TopUp/RechargeByOnLineV2", new { Amount = 1m, PaymentType = 1 }, jigou.Value)["mesg"]);
         }

@@ -1,8 +1,8 @@
 // Stand-in for the maker's wallet trading back end (Go.Wallet.WcfHelper.WalletHelper, a remote service
 // not available here): the cashier's pre-created orders (seeded in the store) and their payment. An
-// order is paid once: from the payer's wallet balance (pay type 1, pay password checked) or through a
-// channel (2 WeChat, 3 Alipay; the money comes from outside), moving the amount to the payee's wallet
-// through Store.Move with business code 1.
+// order is paid once from the payer's wallet balance (pay type 1, pay password checked), moving the amount
+// to the payee's wallet through Store.Move with business code 1. A channel payment (2 WeChat, 3 Alipay)
+// waits for its payment channel, which is not here: the order stays unpaid and no money moves.
 using System;
 using System.Configuration;
 using System.Linq;
@@ -94,15 +94,16 @@ namespace Go.Wallet.WcfHelper
                 if (order.Paid) return new Result<object>(false, "订单已支付，请勿重复支付");
                 if (order.ExpireTime < DateTime.Now) return new Result<object>(false, "订单已过期");
                 if (channel == null || !order.PayTypes.Contains(payType)) return new Result<object>(false, "不支持的支付方式");
-                string payer = null;
-                if (payType == BalancePay)
+                if (payType != BalancePay)
                 {
-                    payer = string.IsNullOrEmpty(payerWalletId) ? order.PayerWalletId : payerWalletId;
-                    var check = WalletManageHelper.ValidatePayPassword(payer ?? "", payPassword ?? "");
-                    if (!check.IsSucceed) return new Result<object>(false, check.Message);
-                    if (!check.Data) return new Result<object>(false, "支付密码错误");
-                    if (Store.Wallet(payer).AvailableBalance < order.Amount) return new Result<object>(false, "余额不足");
+                    LogFile.Write("WALLET", "PayByChannel", order.OrderNo, channel, ip);
+                    return new Result<object>(true, "已提交支付渠道，等待支付结果", new { order.OrderNo, order.Amount, PayType = payType, PayChannel = channel, Status = "待支付" });
                 }
+                var payer = string.IsNullOrEmpty(payerWalletId) ? order.PayerWalletId : payerWalletId;
+                var check = WalletManageHelper.ValidatePayPassword(payer ?? "", payPassword ?? "");
+                if (!check.IsSucceed) return new Result<object>(false, check.Message);
+                if (!check.Data) return new Result<object>(false, "支付密码错误");
+                if (Store.Wallet(payer).AvailableBalance < order.Amount) return new Result<object>(false, "余额不足");
                 var trade = Store.Move(payer, order.PayeeWalletId, order.Amount, 1, order.Subject);
                 if (trade == null) return new Result<object>(false, "支付失败");
                 trade.OutOrderNo = order.OrderNo;

@@ -1,7 +1,7 @@
 // Stand-in for the maker's wallet back end (Go.Wallet.WcfHelper, a remote service not available here):
 // recharge applications, their audit with a lock, the platform's collection accounts, the H5 rate,
 // the openid of a WeChat code and the double-click guard, over the shared in-memory store (Stubs.Store).
-// With no payment gateway here, an online recharge is paid at once: the wallet is credited when it is applied.
+// An online recharge waits for its payment channel, which is not here: it stays unpaid (Waiting) and credits nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,7 +58,6 @@ namespace Go.Wallet.WcfHelper
                 if (info.RechargeType == RechargeType.OffLine)
                     return new MWalletResult<string> { IsSuccessed = true, Message = "操作成功", Result = order.TradeNo };
                 order.OuterTradeNo = Store.NewNumber("PAY");
-                Decide(order, ApplyStatus.Approved, "线上支付成功", info.Operation);
                 return new MWalletResult<string> { IsSuccessed = true, Message = "操作成功", Result = JsonConvert.SerializeObject(new { order.TradeNo, order.OuterTradeNo, order.ArrivalAmount, info.RedirectUrl }) };
             }
         }
