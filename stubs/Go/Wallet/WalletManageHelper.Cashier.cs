@@ -114,7 +114,7 @@ namespace Go.Wallet.WcfHelper
                 return new MWalletPagedResult<MBillDetailView>
                 {
                     IsSuccessed = true, Message = "查询成功", Data = page,
-                    Paging = new Paging { GetRowsCount = paging.GetRowsCount, PageIndex = paging.PageIndex, PageSize = paging.PageSize, RowsCount = total, PageCount = paging.PageSize > 0 ? (total + paging.PageSize - 1) / paging.PageSize : 1 },
+                    Paging = Answered(paging, total),
                     TotalView = new MBillDetailTotalView { InCome = rows.Where(t => t.PayeeWalletId == walletId).Sum(t => t.Amount), Expenditure = rows.Where(t => t.PayWalletId == walletId).Sum(t => t.Amount), Count = total }
                 };
             }
@@ -140,7 +140,7 @@ namespace Go.Wallet.WcfHelper
                     });
                 var asked = c.Paging ?? new Paging();
                 var page = Store.Page(rows, Math.Max(1, asked.PageIndex), asked.PageSize, out var total);
-                paging = new Paging { GetRowsCount = asked.GetRowsCount, PageIndex = asked.PageIndex, PageSize = asked.PageSize, RowsCount = total, PageCount = asked.PageSize > 0 ? (total + asked.PageSize - 1) / asked.PageSize : 1 };
+                paging = Answered(asked, total);
                 return page;
             }
         }

@@ -175,7 +175,7 @@ namespace Go.Wallet.WcfHelper
             return new MWalletPagedResult<RechargeListView>
             {
                 IsSuccessed = true, Message = "查询成功", Data = page,
-                Paging = new Paging { PageIndex = paging.PageIndex, PageSize = paging.PageSize, RowsCount = total, PageCount = paging.PageSize > 0 ? (total + paging.PageSize - 1) / paging.PageSize : 1 }
+                Paging = Answered(paging, total)
             };
         }
 

@@ -168,7 +168,7 @@ namespace Go.Wallet.WcfHelper
                 return new MWalletPagedResult<WithdrawCashListView>
                 {
                     IsSuccessed = true, Message = "查询成功", Data = page,
-                    Paging = new Paging { PageIndex = paging.PageIndex, PageSize = paging.PageSize, RowsCount = total, PageCount = paging.PageSize > 0 ? (total + paging.PageSize - 1) / paging.PageSize : 1 }
+                    Paging = Answered(paging, total)
                 };
             }
         }
