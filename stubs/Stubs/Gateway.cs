@@ -99,7 +99,7 @@ namespace Stubs
                 Reply(context, 404, new { error = "not_found" });
         }
 
-        static void Reply(HttpListenerContext context, int status, object content)
+        internal static void Reply(HttpListenerContext context, int status, object content)
         {
             var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(content));
             context.Response.StatusCode = status;

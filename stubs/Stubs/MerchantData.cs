@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Text;
-using Newtonsoft.Json;
 
 namespace Stubs
 {
@@ -24,12 +22,7 @@ namespace Stubs
                 status = 404;
                 content = new { error = "not_found" };
             }
-            var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(content));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json; charset=utf-8";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            Gateway.Reply(context, status, content);
         }
     }
 }
