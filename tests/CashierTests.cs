@@ -87,7 +87,7 @@ namespace Go.Wallet.Api.Tests
             var headers = new Dictionary<string, string> { { "WalletKey", key } };
             Assert.Equal("\"0\"", (string)Ok("GetPartnerIdentity", "", headers)["data"]);
 
-            Assert.Equal("1.0.0", (string)Ok("GetVersion", "")["mesg"]);
+            Assert.Equal("1.0.0", (string)Post("GetVersion", "")["mesg"]);
             var version = new HttpRequestMessage(HttpMethod.Get, "/api/Cashier/GetLastWalletUIVersion") { Content = new StringContent("{}", Encoding.UTF8, "application/json") };
             Assert.Contains("1.0.0", Api.Send(version).Content.ReadAsStringAsync().Result);
             var request = new HttpRequestMessage(HttpMethod.Get, "/api/Cashier/GetUIVersionAndPushPhone");
@@ -143,7 +143,7 @@ namespace Go.Wallet.Api.Tests
             var merchant = Api.Auth(Api.Login("merchant", "Merchant@123"));
             Assert.Equal("13800000003", (string)Ok("QueryCellphoneV2", "", merchant)["data"]);
             Assert.Equal("13800000003", (string)Ok("GetPhone", "", merchant)["data"]);
-            Assert.Equal(StaffPhone, (string)Data(Ok("QueryCellphoneByWalletKey", "", staff))["Phone"]);
+            Assert.Equal(StaffPhone, (string)Ok("QueryCellphoneByWalletKey", "", staff)["data"]);
             Assert.Equal(StaffPhone, (string)Data(Ok("GetPhoneByAssets", "", staff))["Phone"]);
             Assert.Equal(Merchant, (string)Data(Ok("GetMoney", new { CompanyId = 42 }, merchant))["ID"]);
             Ok("SendBindCardSmsCode", "{}", staff);

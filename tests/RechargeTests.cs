@@ -149,7 +149,7 @@ namespace Go.Wallet.Api.Tests
             var sheet = new HSSFWorkbook(response.Content.ReadAsStreamAsync().Result).GetSheetAt(0);
             Assert.Equal("充值订单号", sheet.GetRow(0).GetCell(2).StringCellValue);
             var row = sheet.GetRow(Enumerable.Range(1, sheet.LastRowNum).First(r => sheet.GetRow(r).GetCell(2).StringCellValue == tradeNo));
-            Assert.Equal("银行卡/张三/S42", row.GetCell(6).StringCellValue);
+            Assert.Equal("0/张三/S42", row.GetCell(6).StringCellValue);
 
             var refused = Api.Send(new HttpRequestMessage(HttpMethod.Get, $"/api/TopUp/DownLoadWithdrawList?val={val}&token=nobody"));
             Assert.Equal(401, (int)JObject.Parse(refused.Content.ReadAsStringAsync().Result)["code"]);

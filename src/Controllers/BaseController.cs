@@ -542,10 +542,6 @@ namespace Go.Wallet.Api.Controllers
         /// </summary>
         /// <param name="pagingCondition"></param>
         /// <returns></returns>
-        protected Go.Wallet.Model.Response.Paging ToPaging<T>(PagingCondition<T> pagingCondition) => GetPaging(pagingCondition);
-
-        protected Go.Log.Service.Model.View.Paging ToLogPaging<T>(PagingCondition<T> pagingCondition) => GetLogPaging(pagingCondition);
-
         protected Go.Wallet.Model.Response.Paging GetPaging<T>(PagingCondition<T> pagingCondition)
         {
             // Same request shape as GetLogPaging, built for the wallet service's own paging type.
@@ -558,6 +554,10 @@ namespace Go.Wallet.Api.Controllers
                 RowsCount = 0
             };
         }
+
+        protected Go.Wallet.Model.Response.Paging ToPaging<T>(PagingCondition<T> pagingCondition) => GetPaging(pagingCondition);
+
+        protected Go.Log.Service.Model.View.Paging ToLogPaging<T>(PagingCondition<T> pagingCondition) => GetLogPaging(pagingCondition);
 
         /// <summary>
         ///  获取资金操作者

@@ -264,7 +264,7 @@ namespace Go.Wallet.Api.Controllers
                         response.Mesg = "设置支付密码失败";
                         return response;
                     }
-                    long fivem = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                    long fivem = Utility.MathHelper.GetTimeStampSeconds();
                     if (fivem - long.Parse(timestamp) > 10) //超过10s算请求逻辑超时，判断为接口攻击 
                     {
                         response.Mesg = "操作超时，请检查网络是否正常";
@@ -375,7 +375,20 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response QueryCellphoneV2([FromBody] Request request)
         {
-            return GetPhoneImpl(request);
+            Response response = new Response();
+            response.Code = 200;
+            try
+            {
+                var operation = GetOperationNoCashierKey(request.Encry);
+                response.Data = operation.Phone;
+                response.Code = 200;
+            }
+            catch (Exception ex)
+            {
+                response.Mesg = ex.Message;
+                WriteLog(ex, "QueryCellphone异常");
+            }
+            return response;
         }
 
 
@@ -385,7 +398,21 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response QueryCellphoneByWalletKey([FromBody] Request request)
         {
-            return GetPhoneByAssetsImpl(request);
+            Response response = new Response();
+            response.Code = 200;
+            try
+            {
+                var operation = GetOperationV4(request.Encry);
+                var userModel = SoltaLin.User.Service.WcfHelper.UserManagerService.UserService.GetModelByWalletId(operation.WalletId);
+                response.Data = userModel.CellPhone;
+                response.Code = 200;
+            }
+            catch (Exception ex)
+            {
+                response.Mesg = ex.Message;
+                WriteLog(ex, "QueryCellphoneByWalletId异常");
+            }
+            return response;
         }
 
         /// <summary>

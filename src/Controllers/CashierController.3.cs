@@ -307,7 +307,6 @@ namespace Go.Wallet.Api.Controllers
         /// <param name="key">缓存建键</param>
         /// <param name="con">redis配置</param>
         /// <returns></returns>
-        [NonAction]
         public Dictionary<string, string> GetTable(string key, Common.RedisConfig con)
         {
             return new Common.RedisHelper().GetAllHash(key, con);
@@ -351,7 +350,6 @@ namespace Go.Wallet.Api.Controllers
             return response;
         }
 
-        [NonAction]
         public string En(Enum enumValue)
         {
             string value = enumValue.ToString();
@@ -401,7 +399,6 @@ namespace Go.Wallet.Api.Controllers
         /// </summary>
         /// <param name="walletId"></param>
         /// <returns></returns>
-        [NonAction]
         public Result<string> GetPhoneByWalletId(string walletId)
         {
             Result<string> result = new Result<string>();
@@ -449,7 +446,6 @@ namespace Go.Wallet.Api.Controllers
         {
            Models.Response response=new Models.Response();
             response.Mesg = Go.WechatBusiness.Common.Redis.GetRedis<string>("Wallet_UI_Version", "systemParamStringConfiguration");
-            response.Code = response.Mesg == null ? 400 : 200;
            return response;
         }
 

@@ -65,7 +65,8 @@ namespace Go.Wallet.Api.Controllers
 
         /// <summary>
         /// The caller's operation: the wallet of the encrypted wallet token when one is sent, else of the
-        /// signed-in employee or the WalletKey session; with that wallet's phone and holder and the holder's app pages.
+        /// signed-in employee or the WalletKey session; with that wallet's phone and holder, the holder's app (id, secret,
+        /// pages) and the caller's wallet token.
         /// </summary>
         private MWalletOperation GetOperationNoCashierKey(string encry)
         {
@@ -73,12 +74,14 @@ namespace Go.Wallet.Api.Controllers
             if (!string.IsNullOrWhiteSpace(encry)) oper.WalletId = GetWalletId(false, encry);
             var wallet = string.IsNullOrWhiteSpace(oper.WalletId) ? null : WalletManageHelper.GetWalletInfoById(oper.WalletId);
             oper.Phone = wallet == null ? null : GetPhoneByWalletId(wallet.ID).Data;
-            oper.userModel = wallet == null ? null : new SoltaLin.User.Service.Model.MUserModel { ID = wallet.UserID, WalletID = wallet.ID, CellPhone = oper.Phone };
+            oper.userModel = wallet == null ? null : UserManagerService.UserService.GetModelByWalletId(wallet.ID);
             var appUser = wallet == null ? null : SoltaLin.UserWcf.Agent.Common.UserService.GetModelByWalletId(wallet.ID);
             oper.RequestUrl = appUser?.RequestUrl;
             oper.ReceivedCodeUrl = appUser?.ReceivedCodeUrl;
             oper.SweepCodeUrl = appUser?.SweepCodeUrl;
-            oper.AppId = Config.GetWxShopAppId().ToString();
+            oper.AppId = appUser?.AppId;
+            oper.AppSecret = appUser?.AppSecret;
+            oper.AccessToken = string.IsNullOrWhiteSpace(encry) ? System.Web.HttpContext.Current.Request.Headers["WalletKey"] : encry;
             return oper;
         }
 

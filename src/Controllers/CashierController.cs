@@ -115,7 +115,9 @@ namespace Go.Wallet.Api.Controllers
         {
             get
             {
-                return Common.UserUtility.IPAddress;
+                System.Net.IPHostEntry ipEntry = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName());
+                string ip = ipEntry.AddressList[0].ToString();
+                return ip;
             }
         }
         private bool IsIPAddress(string str1)
@@ -223,7 +225,6 @@ namespace Go.Wallet.Api.Controllers
         /// </summary>
         /// <param name="enumValue">要获取描述信息的枚举项。</param>
         /// <returns>枚举想的描述信息。</returns>
-        [NonAction]
         public string GetEnumDescription(System.Enum enumValue)
         {
             string value = enumValue.ToString();

@@ -565,7 +565,7 @@ namespace Go.Wallet.Api.Controllers
                 dr["充值金额"] = item.Amount;
                 dr["充值方式"] = GetRechargeType(item.RechargeType);
                 dr["充值渠道"] = GetGatheringType(item.GatheringType);
-                dr["付款账号"] = $"{GetGatheringTypeV2(item.PaymentType.Toint())}/{item.PaymentAccountName}/{item.OutAccount}";
+                dr["付款账号"] = $"{item.PaymentType}/{item.PaymentAccountName}/{item.OutAccount}";
                 dr["收款账号"] = $"{GetGatheringType(item.GatheringType)}/{item.GatheringPaymentName}/{item.GatheringPaymentAccount}";
                 dr["状态"] = GetStatus(item.Status);
                 dr["审核意见"] = item.AuditRemark;

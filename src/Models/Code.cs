@@ -5,10 +5,6 @@ namespace Go.Wallet.Api.Models
     /// </summary>
     public enum Code
     {
-        OK = 200,
-        BadRequest = 400,
-        Unauthorized = 401,
-        NotFound = 404,
-        InternalServerError = 500
+        BadRequest = 400
     }
 }

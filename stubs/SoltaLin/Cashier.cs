@@ -114,6 +114,14 @@ namespace SoltaLin.NetFrameWork.Common
 
     public enum CacheDependencyType { NameSpace = 1 }
 
+    public static class Utility
+    {
+        public static class MathHelper
+        {
+            public static long GetTimeStampSeconds() => SoltaLin.Common.OOP.TimeHelper.GetTimestampSeconds();
+        }
+    }
+
     /// <summary>A cache whose entries may hang on a namespace entry: removing the namespace drops them.</summary>
     public static class _CacheHelper
     {

@@ -1,5 +1,5 @@
 // Stand-in for the user centre's app-user agent (SoltaLin.UserWcf.Agent.Common, a remote service not
-// available here): the app a wallet holder uses and the holder's page addresses, from the store's AppUsers
+// available here): the app a wallet holder uses (id and secret) and the holder's page addresses, from the store's AppUsers
 // (seed.json).
 using System.Linq;
 using Stubs;
@@ -9,6 +9,7 @@ namespace SoltaLin.UserWcf.Agent.Common
     public class MUserModel
     {
         public string AppId { get; set; }
+        public string AppSecret { get; set; }
         public string RequestUrl { get; set; }
         public string ReceivedCodeUrl { get; set; }
         public string SweepCodeUrl { get; set; }
@@ -22,7 +23,7 @@ namespace SoltaLin.UserWcf.Agent.Common
             lock (Store.Lock)
             {
                 var user = Store.Data.AppUsers.FirstOrDefault(u => u.WalletID == walletId);
-                return user == null ? null : new MUserModel { AppId = user.AppId, RequestUrl = user.RequestUrl, ReceivedCodeUrl = user.ReceivedCodeUrl, SweepCodeUrl = user.SweepCodeUrl };
+                return user == null ? null : new MUserModel { AppId = user.AppId, AppSecret = user.AppSecret, RequestUrl = user.RequestUrl, ReceivedCodeUrl = user.ReceivedCodeUrl, SweepCodeUrl = user.SweepCodeUrl };
             }
         }
     }
