@@ -110,7 +110,7 @@ namespace Go.Wallet.Api.Tests
         {
             var partners = Data(Post("GetSchoolPartner", Api.WalletKey(School), new { data = "{}" }));
             Assert.Equal(new[] { "示例商户", "校园书店" }, partners["Data"].Select(p => (string)p["Name"]));
-            Assert.Equal("学校不存在", (string)Data(Post("GetSchoolPartner", null, new { data = "{}" }))["Message"]);
+            Assert.Equal("学校不存在", (string)Post("GetSchoolPartner", null, new { data = "{}" })["mesg"]);
         }
     }
 }

@@ -105,10 +105,13 @@ namespace Go.Wallet.Api.Tests
         {
             Assert.Equal("0.006", (string)Post("TopUp/QueH5RechargeRate", null, null)["data"]);
 
-            var openId = Post("TopUp/GetOpenId", "wx-code-1", null);
-            Assert.Equal(200, (int)openId["code"]);
-            Assert.StartsWith("o", (string)openId["data"]);
-            Assert.Equal(400, (int)Post("TopUp/GetOpenId", "", null)["code"]);
+            // A code of the simulated WeChat sign-in gives its openid once; a code it never issued gives none.
+            var signIn = new HttpRequestMessage(HttpMethod.Get, "/api/WithdrawDeposit/IsAuthorized");
+            signIn.Headers.Add("url", "http://127.0.0.1:8080/wap/recharge.html");
+            var code = ((string)JObject.Parse(Api.Send(signIn).Content.ReadAsStringAsync().Result)["data"]).Split(new[] { "code=" }, StringSplitOptions.None)[1];
+            Assert.Equal(200, (int)Post("TopUp/GetOpenId", code, null)["code"]);
+            Assert.Equal(400, (int)Post("TopUp/GetOpenId", code, null)["code"]);
+            Assert.Equal(400, (int)Post("TopUp/GetOpenId", "wxcode-anything", null)["code"]);
 
             var key = "recharge-" + Guid.NewGuid().ToString("N");
             Assert.Equal("true", (string)Post("TopUp/RepeatVerifion", key, null)["data"]);

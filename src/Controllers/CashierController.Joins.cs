@@ -53,7 +53,8 @@ namespace Go.Wallet.Api.Controllers
         private Response response(string code, string mesg, object data = null) =>
             new Response { Code = int.Parse(code), Mesg = mesg, Data = data as string ?? data?.SerializeObject() };
 
-        private Response response(object data) => data as Response ?? response("200", "success", data);
+        private Response response(object data) =>
+            data as Response ?? (data is Result result && !result.IsSucceed ? response(result.ret.ToString(), result.Message) : response("200", "success", data));
 
         /// <summary>The company of the WalletKey session.</summary>
         private string SchoolID => Convert.ToString(GetWalletIdV2(1)?.CompanyID);

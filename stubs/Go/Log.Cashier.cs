@@ -4,7 +4,7 @@ using System;
 
 namespace Go.Log.Core.AOP
 {
-    public enum LogLevel { Trace = 0, Debug = 1, Info = 2, Warn = 3, Error = 4 }
+    public enum LogLevel { Trace = 0 }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class ExecutionAttribute : Attribute

@@ -77,16 +77,26 @@ namespace Go.WeiXinShop.UserService.WcfHelper
                 if (!string.IsNullOrEmpty(param.OpenIdInfo) && Store.Data.WechatOpenIds.Contains(param.OpenIdInfo))
                     return new AuthorizeResult { Code = 0, Message = "", OpenIdInfo = param.OpenIdInfo };
                 var query = param.Url.Contains("?") ? System.Web.HttpUtility.ParseQueryString(param.Url.Substring(param.Url.IndexOf('?'))) : null;
-                var code = query?["code"];
-                if (code != null && codes.TryGetValue(code, out var openIdInfo))
+                var openIdInfo = TakeCode(query?["code"]);
+                if (openIdInfo != null)
                 {
-                    codes.Remove(code);
                     Store.Data.WechatOpenIds.Add(openIdInfo);
                     return new AuthorizeResult { Code = 0, Message = "", OpenIdInfo = openIdInfo };
                 }
-                code = Guid.NewGuid().ToString("N");
+                var code = Guid.NewGuid().ToString("N");
                 codes[code] = "o" + Guid.NewGuid().ToString("N").Substring(0, 27) + "," + OfficialAccountsId;
                 return new AuthorizeResult { Code = 1, Message = param.Url + (param.Url.Contains("?") ? "&" : "?") + "code=" + code, OpenIdInfo = "" };
+            }
+        }
+
+        /// <summary>Uses up a code this sign-in issued and gives its "openid,officialAccountsId"; null for a code it never issued.</summary>
+        internal static string TakeCode(string code)
+        {
+            lock (Store.Lock)
+            {
+                if (code == null || !codes.TryGetValue(code, out var openIdInfo)) return null;
+                codes.Remove(code);
+                return openIdInfo;
             }
         }
     }

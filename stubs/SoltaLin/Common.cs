@@ -17,8 +17,8 @@ namespace SoltaLin.NetFrameWork.Common.Code
         public Result(bool isSucceed, string message = null) { IsSucceed = isSucceed; Message = message; }
 
         /// <summary>The same result under the names some callers use: 200 on success, else the error code (400 when none).</summary>
-        [JsonIgnore] public int ret { get => IsSucceed ? 200 : (ErrorCode > 0 ? ErrorCode : 400); set { IsSucceed = value == 200; ErrorCode = value == 200 ? 0 : value; } }
-        [JsonIgnore] public string msg { get => Message; set => Message = value; }
+        [JsonIgnore] public int ret => IsSucceed ? 200 : (ErrorCode > 0 ? ErrorCode : 400);
+        [JsonIgnore] public string msg => Message;
     }
 
     public class Result<T> : Result
@@ -28,7 +28,7 @@ namespace SoltaLin.NetFrameWork.Common.Code
         public Result() { }
         public Result(bool isSucceed, string message = null, T data = default(T)) : base(isSucceed, message) { Data = data; }
 
-        [JsonIgnore] public T data { get => Data; set => Data = value; }
+        [JsonIgnore] public T data => Data;
     }
 
     public class Paging
@@ -63,7 +63,12 @@ namespace SoltaLin.NetFrameWork.Common.Extension
 
         public static string SerializeObject(this object value) => JsonConvert.SerializeObject(value);
 
-        public static T DeserializeObject<T>(this string json) => string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
+        /// <summary>The object of the JSON text; default(T) for empty text or text that is not JSON.</summary>
+        public static T DeserializeObject<T>(this string json)
+        {
+            try { return string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json); }
+            catch (JsonReaderException) { return default(T); }
+        }
     }
 }
 

@@ -6,7 +6,7 @@ namespace SoltaLin.NetFrameWork.Enum
 
     public enum UserType { 普通用户 = 1, MemberVip = 2, Employee = 3, Salesman = 4, square = 5, 后台用户 = 6, 用户 = MemberVip }
 
-    public enum SmsType { Unknown = 0, 登陆验证码 = 1, Register = 2, Withdraw = 3, SetPayPassword = 4, NullPwdSmsCode = 5, NullPwdBindCardCode = 6, WalletYiBao = 7, ActivityRegister = 8, 授信账号调账验证其手机号 = 9 }
+    public enum SmsType { Unknown = 0, 登陆验证码 = 1, Register = 2, Withdraw = 3, SetPayPassword = 4, NullPwdSmsCode = 5, NullPwdBindCardCode = 6, WalletYiBao = 7, ActivityRegister = 8 }
 
     public enum SrcType { 电脑端 = 1 }
 

@@ -1,8 +1,7 @@
 // Stand-in for the maker's storage upload (SoltaLin.NetFrameWork.Common.FileService.ALiYunOSSHelp, Aliyun OSS,
-// not available here): the file is stored under the site's upload/<dir>/ folder (setting "UploadDir") and
-// its URL returned, under the setting "UploadUrl" (default: the current site's /upload).
+// not available here): the file is stored under the site's upload/<dir>/ folder and its URL returned,
+// under the current site's /upload.
 using System;
-using System.Configuration;
 using System.IO;
 
 namespace SoltaLin.NetFrameWork.Common.FileService
@@ -17,12 +16,11 @@ namespace SoltaLin.NetFrameWork.Common.FileService
         public static UploadImageResponse UploadFileByClient(MemoryStream stream, MyUploadDir dir)
         {
             if (stream == null || stream.Length == 0) return new UploadImageResponse { code = 0 };
-            var root = ConfigurationManager.AppSettings["UploadDir"]
-                ?? Path.Combine(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory, "upload");
+            var root = Path.Combine(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory, "upload");
             var name = Guid.NewGuid().ToString("N") + ".png";
             Directory.CreateDirectory(Path.Combine(root, dir.ToString()));
             File.WriteAllBytes(Path.Combine(root, dir.ToString(), name), stream.ToArray());
-            var url = ConfigurationManager.AppSettings["UploadUrl"] ?? Web.HttpHelper.NetAddress + "/upload";
+            var url = Web.HttpHelper.NetAddress + "/upload";
             Stubs.LogFile.Write("OSS", "UploadFileByClient", dir.ToString(), name);
             return new UploadImageResponse { code = 1, imgurl = url.TrimEnd('/') + "/" + dir + "/" + name };
         }

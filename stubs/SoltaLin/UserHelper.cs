@@ -65,7 +65,7 @@ namespace SoltaLin.User.Service.WcfHelper
 
         public static Result SendValidateCode(string phone, SmsType type)
         {
-            if (!Store.Data.Users.Any(u => u.Phone == phone)) return new Result(false, "手机号未注册");
+            if (type != SmsType.Register && !Store.Data.Users.Any(u => u.Phone == phone)) return new Result(false, "手机号未注册");
             SmsOutbox.Send(phone, type.ToString());
             return new Result(true, "验证码已发送");
         }

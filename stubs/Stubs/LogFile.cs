@@ -1,7 +1,6 @@
-// Shared log writer of the stand-ins: one line a call, appended to the file named by the setting
-// "LogFile" (default: App_Data/wallet.log under the site, or wallet.log beside the process).
+// Shared log writer of the stand-ins: one line a call, appended to App_Data/wallet.log under the site
+// (or wallet.log beside the process).
 using System;
-using System.Configuration;
 using System.IO;
 using Newtonsoft.Json;
 
@@ -15,8 +14,6 @@ namespace Stubs
         {
             get
             {
-                var path = ConfigurationManager.AppSettings["LogFile"];
-                if (!string.IsNullOrEmpty(path)) return path;
                 var site = System.Web.Hosting.HostingEnvironment.IsHosted ? System.IO.Path.Combine(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath, "App_Data") : null;
                 return System.IO.Path.Combine(site ?? AppDomain.CurrentDomain.BaseDirectory, "wallet.log");
             }

@@ -1,10 +1,9 @@
 // The merchant database of the merchant stand-ins: a real SQLite database (Mono.Data.Sqlite on the system's
-// libsqlite3), made afresh at first use in App_Data/merchant.db (setting "MerchantDb") from the schema and seed
+// libsqlite3), made afresh at first use in App_Data/merchant.db from the schema and seed
 // rows of merchant-db.sql (embedded). Rows are read into the callers' model types by column name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Globalization;
 using System.IO;
 using Mono.Data.Sqlite;
@@ -15,7 +14,7 @@ namespace Stubs
     {
         static readonly Lazy<SqliteConnection> connection = new Lazy<SqliteConnection>(() =>
         {
-            var path = ConfigurationManager.AppSettings["MerchantDb"] ?? Path.Combine(Path.GetDirectoryName(LogFile.Path), "merchant.db");
+            var path = Path.Combine(Path.GetDirectoryName(LogFile.Path), "merchant.db");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             if (File.Exists(path)) File.Delete(path);
             var db = new SqliteConnection("Data Source=" + path);

@@ -1,9 +1,8 @@
 // SMS codes of the stand-ins: a code is generated, stored with an expiry, "sent" by appending a line
-// to the outbox file (setting "SmsOutbox", default App_Data/sms-outbox.txt under the site), and
+// to the outbox file (App_Data/sms-outbox.txt under the site, or the path the gateway stand-in is given), and
 // checked once.
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 
 namespace Stubs
@@ -19,8 +18,7 @@ namespace Stubs
         /// <summary>Set by a process outside the site (the gateway stand-in) to write to the site's outbox.</summary>
         public static string Path
         {
-            get => path ?? ConfigurationManager.AppSettings["SmsOutbox"]
-                ?? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(LogFile.Path), "sms-outbox.txt");
+            get => path ?? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(LogFile.Path), "sms-outbox.txt");
             set => path = value;
         }
 

@@ -25,7 +25,8 @@ namespace Stubs
     internal partial class TradeRow
     {
         public string OutOrderNo { get; set; }
-        public string PayChannel { get; set; }
+        /// <summary>How the payer paid; the wallet's own balance unless a payment says otherwise.</summary>
+        public string PayChannel { get; set; } = "余额";
     }
 
     internal partial class StoreData

@@ -40,6 +40,13 @@ namespace Stubs
             Store.Data.Trades.Where(t => t.PayWalletId == walletId && t.TradeTime <= until).Sum(t => t.CreditAmount)
             - Store.Data.CreditRepayments.Where(r => r.WalletId == walletId && r.RepaymentTime <= until).Sum(r => r.Amount);
 
+        /// <summary>The credit a wallet had left at a time: its limit less the credit in use (0 without a credit account).</summary>
+        public static decimal CreditBalance(string walletId, DateTime time)
+        {
+            var account = Account(walletId);
+            return account == null ? 0 : account.CreditLimit - Used(walletId, time);
+        }
+
         /// <summary>What a trade did to a wallet's cash: + received, − paid (less the part paid on credit).</summary>
         public static decimal CashChange(TradeRow trade, string walletId) =>
             (trade.PayeeWalletId == walletId ? trade.Amount : 0) - (trade.PayWalletId == walletId ? trade.Amount - trade.CreditAmount : 0);

@@ -17,11 +17,9 @@ namespace Go.Wallet.Model.Enums
     /// <summary>A trade seen from the queried wallet.</summary>
     public enum TradeType { [Description("收入")] 收入 = 0, [Description("支出")] 支出 = 1 }
 
-    /// <summary>What a no-password SMS check covers: 1 all accounts, 2 all but credit ones, 3 only the phone (no pay password is set).</summary>
+    /// <summary>What a no-password SMS check covers: 3 only the phone (no pay password is set).</summary>
     public static class ValidateTypeEnum
     {
-        public const int all = 1;
-        public const int exceptCredit = 2;
         public const int phone = 3;
     }
 }

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Go.Wallet.Model;
 using Go.Wallet.Model.Assist;
 using Go.Wallet.Model.Enums;
@@ -15,7 +13,6 @@ using Go.Wallet.Model.Query;
 using Go.Wallet.Model.Response;
 using Go.Wallet.Model.View;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using SoltaLin.NetFrameWork.Common.Code;
 using RSA = SoltaLin.NetFrameWork.Common.Encrypt.RSA;
 using SoltaLin.NetFrameWork.Enum;
@@ -100,22 +97,22 @@ namespace Go.Wallet.WcfHelper
             lock (Store.Lock)
             {
                 var walletId = condition?.WalletId;
-                if (Store.Wallet(walletId) == null) return new MWalletPagedResult<MBillDetailView> { IsSuccessed = false, Message = "钱包不存在", Paging = condition?.Paging ?? new Paging(), Data = new List<MBillDetailView>() };
-                var rows = TradesOf(walletId).Where(t => (condition.StartTime == null || t.TradeTime >= condition.StartTime) && (condition.EndTime == null || t.TradeTime <= condition.EndTime)
+                var wallet = Store.Wallet(walletId);
+                if (wallet == null) return new MWalletPagedResult<MBillDetailView> { IsSuccessed = false, Message = "钱包不存在", Paging = condition?.Paging ?? new Paging(), Data = new List<MBillDetailView>() };
+                var rows = TradesOf(walletId).Where(t => (condition.StartTime == null || t.TradeTime >= condition.StartTime) && (condition.EndTime == null || t.TradeTime < condition.EndTime.Value.Date.AddDays(1))
                         && (condition.BusinessCode == null || condition.BusinessCode <= 0 || t.BusinessCode == condition.BusinessCode) && (string.IsNullOrEmpty(condition.TradeNo) || t.TradeNo == condition.TradeNo))
                     .OrderByDescending(t => t.TradeTime).ToList();
                 var views = rows.Select(t => new MBillDetailView
                 {
                     BusinessCode = t.BusinessCode, TradeTime = t.TradeTime, TradeType = t.PayeeWalletId == walletId ? "收入" : "支出", OutOrderNo = t.OutOrderNo, TradeNo = t.TradeNo,
-                    TradeAmount = t.Amount, PayChannel = t.PayChannel, BusinessDescription = t.Remark, Remark = t.Remark
+                    TradeAmount = t.Amount, PayWalletBalance = CreditStore.BalanceAt(wallet, t.TradeTime), CreditBalance = CreditStore.CreditBalance(walletId, t.TradeTime),
+                    PayChannel = t.PayChannel, BusinessDescription = t.Remark, Remark = t.Remark
                 });
                 var paging = condition.Paging ?? new Paging();
-                var page = Store.Page(views, Math.Max(1, paging.PageIndex), paging.PageSize, out var total);
                 return new MWalletPagedResult<MBillDetailView>
                 {
-                    IsSuccessed = true, Message = "查询成功", Data = page,
-                    Paging = Answered(paging, total),
-                    TotalView = new MBillDetailTotalView { InCome = rows.Where(t => t.PayeeWalletId == walletId).Sum(t => t.Amount), Expenditure = rows.Where(t => t.PayWalletId == walletId).Sum(t => t.Amount), Count = total }
+                    IsSuccessed = true, Message = "查询成功", Data = Page(views, paging), Paging = paging,
+                    TotalView = new MBillDetailTotalView { InCome = rows.Where(t => t.PayeeWalletId == walletId).Sum(t => t.Amount), Expenditure = rows.Where(t => t.PayWalletId == walletId).Sum(t => t.Amount), Count = rows.Count }
                 };
             }
         }
@@ -138,10 +135,8 @@ namespace Go.Wallet.WcfHelper
                         OutLoginId = Store.Data.Users.FirstOrDefault(u => u.UserID == Store.Wallet(t.PayWalletId)?.UserID && u.UserID > 0)?.LoginID,
                         TradeAmount = t.Amount, PayChannel = t.PayChannel, TradeType = t.PayeeWalletId == c.PaymentOwnWalletId ? TradeType.收入 : TradeType.支出, TradeStatus = "成功", Remark = t.Remark
                     });
-                var asked = c.Paging ?? new Paging();
-                var page = Store.Page(rows, Math.Max(1, asked.PageIndex), asked.PageSize, out var total);
-                paging = Answered(asked, total);
-                return page;
+                paging = c.Paging ?? new Paging();
+                return Page(rows, paging);
             }
         }
 
@@ -153,14 +148,22 @@ namespace Go.Wallet.WcfHelper
             return new MWalletPagedResult<MainOfficePayRecordView> { IsSuccessed = true, Message = "查询成功", Data = data, Paging = paging };
         }
 
-        /// <summary>The same records as a tab-separated sheet (UTF-8 with BOM), one row a trade.</summary>
+        /// <summary>The same records as an .xls workbook (NPOI): a header row, then one row a trade.</summary>
         public static Stream ExclePayRecord(MainOfficePayRecordCondition condition)
         {
             condition.Paging = new Paging { PageIndex = 1, PageSize = 0 };
-            var text = new StringBuilder("交易日期\t钱包订单号\t业务订单号\t交易类型\t金额（元）\t支付方式\t备注\r\n");
-            foreach (var r in PayRecords(condition, out _))
-                text.Append($"{r.TradeTime:yyyy-MM-dd HH:mm:ss}\t{r.TradeNo}\t{r.OutOrderNo}\t{r.TradeType}\t{r.TradeAmount:0.##}\t{r.PayChannel}\t{r.Remark}\r\n");
-            return new MemoryStream(Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(text.ToString())).ToArray());
+            var rows = new List<string[]> { new[] { "交易日期", "钱包订单号", "业务订单号", "交易类型", "金额（元）", "支付方式", "备注" } };
+            rows.AddRange(PayRecords(condition, out _).Select(r => new[] { r.TradeTime.ToString("yyyy-MM-dd HH:mm:ss"), r.TradeNo, r.OutOrderNo, r.TradeType.ToString(), r.TradeAmount.ToString("0.##"), r.PayChannel, r.Remark }));
+            var workbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var sheet = workbook.CreateSheet("交易记录");
+            for (var i = 0; i < rows.Count; i++)
+            {
+                var row = sheet.CreateRow(i);
+                for (var c = 0; c < rows[i].Length; c++) row.CreateCell(c).SetCellValue(rows[i][c]);
+            }
+            var stream = new MemoryStream();
+            workbook.Write(stream);
+            return new MemoryStream(stream.ToArray());
         }
 
         public static Result<AssetsView> QueryAssetsView(string walletId)

@@ -297,12 +297,11 @@ namespace Go.Wallet.WcfHelper
         {
             if (wallet == null) return null;
             var income = trade.PayeeWalletId == wallet.ID;
-            var account = CreditStore.Account(wallet.ID);
             return new MBillDetailView2
             {
                 BusinessCode = trade.BusinessCode, TradeTime = trade.TradeTime, TradeType = income ? "收入" : "支出", TradeNo = trade.TradeNo,
                 TradeAmount = income ? trade.Amount : -trade.Amount, PayWalletBalance = CreditStore.BalanceAt(wallet, trade.TradeTime),
-                CreditBalance = account == null ? 0 : account.CreditLimit - CreditStore.Used(wallet.ID, trade.TradeTime),
+                CreditBalance = CreditStore.CreditBalance(wallet.ID, trade.TradeTime),
                 PayChannel = !income && trade.CreditAmount > 0 ? "授信" : "余额", BusinessDescription = trade.BusinessDescription, Remark = trade.Remark,
                 PayWalletId = wallet.ID, UserId = CreditStore.Owner(wallet)?.LoginID, UserName = wallet.Name
             };

@@ -1,6 +1,6 @@
 // Stand-in for the maker's wallet back end (Go.Wallet.WcfHelper, a remote service not available here):
 // recharge applications, their audit with a lock, the platform's collection accounts, the H5 rate,
-// the openid of a WeChat code and the double-click guard, over the shared in-memory store (Stubs.Store).
+// the openid of a code of the simulated WeChat sign-in and the double-click guard, over the shared in-memory store (Stubs.Store).
 // An online recharge waits for its payment channel, which is not here: it stays unpaid (Waiting) and credits nothing.
 using System;
 using System.Collections.Generic;
@@ -114,12 +114,12 @@ namespace Go.Wallet.WcfHelper
 
         public static Result<decimal> QueH5RechargeRate() => new Result<decimal>(true, "查询成功", Store.Data.H5RechargeRate);
 
-        /// <summary>The openid of the WeChat user behind an OAuth code (one user per code here).</summary>
+        /// <summary>The openid of the WeChat user behind a code of the simulated sign-in (WeiXinShopUserHelper.IsAuthorize); the code is used up.</summary>
         public static Result GetOpenId(string code)
         {
             if (string.IsNullOrWhiteSpace(code)) return new Result(false, "code不能为空");
-            using (var md5 = System.Security.Cryptography.MD5.Create())
-                return new Result(true, "o" + BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(code))).Replace("-", "").Substring(0, 27));
+            var openIdInfo = Go.WeiXinShop.UserService.WcfHelper.WeiXinShopUserHelper.TakeCode(code);
+            return openIdInfo == null ? new Result(false, "code无效") : new Result(true, openIdInfo.Split(',')[0]);
         }
 
         /// <summary>Data is true when the same key was seen within the last minute (a second click).</summary>
@@ -159,6 +159,7 @@ namespace Go.Wallet.WcfHelper
             {
                 var order = Store.Data.Recharges.FirstOrDefault(r => r.TradeNo == tradeNo);
                 if (order == null) return RechargeError("充值申请不存在");
+                if (order.RechargeType != RechargeType.OffLine) return RechargeError("线上充值不能线下审核");
                 if (order.Status != ApplyStatus.Waiting && order.Status != ApplyStatus.Lock) return RechargeError("该充值申请已处理");
                 return change(order);
             }
@@ -171,12 +172,7 @@ namespace Go.Wallet.WcfHelper
         static MWalletPagedResult<RechargeListView> Paged(IEnumerable<RechargeListView> rows, Paging paging)
         {
             paging = paging ?? new Paging();
-            var page = Store.Page(rows.OrderByDescending(r => r.ApplyDateTime).Select(Copy), Math.Max(1, paging.PageIndex), paging.PageSize, out var total);
-            return new MWalletPagedResult<RechargeListView>
-            {
-                IsSuccessed = true, Message = "查询成功", Data = page,
-                Paging = Answered(paging, total)
-            };
+            return new MWalletPagedResult<RechargeListView> { IsSuccessed = true, Message = "查询成功", Data = Page(rows.OrderByDescending(r => r.ApplyDateTime).Select(Copy), paging), Paging = paging };
         }
 
         static MWalletResult RechargeError(string message) => new MWalletResult { IsSuccessed = false, Message = message };

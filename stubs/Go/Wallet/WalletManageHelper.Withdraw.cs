@@ -1,7 +1,7 @@
 // Stand-in for the maker's wallet back end (Go.Wallet.WcfHelper, a remote service not available here):
 // payment (withdraw) accounts, the pay password, and withdrawals over the shared store (Stubs.Store).
-// A withdrawal freezes the amount; an approved one is paid out through Store.Move (business code 3),
-// a rejected one is unfrozen.
+// A withdrawal freezes the amount and its fee (the amount × the wallet's WithdrawExtraRate); an approved one
+// is paid out and the fee taken through Store.Move (business code 3), a rejected one is unfrozen.
 using System;
 using System.Linq;
 using System.Security.Cryptography;
@@ -128,25 +128,27 @@ namespace Go.Wallet.WcfHelper
             lock (Store.Lock)
             {
                 var wallet = Store.Wallet(info.WalletId);
+                var fee = wallet == null ? 0 : Math.Round(info.Amount * wallet.WithdrawExtraRate, 2);
                 string fail = wallet == null ? "钱包不存在"
                     : wallet.Status == WalletStatus.Forbidden ? "您的钱包已被停用，请联系您的上级"
                     : !Store.Data.PayPasswords.TryGetValue(wallet.ID, out var hash) ? "未设置支付密码"
                     : hash != PasswordHash(wallet.ID, info.PaymentPassword) ? "支付密码错误"
                     : info.Amount <= 0 ? "提现金额必须大于0"
-                    : wallet.AvailableBalance < info.Amount ? "可用余额不足"
+                    : wallet.AvailableBalance < info.Amount + fee ? "可用余额不足"
                     : string.IsNullOrEmpty(info.PayeeAccount) ? "收款账号不能为空" : null;
                 if (fail != null) return new MWalletResult<string> { IsSuccessed = false, Message = fail };
-                wallet.AvailableBalance -= info.Amount;
-                wallet.FreezeBalance += info.Amount;
+                wallet.AvailableBalance -= info.Amount + fee;
+                wallet.FreezeBalance += info.Amount + fee;
                 var owner = wallet.UserID > 0 ? Store.User(wallet.UserID) : Store.Data.Users.FirstOrDefault(u => u.CompanyID == wallet.CompanyID && u.IsAdmin);
                 var order = new WithdrawCashListView
                 {
                     TradeNo = Store.NewNumber("W"), WalletId = wallet.ID, OutAccount = wallet.OutAccount, ApplyDateTime = DateTime.Now,
-                    PayeeType = info.PaymentType, WithDrawChannel = info.WithDrawChannel, PayeeAccount = info.PayeeAccount, PayeeAccountName = info.PayeeAccountName,
+                    PayeeType = info.PaymentType == PaymentType.ChannelAlipayUser ? PaymentType.Alipay : info.PaymentType == PaymentType.WeiXinWithdraw ? PaymentType.Weixin : PaymentType.BankCard, WithDrawChannel = info.WithDrawChannel, PayeeAccount = info.PayeeAccount, PayeeAccountName = info.PayeeAccountName,
                     PaymentAccountId = info.PaymentAccountId, Amount = info.Amount, SubBusinessCode = info.SubBusinessCode, Images = info.Images,
                     Status = ApplyStatus.Waiting, Remark = info.Remark, ApplicantsName = owner?.UserName ?? wallet.Name, OutLoginId = owner?.LoginID ?? wallet.OutAccount
                 };
                 Store.Data.Withdraws.Add(order);
+                Store.Data.WithdrawFees[order.TradeNo] = fee;
                 LogFile.Write("WALLET", "WithdrawCash", order.TradeNo, wallet.ID, info.Amount);
                 return new MWalletResult<string> { IsSuccessed = true, Message = "申请提现成功，等待审核处理", Result = order.TradeNo };
             }
@@ -164,12 +166,7 @@ namespace Go.Wallet.WcfHelper
                         && (condition.EndTime == null || w.ApplyDateTime <= condition.EndTime))
                     .OrderByDescending(w => w.ApplyDateTime);
                 var paging = condition.Paging ?? new Paging();
-                var page = Store.Page(rows, Math.Max(1, paging.PageIndex), paging.PageSize, out var total);
-                return new MWalletPagedResult<WithdrawCashListView>
-                {
-                    IsSuccessed = true, Message = "查询成功", Data = page,
-                    Paging = Answered(paging, total)
-                };
+                return new MWalletPagedResult<WithdrawCashListView> { IsSuccessed = true, Message = "查询成功", Data = Page(rows, paging), Paging = paging };
             }
         }
 
@@ -182,11 +179,13 @@ namespace Go.Wallet.WcfHelper
                 if (order.Status != ApplyStatus.Waiting) return new Result(false, "该提现申请已处理");
                 if (audit.Status != ApplyStatus.Approved && audit.Status != ApplyStatus.DisApproved) return new Result(false, "审核状态错误");
                 var wallet = Store.Wallet(order.WalletId);
-                wallet.FreezeBalance -= order.Amount;
-                wallet.AvailableBalance += order.Amount;
+                var fee = Store.Data.WithdrawFees[order.TradeNo];
+                wallet.FreezeBalance -= order.Amount + fee;
+                wallet.AvailableBalance += order.Amount + fee;
                 if (audit.Status == ApplyStatus.Approved)
                 {
                     Store.Move(wallet.ID, null, order.Amount, 3, "提现", order.TradeNo);
+                    Store.Move(wallet.ID, null, fee, 3, "提现手续费");
                     order.OuterTradeNo = Store.NewNumber("P");
                 }
                 order.Status = audit.Status;

@@ -107,13 +107,6 @@ namespace Go.Wallet.WcfHelper
             return new QueryResult<T>(new SoltaLin.NetFrameWork.Common.Code.Paging { PageIndex = pageNo, PageSize = pageSize, RowsCount = total, PageCount = pageSize > 0 ? (total + pageSize - 1) / pageSize : 1 }, page);
         }
 
-        /// <summary>The paging of an answer: the asked page with its row and page counts.</summary>
-        static Go.Wallet.Model.Response.Paging Answered(Go.Wallet.Model.Response.Paging asked, int total) => new Go.Wallet.Model.Response.Paging
-        {
-            GetRowsCount = asked.GetRowsCount, PageIndex = asked.PageIndex, PageSize = asked.PageSize, RowsCount = total,
-            PageCount = asked.PageSize > 0 ? (total + asked.PageSize - 1) / asked.PageSize : 1
-        };
-
         /// <summary>A copy, so that a caller's change reaches the store only through a helper.</summary>
         static MWallet Copy(MWallet wallet) => wallet == null ? null : JsonConvert.DeserializeObject<MWallet>(JsonConvert.SerializeObject(wallet));
     }
