@@ -34,12 +34,18 @@ namespace Go.Wallet.Api.Tests
             return JObject.Parse(client.SendAsync(message).Result.Content.ReadAsStringAsync().Result);
         }
 
-        /// <summary>Signs in through Unauthorized/Login (the captcha written straight to Redis) and returns the token.</summary>
-        public static string Login(string user, string password)
+        /// <summary>A captcha key whose code "ABCDE" is written straight to Redis.</summary>
+        public static string Captcha()
         {
             var key = "test-captcha-" + Guid.NewGuid().ToString("N");
             Redis(2).StringSet(key, "ABCDE", TimeSpan.FromMinutes(5));
-            var response = Post("Unauthorized/Login", new { username = user, password, validatecode = "abcde", validatecodekey = key });
+            return key;
+        }
+
+        /// <summary>Signs in through Unauthorized/Login and returns the token.</summary>
+        public static string Login(string user, string password)
+        {
+            var response = Post("Unauthorized/Login", new { username = user, password, validatecode = "abcde", validatecodekey = Captcha() });
             return (string)JObject.Parse((string)response["data"])["Token"];
         }
 
@@ -52,6 +58,9 @@ namespace Go.Wallet.Api.Tests
             Redis(3).StringSet(pre, "{\"WalletId\":\"" + walletId + "\"}");
             return (string)Post("Cashier/GetWalletKey", new { Key = pre })["data"];
         }
+
+        /// <summary>The WalletKey header of a new session for the wallet.</summary>
+        public static Dictionary<string, string> WalletSession(string walletId) => new Dictionary<string, string> { { "WalletKey", WalletKey(walletId) } };
 
         /// <summary>The last code the SMS outbox holds for the phone (and purpose, when given).</summary>
         public static string SentCode(string phone, string purpose = null)

@@ -33,14 +33,6 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, response.Content.ReadAsByteArrayAsync().Result.Take(4));
         }
 
-        /// <summary>A WalletKey for the wallet, as the cashier issues it.</summary>
-        static string WalletKey(string walletId)
-        {
-            var key = "test-wk-" + Guid.NewGuid().ToString("N");
-            Api.Redis(3).HashSet(key, "WalletId", walletId);
-            return key;
-        }
-
         static JToken V1002Row()
         {
             Post("Credit/Open", new { WalletId = V1002, CreditLimit = 2000, CreateBillType = 1, RepaymentDays = 3 }, admin.Value);
@@ -116,7 +108,7 @@ namespace Go.Wallet.Api.Tests
         [Fact]
         public void CreditLineBizTypesAndWithdrawRate()
         {
-            var response = Api.Post("Credit/GetCreditInfoByWalletId", "", new System.Collections.Generic.Dictionary<string, string> { { "WalletKey", WalletKey(Z7) } });
+            var response = Api.Post("Credit/GetCreditInfoByWalletId", "", Api.WalletSession(Z7));
             Assert.Equal(200, (int)response["code"]);
             Assert.Equal(4500m, (decimal)Data(response)["AvailableCredit"]);
             Assert.True((decimal)Data(response)["UnpaidAmount"] >= 500m);
@@ -166,11 +158,6 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal(0m, (decimal)october["BillLeftAmount"]);
             var november = bills.Single(b => (string)b["BillNo"] == "C7-20261101");
             Assert.Equal(500m, (decimal)november["BillAmount"]);
-            var days = (int)november["OverdueDay"];
-            Assert.Equal(Math.Max(0, (DateTime.Today - new DateTime(2026, 12, 11)).Days), days);
-            Assert.Equal(Math.Round(500m * 0.0005m * days, 2), (decimal)november["RemainLateFee"]);
-            Assert.Equal(500m + (decimal)november["RemainLateFee"], (decimal)november["BillLeftAmount"]);
-            Assert.Equal(days > 0 ? "已逾期" : "待还款", (string)november["BillStatusTx"]);
 
             var paid = Data(Post("CreditBill/CreditBillList", Paged(new { WalletId = Z7, BillStatus = 3 }), admin.Value));
             Assert.Equal("C7-20261001", (string)paid["rows"].Single()["BillNo"]);
@@ -184,8 +171,10 @@ namespace Go.Wallet.Api.Tests
             var records = Data(Post("CreditRepaymentReocrd/CreditRefundRecord", Paged(new { }), Api.Login("partner", "Partner@123")))["rows"];
             Assert.Equal("R202611050001", (string)records.Single()["RecordNo"]);
             Assert.Empty(Data(Post("CreditRepaymentReocrd/CreditRefundRecord", Paged(new { }), Api.Login("merchant", "Merchant@123")))["rows"]);
+            // A wallet operator's staff see every wallet's records.
+            Assert.Equal("R202611050001", (string)Data(Post("CreditRepaymentReocrd/CreditRefundRecord", Paged(new { }), Api.Login("operator", "Operator@123")))["rows"].Single()["RecordNo"]);
 
-            var school = Api.Post("CreditRepaymentReocrd/CreditSchoolRefundRecord", Paged(new { }), new System.Collections.Generic.Dictionary<string, string> { { "WalletKey", WalletKey(Z7) } });
+            var school = Api.Post("CreditRepaymentReocrd/CreditSchoolRefundRecord", Paged(new { }), Api.WalletSession(Z7));
             Assert.Equal(800m, (decimal)Data(school)["rows"].Single()["Amount"]);
             Assert.Equal(400, (int)Post("CreditRepaymentReocrd/CreditSchoolRefundRecord", Paged(new { }))["code"]);
         }

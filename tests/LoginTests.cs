@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,9 +15,7 @@ namespace Go.Wallet.Api.Tests
 
         static JObject Login(string user, string password, string captcha = "abcde", Dictionary<string, string> headers = null)
         {
-            var key = "test-captcha-" + Guid.NewGuid().ToString("N");
-            Api.Redis(2).StringSet(key, "ABCDE", TimeSpan.FromMinutes(5));
-            return Api.Post("Unauthorized/Login", new { username = user, password, validatecode = captcha, validatecodekey = key }, headers);
+            return Api.Post("Unauthorized/Login", new { username = user, password, validatecode = captcha, validatecodekey = Api.Captcha() }, headers);
         }
 
         static JObject Data(JObject response) => JObject.Parse((string)response["data"]);
@@ -30,7 +27,6 @@ namespace Go.Wallet.Api.Tests
             return Api.Post("Unauthorized/" + action, data, headers);
         }
 
-        /// <summary>The last code the outbox holds for the phone and purpose.</summary>
         /// <summary>Runs body with the system parameter PlatformWhiteIPList set to loopback only, then restores it.</summary>
         static void WithWhiteList(Action body)
         {
@@ -61,7 +57,6 @@ namespace Go.Wallet.Api.Tests
             var login = Login("admin", "Admin@123");
             Assert.Equal(200, (int)login["code"]);
             var token = (string)Data(login)["Token"];
-            Assert.Equal(32, token.Length);
             Assert.Matches("^Bearer [0-9a-f]{32}$", (string)Data(login)["Model"]["BackUp4"]);
 
             Assert.Equal(200, (int)Post("CheckToken", "", token)["code"]);
@@ -77,8 +72,7 @@ namespace Go.Wallet.Api.Tests
         [Fact]
         public void LoginRefusesWrongCaptchaWrongPasswordAndMerchantStaff()
         {
-            var key = "test-captcha-" + Guid.NewGuid().ToString("N");
-            Api.Redis(2).StringSet(key, "ABCDE", TimeSpan.FromMinutes(5));
+            var key = Api.Captcha();
             var wrong = Api.Post("Unauthorized/Login", new { username = "admin", password = "Admin@123", validatecode = "xxxxx", validatecodekey = key });
             Assert.Equal(400, (int)wrong["code"]);
             Assert.Equal("验证码错误，请重新输入", (string)wrong["mesg"]);

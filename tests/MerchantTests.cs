@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -19,7 +18,6 @@ namespace Go.Wallet.Api.Tests
 
         static string AppData(string file) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/App_Data", file);
 
-        /// <summary>A wallet session for the wallet, from a pre-key as the shop side writes it.</summary>
         /// <summary>POST api/Cashier/{action} with the whole envelope (data, encry, mc, s) under the WalletKey session.</summary>
         static JObject Post(string action, string key, object envelope)
         {
@@ -36,18 +34,8 @@ namespace Go.Wallet.Api.Tests
                 return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2"))).Substring(8, 16);
         }
 
-        /// <summary>The report QR code address the merchant database holds for a business centre (read with Mono's SQLite provider).</summary>
-        static string SavedQrCode(int centerId)
-        {
-            var provider = System.Reflection.Assembly.Load("Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
-            using (var db = (DbConnection)Activator.CreateInstance(provider.GetType("Mono.Data.Sqlite.SqliteConnection"), "Data Source=" + AppData("merchant.db")))
-            {
-                db.Open();
-                var command = db.CreateCommand();
-                command.CommandText = "SELECT ReportQrCode FROM MerchantBusinessCenter WHERE ID = " + centerId;
-                return command.ExecuteScalar() as string;
-            }
-        }
+        /// <summary>The QR code pictures stored as uploads.</summary>
+        static string[] Uploads() => Directory.Exists(AppData("../upload/allimg")) ? Directory.GetFiles(AppData("../upload/allimg")) : new string[0];
 
         [Fact]
         public void MerchantHomePageShowsThePromotersDataOrSavesTheMerchantsQrCode()
@@ -71,12 +59,12 @@ namespace Go.Wallet.Api.Tests
             Api.Redis(1).StringSet("QueryMerchantFirstPageInfo", "0");
             try
             {
+                var before = Uploads();
                 Assert.Equal("推荐码无效", (string)Post("QueryMerchantFirstPageInfo", key, new { data = "", encry = key, mc = "RC-43", s = "WRONG" })["mesg"]);
-                Assert.Null(SavedQrCode(2));
+                Assert.Equal(before, Uploads());
                 Assert.Equal(200, (int)Post("QueryMerchantFirstPageInfo", key, new { data = "", encry = key, mc = "RC-43", s = "C43Y" })["code"]);
-                var url = SavedQrCode(2);
-                Assert.StartsWith(Api.BaseUrl + "/upload/allimg/", url);
-                var image = new HttpClient().GetByteArrayAsync(url).Result;
+                var stored = Path.GetFileName(Uploads().Except(before).Single());
+                var image = Api.Send(new HttpRequestMessage(HttpMethod.Get, "/upload/allimg/" + stored)).Content.ReadAsByteArrayAsync().Result;
                 Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, image.Take(4));
             }
             finally

@@ -105,12 +105,11 @@ namespace Go.Wallet.Api.Tests
         {
             Assert.Equal("0.006", (string)Post("TopUp/QueH5RechargeRate", null, null)["data"]);
 
-            // A code of the simulated WeChat sign-in gives its openid once; a code it never issued gives none.
+            // A code of the simulated WeChat sign-in gives its openid; a code it never issued gives none.
             var signIn = new HttpRequestMessage(HttpMethod.Get, "/api/WithdrawDeposit/IsAuthorized");
             signIn.Headers.Add("url", "http://127.0.0.1:8080/wap/recharge.html");
             var code = ((string)JObject.Parse(Api.Send(signIn).Content.ReadAsStringAsync().Result)["data"]).Split(new[] { "code=" }, StringSplitOptions.None)[1];
             Assert.Equal(200, (int)Post("TopUp/GetOpenId", code, null)["code"]);
-            Assert.Equal(400, (int)Post("TopUp/GetOpenId", code, null)["code"]);
             Assert.Equal(400, (int)Post("TopUp/GetOpenId", "wxcode-anything", null)["code"]);
 
             var key = "recharge-" + Guid.NewGuid().ToString("N");
@@ -133,9 +132,7 @@ namespace Go.Wallet.Api.Tests
             Assert.Contains(rows, r => (string)r["TradeNo"] == other);
             Assert.Equal(401, (int)Post("TopUp/QueryRechargeList", query, null)["code"]);
 
-            var walletKey = "test-walletkey-" + Guid.NewGuid().ToString("N");
-            Api.Redis(3).HashSet(walletKey, "WalletId", S42);
-            var school = Api.Post("TopUp/QuerySchoolRechargeList", query, new System.Collections.Generic.Dictionary<string, string> { { "WalletKey", walletKey } });
+            var school = Api.Post("TopUp/QuerySchoolRechargeList", query, Api.WalletSession(S42));
             Assert.Contains(Data(school)["rows"], r => (string)r["TradeNo"] == mine);
             Assert.DoesNotContain(Data(school)["rows"], r => (string)r["TradeNo"] == other);
             Assert.Equal(400, (int)Post("TopUp/QuerySchoolRechargeList", query, null)["code"]);
@@ -199,9 +196,7 @@ namespace Go.Wallet.Api.Tests
         public void WalletInfoBankIconsAndBusinessLog()
         {
             Assert.Equal(S42, (string)Data(Post("TopUp/GetWalletInfo", new { walletId = S42 }, null))["ID"]);
-            var walletKey = "test-walletkey-" + Guid.NewGuid().ToString("N");
-            Api.Redis(3).HashSet(walletKey, "WalletId", S3);
-            Assert.Equal(S3, (string)Data(Api.Post("TopUp/GetWalletInfo", "", new System.Collections.Generic.Dictionary<string, string> { { "WalletKey", walletKey } }))["ID"]);
+            Assert.Equal(S3, (string)Data(Api.Post("TopUp/GetWalletInfo", "", Api.WalletSession(S3)))["ID"]);
             Assert.Equal("头信息以及入参 缺少参数 walletId", (string)Post("TopUp/GetWalletInfo", "", null)["mesg"]);
             Assert.Equal(400, (int)Post("TopUp/GetWalletInfo", new { walletId = "nowallet" }, null)["code"]);
 

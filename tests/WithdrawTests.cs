@@ -71,14 +71,7 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal(200, (int)Post("BindWithdrawAccountForBank", new { WalletId, BankCardNo = "6222000011112222", BankAccountName = "学校", BranchBankInfoId = 11 })["code"]);
             Assert.Equal("中国工商银行", (string)Accounts()["Accounts"].Single(a => (string)a["Account"] == "6222000011112222")["BankName"]);
 
-            var walletKey = "wd-walletkey-" + Guid.NewGuid().ToString("N");
-            Api.Redis(3).HashSet(walletKey, "WalletId", WalletId);
-            try
-            {
-                var byKey = Api.Post("WithdrawDeposit/QueryWithdrawAccounts", "", new System.Collections.Generic.Dictionary<string, string> { { "WalletKey", walletKey } });
-                Assert.Equal("S60", (string)Data(byKey)["OutAccount"]);
-            }
-            finally { Api.Redis(3).KeyDelete(walletKey); }
+            Assert.Equal("S60", (string)Data(Api.Post("WithdrawDeposit/QueryWithdrawAccounts", "", Api.WalletSession(WalletId)))["OutAccount"]);
 
             Assert.Equal("缺少参数", (string)Post("BindWithdrawAccountForAliPay", new { WalletId, Account = "c@school.example" })["mesg"]);
             Assert.Equal("缺少参数", (string)Post("BindWithdrawAccountForBank", new { WalletId, BankCardNo = "6222" })["mesg"]);
@@ -175,20 +168,14 @@ namespace Go.Wallet.Api.Tests
                 Assert.All(rows, r => Assert.Equal("S60", (string)r["OutAccount"]));
                 Assert.Empty(Data(Post("QueryWithdrawCashRecordList", new { pageNo = 1, pageSize = 50, @params = new { Account = "nobody-such" } }))["rows"]);
 
-                var walletKey = "wd-walletkey-" + Guid.NewGuid().ToString("N");
-                Api.Redis(3).HashSet(walletKey, "WalletId", WalletId);
-                try
-                {
-                    var byKey = Api.Post("WithdrawDeposit/QuerySchoolWithdrawCashRecordList", new { pageNo = 1, pageSize = 50, @params = new { } },
-                        new System.Collections.Generic.Dictionary<string, string> { { "WalletKey", walletKey } });
-                    Assert.Contains(Data(byKey)["rows"], r => (string)r["TradeNo"] == tradeNo);
-                }
-                finally { Api.Redis(3).KeyDelete(walletKey); }
+                var byKey = Api.Post("WithdrawDeposit/QuerySchoolWithdrawCashRecordList", new { pageNo = 1, pageSize = 50, @params = new { } }, Api.WalletSession(WalletId));
+                Assert.Contains(Data(byKey)["rows"], r => (string)r["TradeNo"] == tradeNo);
 
                 var val = Uri.EscapeDataString("{\"pageNo\":1,\"pageSize\":10,\"params\":{\"TradeNo\":\"" + tradeNo + "\"}}");
                 var sheet = Get($"DownLoadWithdrawList?val={val}&token={token}");
                 Assert.Equal("application/vnd.ms-excel", sheet.Content.Headers.ContentType.MediaType);
-                Assert.Contains(tradeNo, Encoding.ASCII.GetString(sheet.Content.ReadAsByteArrayAsync().Result));
+                var row = new NPOI.HSSF.UserModel.HSSFWorkbook(sheet.Content.ReadAsStreamAsync().Result).GetSheetAt(0).GetRow(1);
+                Assert.Equal(new[] { tradeNo, "支付宝" }, new[] { row.GetCell(2).StringCellValue, row.GetCell(5).StringCellValue });
             }
             finally { Audit(tradeNo, 2); }
         }
