@@ -25,7 +25,7 @@ namespace Go.Wallet.Api
         private static void EnableCrossSiteRequests(HttpConfiguration config)
         {
             var cors = new System.Web.Http.Cors.EnableCorsAttribute("*", "*", "*");
-            cors.SupportsCredentials = true;//是否允许cookie跨域
+            cors.SupportsCredentials = false;//不允许cookie跨域：任何来源都可调用，身份只凭请求头（Authorization、WalletKey）
             var preflightMaxAge = ConfigurationManager.AppSettings["PreflightMaxAge"];
             if (!string.IsNullOrWhiteSpace(preflightMaxAge) && Convert.ToInt64(preflightMaxAge) > 0)
             {

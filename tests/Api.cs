@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
@@ -21,8 +23,9 @@ namespace Go.Wallet.Api.Tests
         /// <summary>A database of the site's Redis: 1 system parameters, 2 users, 3 wallets, 4 dictionaries.</summary>
         public static IDatabase Redis(int db) => redis.Value.GetDatabase(db);
 
-        /// <summary>POST api/{path} with the envelope {"data": data}; data that is not a string is sent as JSON text.</summary>
-        public static JObject Post(string path, object data, IDictionary<string, string> headers = null)
+        /// <summary>POST api/{path} with the envelope {"data": data}; data that is not a string is sent as JSON text;
+        /// from: another loopback address to send it from, so that the site sees another client.</summary>
+        public static JObject Post(string path, object data, IDictionary<string, string> headers = null, string from = null)
         {
             var text = data == null ? null : data as string ?? JsonConvert.SerializeObject(data);
             var message = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/api/" + path)
@@ -31,14 +34,32 @@ namespace Go.Wallet.Api.Tests
             };
             if (headers != null)
                 foreach (var header in headers) message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            if (from != null) return JObject.Parse(SendFrom(from, message));
             return JObject.Parse(client.SendAsync(message).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>Sends the request as HTTP/1.0 over a connection bound to the address from; returns the body.</summary>
+        static string SendFrom(string from, HttpRequestMessage message)
+        {
+            using (var tcp = new TcpClient(new IPEndPoint(IPAddress.Parse(from), 0)))
+            {
+                var uri = message.RequestUri;
+                tcp.Connect(uri.Host, uri.Port);
+                var body = message.Content.ReadAsByteArrayAsync().Result;
+                var head = $"POST {uri.PathAndQuery} HTTP/1.0\r\nHost: {uri.Authority}\r\nContent-Type: application/json\r\nContent-Length: {body.Length}\r\n"
+                    + string.Concat(message.Headers.Select(h => h.Key + ": " + string.Join(",", h.Value) + "\r\n")) + "\r\n";
+                var bytes = Encoding.UTF8.GetBytes(head).Concat(body).ToArray();
+                tcp.GetStream().Write(bytes, 0, bytes.Length);
+                var reply = new StreamReader(tcp.GetStream(), Encoding.UTF8).ReadToEnd();
+                return reply.Substring(reply.IndexOf("\r\n\r\n") + 4);
+            }
         }
 
         /// <summary>A captcha key whose code "ABCDE" is written straight to Redis.</summary>
         public static string Captcha()
         {
             var key = "test-captcha-" + Guid.NewGuid().ToString("N");
-            Redis(2).StringSet(key, "ABCDE", TimeSpan.FromMinutes(5));
+            Redis(2).StringSet("ValidateCode_" + key, "ABCDE", TimeSpan.FromMinutes(5));
             return key;
         }
 

@@ -6,25 +6,23 @@ using Xunit;
 
 namespace Go.Wallet.Api.Tests
 {
+    [Collection("clerk")] // the password test changes clerk's password for a while
     public class LoginTests
     {
-        // The untrusted-IP tests trust only loopback and come from another address (X-Forwarded-For), so
-        // the other tests, signing in from loopback, stay trusted meanwhile.
-        const string OtherIp = "203.0.113.7";
-        static readonly Dictionary<string, string> FromOtherIp = new Dictionary<string, string> { { "X-Forwarded-For", OtherIp } };
+        // The untrusted-IP tests trust only 127.0.0.1 and come from another loopback address, so the
+        // other tests, signing in from 127.0.0.1, stay trusted meanwhile.
+        const string OtherIp = "127.0.0.2";
 
-        static JObject Login(string user, string password, string captcha = "abcde", Dictionary<string, string> headers = null)
+        static JObject Login(string user, string password, string captcha = "abcde", Dictionary<string, string> headers = null, string from = null)
         {
-            return Api.Post("Unauthorized/Login", new { username = user, password, validatecode = captcha, validatecodekey = Api.Captcha() }, headers);
+            return Api.Post("Unauthorized/Login", new { username = user, password, validatecode = captcha, validatecodekey = Api.Captcha() }, headers, from);
         }
 
         static JObject Data(JObject response) => JObject.Parse((string)response["data"]);
 
-        static JObject Post(string action, object data, string token, Dictionary<string, string> more = null)
+        static JObject Post(string action, object data, string token, string from = null)
         {
-            var headers = token == null ? new Dictionary<string, string>() : Api.Auth(token);
-            foreach (var header in more ?? new Dictionary<string, string>()) headers[header.Key] = header.Value;
-            return Api.Post("Unauthorized/" + action, data, headers);
+            return Api.Post("Unauthorized/" + action, data, token == null ? null : Api.Auth(token), from);
         }
 
         /// <summary>Runs body with the system parameter PlatformWhiteIPList set to loopback only, then restores it.</summary>
@@ -44,10 +42,10 @@ namespace Go.Wallet.Api.Tests
         /// <summary>Signs partner in from the untrusted address and has the login code sent; returns the temporary token.</summary>
         static string SendLoginCode()
         {
-            var login = Login("partner", "Partner@123", headers: FromOtherIp);
+            var login = Login("partner", "Partner@123", from: OtherIp);
             Assert.Equal(202, (int)login["code"]);
             var temporary = (string)Data(login)["Token"];
-            Assert.Equal(200, (int)Post("SendLoginSMSCode", new { phone = "13800000002" }, temporary, FromOtherIp)["code"]);
+            Assert.Equal(200, (int)Post("SendLoginSMSCode", new { phone = "13800000002" }, temporary, OtherIp)["code"]);
             return temporary;
         }
 
@@ -79,6 +77,10 @@ namespace Go.Wallet.Api.Tests
             // The captcha works once: it is gone after the failed try.
             wrong = Api.Post("Unauthorized/Login", new { username = "admin", password = "Admin@123", validatecode = "abcde", validatecodekey = key });
             Assert.Equal("验证码错误，请重新输入", (string)wrong["mesg"]);
+            // A captcha key naming a session removes no session.
+            var session = Api.Login("admin", "Admin@123");
+            Api.Post("Unauthorized/Login", new { username = "admin", password = "Admin@123", validatecode = "abcde", validatecodekey = session });
+            Assert.Equal(200, (int)Post("CheckToken", "", session)["code"]);
 
             wrong = Login("admin", "Wrong@123");
             Assert.Equal(400, (int)wrong["code"]);
@@ -94,19 +96,21 @@ namespace Go.Wallet.Api.Tests
         [Fact]
         public void UntrustedIpSignsInWithTheSmsCodeSentToTheUsersPhone() => WithWhiteList(() =>
         {
+            // A forwarded header naming the trusted address does not make the caller trusted.
+            Assert.Equal(202, (int)Login("partner", "Partner@123", headers: new Dictionary<string, string> { { "X-Forwarded-For", "127.0.0.1" } }, from: OtherIp)["code"]);
             var temporary = SendLoginCode();
             Assert.Equal(0, (int)Post("CheckToken", "", temporary)["code"]);
             Assert.Equal("手机号验证不一致", (string)Post("SendLoginSMSCode", new { phone = "13800000001" }, temporary)["mesg"]);
 
             var code = Api.SentCode("13800000002", "登陆验证码");
-            var wrong = Post("ValidateLoginSmsCode", new { username = "partner", phone = "13800000002", smscode = "000000" }, temporary, FromOtherIp);
+            var wrong = Post("ValidateLoginSmsCode", new { username = "partner", phone = "13800000002", smscode = "000000" }, temporary, OtherIp);
             Assert.Equal("短信验证码错误", (string)wrong["mesg"]);
-            var valid = Post("ValidateLoginSmsCode", new { username = "partner", phone = "13800000002", smscode = code }, temporary, FromOtherIp);
+            var valid = Post("ValidateLoginSmsCode", new { username = "partner", phone = "13800000002", smscode = code }, temporary, OtherIp);
             Assert.Equal(200, (int)valid["code"]);
             Assert.Equal(200, (int)Post("CheckToken", "", (string)valid["data"])["code"]);
 
             // The user is now trusted at that address.
-            Assert.Equal(200, (int)Login("partner", "Partner@123", headers: FromOtherIp)["code"]);
+            Assert.Equal(200, (int)Login("partner", "Partner@123", from: OtherIp)["code"]);
         });
 
         [Fact]

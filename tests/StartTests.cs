@@ -35,8 +35,9 @@ namespace Go.Wallet.Api.Tests
             request.Headers.Add("Access-Control-Request-Method", "POST");
             var response = Api.Send(request);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Equal("http://shop.example", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
-            Assert.Equal("true", response.Headers.GetValues("Access-Control-Allow-Credentials").Single());
+            // Any origin may call, but without credentials: the caller's origin is not echoed back as trusted.
+            Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            Assert.False(response.Headers.Contains("Access-Control-Allow-Credentials"));
         }
     }
 }

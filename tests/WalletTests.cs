@@ -7,6 +7,7 @@ using Xunit;
 namespace Go.Wallet.Api.Tests
 {
     /// <summary>The small wallet jobs: banks, contact phone and person, SMS-notice settings, holidays, refunds, wallet-key sessions.</summary>
+    [Collection("clerk")] // signs clerk in, whose password LoginTests changes for a while
     public class WalletTests
     {
         const string Auditor = "200000000000001002", Merchant = "100000000000000042";
@@ -42,6 +43,8 @@ namespace Go.Wallet.Api.Tests
                 var set = Api.Post("WalletParameter/SetCellphoneV4", new { WalletId = Auditor, Phone = "13912345678" }, admin);
                 Assert.Equal(200, (int)set["code"]);
                 Assert.Equal("13912345678", (string)Api.Post("WalletParameter/QueryCellphoneV4", query, admin)["data"]);
+                // A platform clerk with no wallet of their own may set it too.
+                Assert.Equal(200, (int)Api.Post("WalletParameter/SetCellphoneV4", new { WalletId = Auditor, Phone = "13912345679" }, Api.Auth(Api.Login("clerk", "Clerk@123")))["code"]);
 
                 var merchant = Api.Auth(Api.Login("merchant", "Merchant@123"));
                 Assert.Equal("操作人信息异常！", (string)Api.Post("WalletParameter/SetCellphoneV4", new { WalletId = Auditor, Phone = "13900000000" }, merchant)["mesg"]);

@@ -56,7 +56,7 @@ namespace Go.Wallet.Api.Tests
         public void CaptchaIsAJpegWhoseCodeIsStoredUnderTheKey()
         {
             var key = Captcha();
-            Assert.Equal(5, ((string)Api.Redis(2).StringGet(key)).Length);
+            Assert.Equal(5, ((string)Api.Redis(2).StringGet("ValidateCode_" + key)).Length);
         }
 
         [Fact]
@@ -111,7 +111,7 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal("钱包不存在", (string)Post("SetWalletPayPassword", new { WalletId = "99", PayPassword = Pwd })["mesg"]);
 
             var key = Captcha();
-            string code = Api.Redis(2).StringGet(key);
+            string code = Api.Redis(2).StringGet("ValidateCode_" + key);
             object Send(string pwd, string captcha) => new { WalletId, PayPassword = Encrypt(pwd), GraphicCodeKey = key, GraphicCode = captcha, Phone };
             Assert.Equal("支付密码错误", (string)Post("SendSmsCode", Send("654321", code))["mesg"]);
             Assert.Equal("图形验证码输入错误", (string)Post("SendSmsCode", Send(Pwd, "WRONG"))["mesg"]);
@@ -123,7 +123,7 @@ namespace Go.Wallet.Api.Tests
         {
             Assert.Equal(200, (int)Post("SetWalletPayPassword", new { WalletId = "60", PayPassword = Pwd })["code"]);
             var key = Captcha();
-            string captcha = Api.Redis(2).StringGet(key);
+            string captcha = Api.Redis(2).StringGet("ValidateCode_" + key);
             Assert.Equal(200, (int)Post("SendSmsCode", new { WalletId, PayPassword = Encrypt(Pwd), GraphicCodeKey = key, GraphicCode = captcha.ToLower(), Phone })["code"]);
             var check = new { Phone, SmsCode = Api.SentCode(Phone, "Withdraw") };
             Assert.Equal(200, (int)Post("ValidateSmsCode", check)["code"]);

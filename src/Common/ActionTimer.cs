@@ -46,8 +46,9 @@ namespace Go.Wallet.Api.Common
                     _action.Invoke();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SoltaLin.NetFrameWork.Common.Write.LogService.WriteLog(ex, "定时任务执行异常");
             }
             finally
             {

@@ -63,7 +63,7 @@ namespace Go.Wallet.Api.Common
                 {
                     account = secretofJwt.Split('^')[0];
                     jwtKey = secretofJwt.Split('^')[1];
-                    var dataFr = string.Format("Client_Secret=CLIENT_SECRET_PLACEHOLDER&client_id=go_account_client&Grant_Type=go_account&account={0}&shopid=0", account);
+                    var dataFr = string.Format("Client_Secret=CLIENT_SECRET_PLACEHOLDER&client_id=go_account_client&Grant_Type=go_account&account={0}&shopid=0", Uri.EscapeDataString(account));
                     // Despite the name, pwd carries the whole urlencoded form body sent to the
                     // token endpoint.
                     pwd = dataFr;
@@ -73,7 +73,7 @@ namespace Go.Wallet.Api.Common
                 {
                     account = secretofJwt.Split('^')[2];
                     jwtKey = secretofJwt.Split('^')[3];
-                    var dataFr = string.Format("Client_Secret=CLIENT_SECRET_PLACEHOLDER&client_id=go_account_pwd_client&Grant_Type=go_account_pwd&account={0}&pwd={1}&shopid=0", account, jwtKey);
+                    var dataFr = string.Format("Client_Secret=CLIENT_SECRET_PLACEHOLDER&client_id=go_account_pwd_client&Grant_Type=go_account_pwd&account={0}&pwd={1}&shopid=0", Uri.EscapeDataString(account), Uri.EscapeDataString(jwtKey));
                     pwd = dataFr;
                 }
 

@@ -53,6 +53,10 @@ namespace Go.Wallet.Api.Common
                     }
                     
                 }
+                else
+                {
+                    _timer.Start();
+                }
             }
             catch (Exception)
             {

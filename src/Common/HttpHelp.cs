@@ -33,16 +33,16 @@ namespace Go.Wallet.Api.Common
             string responseResult = string.Empty;
             try
             {
-                // The handler is added to a process-wide static on every call, so the callback
-                // list grows with each request.
+                // The handler goes on a process-wide static: taken off first, so it is there once.
+                ServicePointManager.ServerCertificateValidationCallback -= RemoteCertificateValidate;
                 ServicePointManager.ServerCertificateValidationCallback += RemoteCertificateValidate;
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(expireSeconds);
 
                 HttpContent httpContent = new StringContent(json);
                 httpContent.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
                 // Blocks on .Result, so failures surface wrapped in AggregateException.
-                HttpResponseMessage httpResponse = httpClient.PostAsync(url, httpContent).Result;
+                using HttpResponseMessage httpResponse = httpClient.PostAsync(url, httpContent).Result;
                 httpResponse.EnsureSuccessStatusCode();
 
                 responseResult = httpResponse.Content.ReadAsStringAsync().Result;
@@ -68,8 +68,9 @@ namespace Go.Wallet.Api.Common
             HeaderDeal(headers);
             try
             {
+                ServicePointManager.ServerCertificateValidationCallback -= RemoteCertificateValidate;
                 ServicePointManager.ServerCertificateValidationCallback += RemoteCertificateValidate;
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromMinutes(5);
 
                 HttpContent httpContent = new StringContent(json);
@@ -86,7 +87,7 @@ namespace Go.Wallet.Api.Common
                         httpClient.DefaultRequestHeaders.TryAddWithoutValidation(key, headers[key]);
                     }
                 }
-                HttpResponseMessage httpResponse = httpClient.PostAsync(url, httpContent).Result;
+                using HttpResponseMessage httpResponse = httpClient.PostAsync(url, httpContent).Result;
                 httpResponse.EnsureSuccessStatusCode();
 
                 responseResult = httpResponse.Content.ReadAsStringAsync().Result;

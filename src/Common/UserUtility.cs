@@ -11,6 +11,7 @@ using Go.WechatBusiness.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
@@ -29,7 +30,9 @@ namespace Go.Wallet.Api.Common
             {
                 //获得用户的真实IP
                 string result = string.Empty;
-                result = System.Web.HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
+                //只有受信代理（TrustedProxyIPs）转来的请求才读转发头，其它来源的转发头可以伪造
+                if ((ConfigurationManager.AppSettings["TrustedProxyIPs"] ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Contains(System.Web.HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"]))
+                    result = System.Web.HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
                 if (result != null && result != string.Empty)
                 {
                     //可能有代理
@@ -163,7 +166,7 @@ namespace Go.Wallet.Api.Common
             else
             {
                 var model = GetEmployee(token);
-                supplierManager = UserHelper.QuerySupplierAppModel(model.Model.CompanyID);
+                supplierManager = model != null && model.IsSucceed ? UserHelper.QuerySupplierAppModel(model.Model.CompanyID) : null;
             }
             return supplierManager;
         }
@@ -173,6 +176,9 @@ namespace Go.Wallet.Api.Common
         {
             Redis.SetHashExpire(token, DateTime.Now.AddHours(24), Config.RedisUserConfiguration);
         }
+
+        //图形验证码的键只在这个前缀下，客户端给的键碰不到用户库里的其它键（如登录令牌）
+        const string ValidateCodeKeyPrefix = "ValidateCode_";
 
         [ExecutionPoint]
         public static Employee Logon(LoginRequest model)
@@ -187,14 +193,14 @@ namespace Go.Wallet.Api.Common
                 result.IsSucceed = false;
                 result.Message = "验证码错误，请重新输入";
             }
-            Redis.RemoveKey(model.ValidateCodeKey, Config.RedisUserConfiguration);
+            Redis.RemoveKey(ValidateCodeKeyPrefix + model.ValidateCodeKey, Config.RedisUserConfiguration);
             return result;
         }
 
         [ExecutionPoint]
         public static bool ValidateValidateCode(string key, string code)
         {
-            var redisCode = Redis.GetRedis<string>(key, Config.RedisUserConfiguration);
+            var redisCode = Redis.GetRedis<string>(ValidateCodeKeyPrefix + key, Config.RedisUserConfiguration);
             return (redisCode != null && string.Equals(redisCode, code, StringComparison.InvariantCultureIgnoreCase));
         }
 
@@ -205,7 +211,7 @@ namespace Go.Wallet.Api.Common
             code.ImageWidth = width.HasValue ? width.Value : 115;
             code.ImageHeight = height.HasValue ? height.Value : 40;
             var text = code.CreateValidateCode();
-            Redis.SetRedis(key, text, DateTime.Now.AddMinutes(20), Config.RedisUserConfiguration);
+            Redis.SetRedis(ValidateCodeKeyPrefix + key, text, DateTime.Now.AddMinutes(20), Config.RedisUserConfiguration);
             var result = code.CreateValidateGraphic(text);
             return result;
         }

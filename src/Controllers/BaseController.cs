@@ -655,7 +655,8 @@ namespace Go.Wallet.Api.Controllers
 
             // Right after a reward is published no wallet may have been chosen yet, so the id from
             // the employee's account can be empty.
-            var walletId = (model == null ? "" : GetWallet(model)?.ID);//发布赠送奖励金操作时没有选择钱包提示,此处发布完后对奖励金赠送记录回写暂无可用钱包信息
+            string walletId;
+            try { walletId = (model == null ? "" : GetWallet(model)?.ID); } catch (CustomException) { walletId = ""; }//发布赠送奖励金操作时没有选择钱包提示,此处发布完后对奖励金赠送记录回写暂无可用钱包信息
             // If the employee's account gives no id, the wallet id cached for the WalletKey header
             // is used instead. This also covers wallet-key operators who have no employee record.
             walletId = (walletId.IsNullOrEmpty() ? GetWalletId() : walletId);

@@ -117,7 +117,7 @@ namespace Go.Wallet.Api.Controllers
 
                 string walletkey = header["WalletKey"];
 
-                if ((m == null || m.userId == 0 || m.companyId == 0) && walletkey.IsNullOrEmpty())
+                if ((m == null || m.userId == 0 || m.companyId == 0) && (walletkey.IsNullOrEmpty() || !header["Authorization"].IsNullOrEmpty()))
                 {
                     response.Mesg = "参数错误";
                     return response;
@@ -519,8 +519,9 @@ namespace Go.Wallet.Api.Controllers
         /// <returns></returns>
         public Response UpdateLoginPassword([FromBody]Request request)
         {
-            UpdateLoginPasswordInfo updateInfo = request.Data.DeserializeObject<UpdateLoginPasswordInfo>();
+            UpdateLoginPasswordInfo updateInfo = request?.Data.DeserializeObject<UpdateLoginPasswordInfo>();
             Employee employee = BaseController.GetEmployee();
+            if (updateInfo == null || employee?.Model == null) return GetResponse(new Result(false, employee?.Model == null ? "获取登陆信息失败" : "参数错误"));
             updateInfo.UserId = employee.Model.UserID;
             Result response = UserHelper.UpdateLoginPassword(updateInfo, new Operational
             {
@@ -641,7 +642,7 @@ namespace Go.Wallet.Api.Controllers
                     Md5Key = Request.RequestUri.Host,
                     Phone = loginInfo.UserName,
                     ReferenceUserId = 0,
-                    SrcIp = Request.RequestUri.DnsSafeHost,
+                    SrcIp = UserUtility.IPAddress,
                     SrcType = SrcType.电脑端,
                     Token = string.Empty
                 };

@@ -27,7 +27,7 @@ namespace Go.Wallet.Api.Controllers
             InsertUpdateWalletExtendParam param = null;
             try
             {
-                param = request.Data.DeserializeObject<InsertUpdateWalletExtendParam>();
+                param = request?.Data.DeserializeObject<InsertUpdateWalletExtendParam>();
                 if (param == null)
                 {
                     reponse.Mesg = "参数错误";
@@ -49,11 +49,11 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 reponse.Mesg = "插入或更新短信通知配置失败，请稍后再试";
-                Log.LogManager.Exception(ex, "InsertOrUpdate-e", request.Data, reponse);
+                Log.LogManager.Exception(ex, "InsertOrUpdate-e", request?.Data, reponse);
             }
             finally
             {
-                Log.LogManager.Info("InsertOrUpdate-i", request.Data, reponse);
+                Log.LogManager.Info("InsertOrUpdate-i", request?.Data, reponse);
             }
 
             return reponse;
@@ -74,7 +74,7 @@ namespace Go.Wallet.Api.Controllers
             string param = null;
             try
             {
-                param = request.Data;
+                param = request?.Data;
                 if (param == null)
                 {
                     reponse.Mesg = "参数错误";
@@ -97,11 +97,11 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 reponse.Mesg = "查询短信通知配置失败，请稍后再试";
-                Log.LogManager.Exception(ex, "QueWalletExtend-e", request.Data, reponse);
+                Log.LogManager.Exception(ex, "QueWalletExtend-e", request?.Data, reponse);
             }
             finally
             {
-                Log.LogManager.Info("QueWalletExtend-i", request.Data, reponse);
+                Log.LogManager.Info("QueWalletExtend-i", request?.Data, reponse);
             }
 
             return reponse;

@@ -14,7 +14,7 @@ namespace Go.Wallet.Api.Filters
     {
         public override void OnException(HttpActionExecutedContext actionExecutedContext)
         {
-            string Param = actionExecutedContext.Request.Content.ToString();
+            string Param = actionExecutedContext.ActionContext.ActionArguments.SerializeObject();
 
             //记录异常原因
             SoltaLin.NetFrameWork.Common.Write.LogService.WriteLog(actionExecutedContext.Exception, "请求异常，信息：" + Param);
