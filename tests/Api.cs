@@ -90,6 +90,21 @@ namespace Go.Wallet.Api.Tests
             return File.ReadAllLines(outbox).Select(l => l.Split('\t')).Last(f => f[1] == phone && (purpose == null || f[2] == purpose))[3];
         }
 
+        static readonly string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/App_Data/wallet.log");
+
+        /// <summary>The length of the site's log file (src/App_Data/wallet.log).</summary>
+        public static long LogLength() => new FileInfo(logFile).Length;
+
+        /// <summary>What the site's log file got after it had the given length.</summary>
+        public static string LogAfter(long length)
+        {
+            using (var file = new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                file.Seek(length, SeekOrigin.Begin);
+                return new StreamReader(file).ReadToEnd();
+            }
+        }
+
         /// <summary>AES-256-ECB, PKCS7, Base64, keyed by the first 32 characters of key, as the site decrypts passwords.</summary>
         public static string Aes(string text, string key)
         {

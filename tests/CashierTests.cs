@@ -32,8 +32,9 @@ namespace Go.Wallet.Api.Tests
         /// <summary>The staff wallet's session, its pay password set to the given one.</summary>
         static Dictionary<string, string> StaffKey(string payPassword = "123456")
         {
-            Ok("SetWalletPayPassword", new { WalletId = Staff, PayPassword = payPassword });
-            return WalletKey(Staff);
+            var key = WalletKey(Staff);
+            Ok("SetWalletPayPassword", new { WalletId = Staff, PayPassword = payPassword }, key);
+            return key;
         }
 
         static decimal Balance(Dictionary<string, string> key) => (decimal)Data(Ok("GetMoney", "", key))["AvailableBalance"];
@@ -211,7 +212,7 @@ namespace Go.Wallet.Api.Tests
         public void PaymentAccountIsBoundChangedAndDeleted()
         {
             var merchant = Api.Auth(MerchantToken());
-            Ok("SetWalletPayPassword", new { WalletId = Merchant, PayPassword = "654321" });
+            Ok("SetWalletPayPassword", new { WalletId = Merchant, PayPassword = "654321" }, merchant);
             Ok("BindPaymentAccount", new { PaymentAccount = "6222000011112222", AccountName = "商户", CardType = 0 }, merchant);
             var account = Data(Ok("QueryPaymentAccountList", "{}", merchant)).Single(a => (string)a["PaymentAccount"] == "6222000011112222");
             Ok("SetPaymentAccount", new { ID = (string)account["ID"], AccountName = "新名", PaymentPassword = "654321" }, merchant);
@@ -292,10 +293,18 @@ namespace Go.Wallet.Api.Tests
         {
             var staff = StaffKey("444444");
             var key = staff["WalletKey"];
+            var log = Api.LogLength();
+            // Another wallet's pay password is neither set nor checked by SMS from this session.
+            Assert.Equal("无权操作该钱包", (string)Post("SetWalletPayPassword", new { WalletId = Merchant, PayPassword = "999999" }, staff)["mesg"]);
+            Assert.Equal("无权操作该钱包", (string)Post("GetNotarizeWithdrawalKey", new { WalletId = Merchant }, staff)["mesg"]);
             Ok("GetNotarizeWithdrawalKey", new { WalletId = Staff, PayPassword = Api.Aes("444444", key) }, staff);
             Assert.StartsWith("短信验证码错误", (string)Post("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = "000000", PayPassword = "555555", ValidateType = 1 }, staff)["mesg"]);
+            // A password the wallet refuses after a right code is a failure.
+            Assert.Equal("支付密码须为4-6位", (string)Post("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = Api.SentCode(StaffPhone, "SmsType10"), PayPassword = "5555555", ValidateType = 1 }, staff)["mesg"]);
+            Ok("GetNotarizeWithdrawalKey", new { WalletId = Staff }, staff);
             Ok("ValidateNullPwdSmsCodeV4", new { WalletId = Staff, SmsCode = Api.SentCode(StaffPhone, "SmsType10"), PayPassword = "555555", ValidateType = 1 }, staff);
             Ok("PaymentByCashierForB2C2", new { Key = "PO-1006", PayType = 1, InputPsd = "555555" });
+            Assert.DoesNotContain("555555", Api.LogAfter(log));
             Assert.Equal("支付密码错误", (string)Post("SendWithdrawSmsCode", new { GraphicCodeKey = Api.Captcha(), GraphicCode = "abcde", PayPassword = Api.Aes("444444", key) }, staff)["mesg"]);
             Ok("SendWithdrawSmsCode", new { GraphicCodeKey = Api.Captcha(), GraphicCode = "abcde", PayPassword = Api.Aes("555555", key) }, staff);
             Ok("ValidateNullPwdSmsCodeV3", new { SmsCode = Api.SentCode(StaffPhone, "SmsType10"), ValidateType = 3 }, staff);

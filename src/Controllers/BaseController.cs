@@ -682,6 +682,15 @@ namespace Go.Wallet.Api.Controllers
             };
         }
 
+        /// <summary>
+        /// 钱包是否属于调用者：登录员工自己的钱包（编号或钱包账号），或 WalletKey 会话的钱包
+        /// </summary>
+        /// <param name="walletId">钱包编号或钱包账号</param>
+        public static bool IsCallersWallet(string walletId)
+        {
+            return !walletId.IsNullOrEmpty() && (walletId == GetOperationV3().WalletId || walletId == WalletOutAccount());
+        }
+
 
         /// <summary>
         /// 获取当前用户可用的钱包

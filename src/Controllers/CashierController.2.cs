@@ -355,7 +355,7 @@ namespace Go.Wallet.Api.Controllers
                 Result result_validate = ValidateSmsCodeLogic(code, oper);
                 if (result_validate == null || result_validate.ret != 200) //验证码不成功
                 {
-                    response.Mesg = result_validate.msg;
+                    response.Mesg = result_validate?.msg;
                     return response;
                 }
                 response.Data = oper.Phone;
@@ -376,7 +376,7 @@ namespace Go.Wallet.Api.Controllers
         public Response QueryCellphoneV2([FromBody] Request request)
         {
             Response response = new Response();
-            response.Code = 200;
+            response.Code = 400;
             try
             {
                 var operation = GetOperationNoCashierKey(request.Encry);
@@ -584,7 +584,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 var result = WalletManageHelper.SendSecurityCheckSMS(safedata.data, oper);
                 response.Mesg = result.Message;
-                response.Code = 200;
+                response.Code = result.IsSuccessed ? 200 : 400;
             }
             catch (Exception ex)
             {
@@ -622,8 +622,8 @@ namespace Go.Wallet.Api.Controllers
                 Result<WalletIdAndPhone> result_query = GetWalletIdAndPhone();
                 if (result_query == null || result_query.ret != 200)
                 {
-                    response.Code = result_query.ret;
-                    response.Mesg = result_query.msg;
+                    response.Code = result_query?.ret ?? 400;
+                    response.Mesg = result_query?.msg;
                 }
                 else
                 {

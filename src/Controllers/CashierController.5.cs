@@ -72,14 +72,14 @@ namespace Go.Wallet.Api.Controllers
                     response.Code = 200;
                     response.Mesg = result.Message ?? string.Empty;
                     // Takes the text after the first '=' in the returned URL as the key; a URL
-                    // with no '=' throws IndexOutOfRange, which the catch logs and the 400
-                    // response is returned.
+                    // with no '=' throws IndexOutOfRange, which the catch logs and answers 400.
                     response.Data = result.Data.Url.Split('=')[1];
                 }
                 else
                     response.Mesg +=result.Message;
 
             } catch (Exception ex) {
+                response.Code = 400;
                 LogManager.Exception(ex, "获取walletKey异常", request.Data, response.SerializeObject());
             }
             return response;

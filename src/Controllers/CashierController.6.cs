@@ -65,10 +65,11 @@ namespace Go.Wallet.Api.Controllers
             var responseModel = new Models.Response();
             responseModel.Code = (int)HttpStatusCode.BadRequest;
 
+            PayByCashierForB2cParam reqData = null;
             try
             {
 
-                var reqData = request != null ? request.Data.DeserializeObject<PayByCashierForB2cParam>() : null;
+                reqData = request != null ? request.Data.DeserializeObject<PayByCashierForB2cParam>() : null;
                 if (reqData == null || reqData.Key.IsNullOrEmpty() || reqData.PayType <= 0)
                 {
                     responseModel.Mesg = "参数错误";
@@ -82,10 +83,12 @@ namespace Go.Wallet.Api.Controllers
                     Ip = IPAddress,
                     InputPsd = reqData.InputPsd
                 };
+                reqData.InputPsd = null; //支付密码不写入日志
 
 
-                Log.LogManager.Info("WalletHelper.PaymentByCashierForB2C20", request, param);
+                Log.LogManager.Info("WalletHelper.PaymentByCashierForB2C20", reqData, param.Ip);
                 var paymentInfoResult = WalletHelper.PaymentByCashierForB2C2(param);
+                param.InputPsd = null;
                 Log.LogManager.Info("WalletHelper.PaymentByCashierForB2C21", param, paymentInfoResult);
 
                 responseModel.Code = paymentInfoResult.IsSucceed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
@@ -95,11 +98,11 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 responseModel.Mesg = "获取支付B2C-2支付方式失败，请稍后再试";
-                Log.LogManager.Exception(ex, "b2c-2收银台获取支付方式异常", request?.Data, responseModel);
+                Log.LogManager.Exception(ex, "b2c-2收银台获取支付方式异常", reqData, responseModel);
             }
             finally
             {
-                Log.LogManager.Info("b2c-2收银台获取支付:", request?.Data, responseModel);
+                Log.LogManager.Info("b2c-2收银台获取支付:", reqData, responseModel);
             }
 
             return responseModel;

@@ -188,7 +188,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     result.Code = queryResult.IsSucceed ? 200 : 400;
                     result.Mesg = queryResult?.Message;
-                    result.Data = new { Phone = queryResult.Data.Phone, Status = queryResult.Data.Status, WalletID = walletId }.SerializeObject();
+                    result.Data = queryResult.Data == null ? null : new { Phone = queryResult.Data.Phone, Status = queryResult.Data.Status, WalletID = walletId }.SerializeObject();
                 }
             }
             catch (Exception ex)

@@ -116,6 +116,8 @@ namespace Go.Wallet.Api.Controllers
                     result.Mesg = "缺少参数";
                     return result;
                 }
+                if (!IsCallersWallet(param.WalletId))
+                    throw new CustomException("无权操作该钱包");
                 var view = WalletManageHelper.QueryAssetsView(param.WalletId);
                 if (view == null || view?.Data?.Phone == null)
                 {
@@ -220,6 +222,8 @@ namespace Go.Wallet.Api.Controllers
                 {
                     throw new CustomException("参数错误");
                 }
+                if (!IsCallersWallet(param.WalletId))
+                    throw new CustomException("无权操作该钱包");
                 var res = WalletManageHelper.SetWalletPayPassword(param.WalletId, param.PayPassword);
                 result = GetResponse(res);
             }

@@ -213,11 +213,11 @@ namespace Go.Wallet.Api.Controllers
             }
             catch (Exception ex)
             {
-                Go.Log.Core.Log.LogManager.Exception(ex, "ValidateNullPwdSmsCodeV3-e", request, response, new Dictionary<string, object>() { { "phone", phone } });
+                Go.Log.Core.Log.LogManager.Exception(ex, "ValidateNullPwdSmsCodeV3-e", walletId, response, new Dictionary<string, object>() { { "phone", phone } });
             }
             finally
             {
-                Go.Log.Core.Log.LogManager.Debug("ValidateNullPwdSmsCodeV3-d", request, response, new Dictionary<string, object>() { { "phone", phone } });
+                Go.Log.Core.Log.LogManager.Debug("ValidateNullPwdSmsCodeV3-d", walletId, response, new Dictionary<string, object>() { { "phone", phone } });
             }
             return response;
         }
@@ -291,11 +291,11 @@ namespace Go.Wallet.Api.Controllers
             }
             catch (Exception ex)
             {
-                Go.Log.Core.Log.LogManager.Exception(ex, "ValidateNullPwdSmsCodeV3-e", request, response, new Dictionary<string, object>() { { "phone", phone } });
+                Go.Log.Core.Log.LogManager.Exception(ex, "ValidateNullPwdSmsCodeV3-e", walletId, response, new Dictionary<string, object>() { { "phone", phone } });
             }
             finally
             {
-                Go.Log.Core.Log.LogManager.Debug("ValidateNullPwdSmsCodeV3-d", request, response, new Dictionary<string, object>() { { "phone", phone } });
+                Go.Log.Core.Log.LogManager.Debug("ValidateNullPwdSmsCodeV3-d", walletId, response, new Dictionary<string, object>() { { "phone", phone } });
             }
             return response;
         }
@@ -340,9 +340,9 @@ namespace Go.Wallet.Api.Controllers
                 dr["订单号"] = item.OutOrderNo;
                 dr["三方交易号"] = item.InterfaceOrderNo;
                 dr["钱包订单号"] = item.TradeNo;
-                dr["金额"] = item.TradeAmount.ToString("#.0000");
-                dr["现金余额"] = item.PayWalletBalance.ToString("#.0000");
-                dr["授信余额"] = item.CreditBalance.ToString("#.0000");
+                dr["金额"] = item.TradeAmount.ToString("0.0000");
+                dr["现金余额"] = item.PayWalletBalance.ToString("0.0000");
+                dr["授信余额"] = item.CreditBalance.ToString("0.0000");
                 dr["支付方式"] = item.PayChannel;
                 dr["业务描述"] = item.BusinessDescription;
                 dr["备注"] = item.Remark;
@@ -384,6 +384,7 @@ namespace Go.Wallet.Api.Controllers
                                 return temparyip[i];    //找到不是内网的地址
                             }
                         }
+                        result = null;    //没有可用的外网地址，取连接的IP
                     }
                     else if (IsIPAddress(result)) //代理即是IP格式
                         return result;
