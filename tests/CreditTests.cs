@@ -91,6 +91,7 @@ namespace Go.Wallet.Api.Tests
             var name = "组" + Guid.NewGuid().ToString("N").Substring(0, 6);
             Assert.Equal(200, (int)Post("Credit/CreateRepayment", new { GroupName = name, WalletIds = new[] { V1002 }, NotifyDays = 3 }, admin.Value)["code"]);
             var group = Data(Post("Credit/GetRepaymentNotifyGroupList", new { UserName = "平台审核员" })).Single(g => (string)g["GroupName"] == name);
+            Assert.Empty(Data(Post("Credit/GetRepaymentNotifyGroupList", new { UserName = "无此用户" })));
             var id = (string)group["GroupId"];
             Assert.Equal("平台管理员", (string)group["OperatorName"]);
 

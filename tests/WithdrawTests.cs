@@ -69,6 +69,8 @@ namespace Go.Wallet.Api.Tests
             Assert.Equal("b@school.example", (string)Accounts()["Accounts"].Single(a => (string)a["Id"] == (string)alipay["Id"])["Account"]);
 
             Assert.Equal(200, (int)Post("BindWithdrawAccountForBank", new { WalletId, BankCardNo = "6222000011112222", BankAccountName = "学校", BranchBankInfoId = 11 })["code"]);
+            // No account is bound to another's wallet.
+            Assert.Equal("无权操作该钱包", (string)Post("BindWithdrawAccountForAliPay", new { WalletId = "100000000000000042", Account = "a@school.example", AccountName = "学校" })["mesg"]);
             Assert.Equal("中国工商银行", (string)Accounts()["Accounts"].Single(a => (string)a["Account"] == "6222000011112222")["BankName"]);
 
             Assert.Equal("S60", (string)Data(Api.Post("WithdrawDeposit/QueryWithdrawAccounts", "", Api.WalletSession(WalletId)))["OutAccount"]);
@@ -108,7 +110,7 @@ namespace Go.Wallet.Api.Tests
         public void PayPasswordIsSetByBareCompanyIdAndCheckedWhenSendingTheSmsCode()
         {
             Assert.Equal(200, (int)Post("SetWalletPayPassword", new { WalletId = "60", PayPassword = Pwd })["code"]);
-            Assert.Equal("钱包不存在", (string)Post("SetWalletPayPassword", new { WalletId = "99", PayPassword = Pwd })["mesg"]);
+            Assert.Equal("无权操作该钱包", (string)Post("SetWalletPayPassword", new { WalletId = "42", PayPassword = Pwd })["mesg"]);
 
             var key = Captcha();
             string code = Api.Redis(2).StringGet("ValidateCode_" + key);

@@ -55,6 +55,7 @@ namespace Go.Wallet.Api.Common
                                     return temparyip[i];    //找到不是内网的地址
                                 }
                             }
+                            result = null;    //没有可用的外网地址，取连接的IP
                         }
                         else if (IsIPAddress(result)) //代理即是IP格式
                             return result;

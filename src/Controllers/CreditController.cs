@@ -303,7 +303,7 @@ namespace Go.Wallet.Api.Controllers
             // BuildToExcel leaves the stream positioned at its end. Without rewinding,
             // StreamContent would send an empty body.
             stream.Seek(0, System.IO.SeekOrigin.Begin);
-            var fileName = "授信账户" + DateTime.Now.ToString("yyyy-MM-dd-hhss") + ".xls";
+            var fileName = "授信账户" + DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";
             var resultMsg = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new System.Net.Http.StreamContent(stream) };
             resultMsg.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/vnd.ms-excel");
             resultMsg.Content.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("attachment") { FileName = fileName };
@@ -576,17 +576,17 @@ namespace Go.Wallet.Api.Controllers
             {
                 if (list.Any())
                 {
-                    Dictionary<string, string> walletDic = list.ToDictionary(temp => temp.WalletId, temp => temp.OutAccount);
+                    Dictionary<string, string> walletDic = list.Where(temp => !string.IsNullOrEmpty(temp.WalletId)).ToDictionary(temp => temp.WalletId, temp => temp.OutAccount);
                     outAccount.AddRange(walletDic.Values);
-                    var info = GetUserByOutAccount(outAccount, us, comps);
                     //成功或失败都要清空，这样导出的结果与列表结果一样
                     foreach (var w in list)
                     {
-                        // Every row is moved before lookup results arrive. Rows with no matched
-                        // user therefore keep an empty name rather than a stale one.
+                        // Every row is moved before the lookup, so that a failed lookup leaves the
+                        // rows moved too. Rows with no matched user keep an empty name.
                         w.OutAccount = w.OutAccountName;
                         w.OutAccountName =string.Empty;
                     }
+                    var info = GetUserByOutAccount(outAccount, us, comps);
 
                     if (info.Any())
                     {
@@ -642,7 +642,7 @@ namespace Go.Wallet.Api.Controllers
         {
             foreach (var item in outAccount)
             {
-                if (item == null)
+                if (string.IsNullOrEmpty(item))
                     continue;
 
                 string key = item.Substring(0, 1);
@@ -814,8 +814,10 @@ namespace Go.Wallet.Api.Controllers
                     {
                         outAccounts.AddRange(userIdsWalletList.Where(p => p.LoginID == model.LoginID).Select(p => p.WalletId));
                     }
+                    // No wallet matches: a fresh GUID as the only id, so that no group is returned instead of every one.
+                    if (!outAccounts.Any()) outAccounts.Add(Guid.NewGuid().ToString());
                 }
-                // An empty list is sent as null.
+                // Without a filter the empty list is sent as null.
                 outAccounts = outAccounts.Any() ? outAccounts : null;
                 var result = WalletManageHelper.GetRepaymentNotifyGroupList(outAccounts);
                 response = GetResponse(result);

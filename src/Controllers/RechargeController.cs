@@ -32,7 +32,7 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 var employee = GetEmployee();
-                var rechargeModel = request.Data.DeserializeObject<MRecharge>();
+                var rechargeModel = request?.Data.DeserializeObject<MRecharge>();
 
                 if (rechargeModel == null || string.IsNullOrWhiteSpace(rechargeModel.TradeNo))
                 {
@@ -53,7 +53,7 @@ namespace Go.Wallet.Api.Controllers
             }
             catch (Exception ex)
             {
-                Go.Log.Core.Log.LogManager.Exception(ex, "解锁 审核", request.Data, response);
+                Go.Log.Core.Log.LogManager.Exception(ex, "解锁 审核", request?.Data, response);
             }
 
             return response;
@@ -68,7 +68,7 @@ namespace Go.Wallet.Api.Controllers
 
             try
             {
-                var pagingView = request.Data.DeserializeObject<PagingCondition<GetRechargeCondition>>();
+                var pagingView = request?.Data.DeserializeObject<PagingCondition<GetRechargeCondition>>();
 
                 pagingView.Params.Operation = GetOperation();
                 pagingView.Params.Paging = ToPaging(pagingView);
@@ -79,7 +79,7 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 response.Mesg = "线下充值审核列表查询失败，请稍后再试";
-                Go.Log.Core.Log.LogManager.Exception(ex, "线下充值审核列表查询异常", request.Data, response);
+                Go.Log.Core.Log.LogManager.Exception(ex, "线下充值审核列表查询异常", request?.Data, response);
             }
 
             return response;
@@ -101,7 +101,7 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 var employee = GetEmployee();
-                var rechargeModel = request.Data.DeserializeObject<MRecharge>();
+                var rechargeModel = request?.Data.DeserializeObject<MRecharge>();
 
                 if (rechargeModel == null || string.IsNullOrWhiteSpace(rechargeModel.TradeNo))
                 {
@@ -119,8 +119,10 @@ namespace Go.Wallet.Api.Controllers
             {
                 response.Mesg = ex.Message;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                response.Mesg = "线下充值锁定失败，请稍后再试";
+                Go.Log.Core.Log.LogManager.Exception(ex, "线下充值锁定异常", request?.Data, response);
             }
 
             return response;
@@ -140,7 +142,7 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 var employee = GetEmployee();
-                var rechargeModel = request.Data.DeserializeObject<MRecharge>();
+                var rechargeModel = request?.Data.DeserializeObject<MRecharge>();
                 if (rechargeModel == null || string.IsNullOrWhiteSpace(rechargeModel.TradeNo))
                 {
                     throw new CustomException("参数错误");
@@ -157,8 +159,10 @@ namespace Go.Wallet.Api.Controllers
             {
                 response.Mesg = ex.Message;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                response.Mesg = "线下充值审核失败，请稍后再试";
+                Go.Log.Core.Log.LogManager.Exception(ex, "线下充值审核异常", request?.Data, response);
             }
 
             return response;
@@ -175,7 +179,7 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 var employee = GetEmployee();
-                var rechargeModel = request.Data.DeserializeObject<MRecharge>();
+                var rechargeModel = request?.Data.DeserializeObject<MRecharge>();
 
                 if (rechargeModel == null || string.IsNullOrWhiteSpace(rechargeModel.TradeNo))
                 {
@@ -196,7 +200,7 @@ namespace Go.Wallet.Api.Controllers
             }
             catch (Exception ex)
             {
-                Go.Log.Core.Log.LogManager.Exception(ex, "解锁 审核", request.Data, response);
+                Go.Log.Core.Log.LogManager.Exception(ex, "解锁 审核", request?.Data, response);
             }
 
             return response;

@@ -24,7 +24,7 @@ namespace Go.Wallet.Api.Controllers
 
             try
             {
-                var model = request.Data.DeserializeObject<MRefundApplyingParam>();
+                var model = request?.Data.DeserializeObject<MRefundApplyingParam>();
                 if (model == null)
                 {
                     response.Mesg = "参数错误";
@@ -37,7 +37,7 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 response.Mesg = "申请退款失败，请稍后再试";
-                Go.Log.Core.Log.LogManager.Exception(ex,"申请退款异常", request.Data, response);
+                Go.Log.Core.Log.LogManager.Exception(ex,"申请退款异常", request?.Data, response);
             }
 
             return response;
@@ -58,7 +58,7 @@ namespace Go.Wallet.Api.Controllers
 
             try
             {
-                var model = request.Data.DeserializeObject<MProfitRefundApplyParam>();
+                var model = request?.Data.DeserializeObject<MProfitRefundApplyParam>();
                 if (model == null)
                 {
                     response.Mesg = "参数错误";
@@ -71,7 +71,7 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 response.Mesg = "申请退分润失败，请稍后再试";
-                Go.Log.Core.Log.LogManager.Exception(ex, "申请退分润异常", request.Data, response);
+                Go.Log.Core.Log.LogManager.Exception(ex, "申请退分润异常", request?.Data, response);
             }
 
             return response;

@@ -108,7 +108,7 @@ namespace Go.Wallet.Api.Controllers
             }
             var f = DownReportHelper.BuildToExcel(dt);
             f.Seek(0, SeekOrigin.Begin);
-            string fileName = "用户账单明细报表" + DateTime.Now.ToString("yyyy-MM-dd-hhss") + ".xls";
+            string fileName = "用户账单明细报表" + DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";
             var response = new HttpResponseMessage(System.Net.HttpStatusCode.OK)
             {
                 Content = new StreamContent(f)
@@ -158,9 +158,9 @@ namespace Go.Wallet.Api.Controllers
                 dr["订单号"] = item.OutOrderNo;
                 dr["三方交易号"] = item.InterfaceOrderNo;
                 dr["钱包订单号"] = item.TradeNo;
-                dr["金额"] = item.TradeAmount.ToString("#.00");
-                dr["现金余额"] = item.PayWalletBalance.ToString("#.00");
-                dr["授信余额"] = item.CreditBalance.ToString("#.00");
+                dr["金额"] = item.TradeAmount.ToString("0.00");
+                dr["现金余额"] = item.PayWalletBalance.ToString("0.00");
+                dr["授信余额"] = item.CreditBalance.ToString("0.00");
                 dr["支付方式"] = item.PayChannel;
                 dr["业务描述"] = item.BusinessDescription;
                 dr["备注"] = item.Remark;

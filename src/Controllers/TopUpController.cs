@@ -50,7 +50,7 @@ namespace Go.Wallet.Api.Controllers
             int subBusinessCode = 4;
             try
             {
-                var model = request.Data.DeserializeObject<RechargeParam>();
+                var model = request?.Data.DeserializeObject<RechargeParam>();
                 if (model == null)
                 {
                     response.Mesg = "参数错误";
@@ -107,11 +107,11 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 response.Mesg = "线下充值失败，请稍后再试";
-                Go.Log.Core.Log.LogManager.Exception(ex, "线下充值异常", request.Data, response);
+                Go.Log.Core.Log.LogManager.Exception(ex, "线下充值异常", request?.Data, response);
             }
             finally
             {
-                Log.Core.Log.LogManager.Info("线下充值-i", request.Data, response, new Dictionary<string, object>() {
+                Log.Core.Log.LogManager.Info("线下充值-i", request?.Data, response, new Dictionary<string, object>() {
                     { "copanyWalletid",companyWalletID}
                 });
             }
@@ -702,6 +702,7 @@ namespace Go.Wallet.Api.Controllers
                                     return temparyip[i];    //找到不是内网的地址
                                 }
                             }
+                            result = null;    //没有可用的外网地址，取连接的IP
                         }
                         else if (IsIPAddress(result))//代理即是IP格式
                             return result;
@@ -733,7 +734,7 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 Result<decimal> retRes = WalletManageHelper.QueH5RechargeRate();
-                response.Code = 200;
+                response.Code = retRes.IsSucceed ? 200 : 400;
                 response.Data = retRes.Data.ToString();
 
             }
@@ -870,7 +871,7 @@ namespace Go.Wallet.Api.Controllers
                 if (walletId.IsNullOrEmpty())
                 {
                     dynamic model = request?.Data?.DeserializeObject<object>();
-                    if (model == null || string.IsNullOrWhiteSpace(model.walletId.ToString()))
+                    if (model == null || string.IsNullOrWhiteSpace(model.walletId?.ToString()))
                     {
                         response.Mesg = "头信息以及入参 缺少参数 walletId";
                         return response;

@@ -204,6 +204,7 @@ namespace Go.Wallet.Api.Controllers
             }
             catch (Exception ex)
             {
+                response.Mesg = "查询提现账号信息失败，请稍后再试";
                 LogService.WriteLog(ex, "查询提现账号信息异常，信息：" + request.SerializeObject());
             }
             finally
@@ -439,9 +440,9 @@ namespace Go.Wallet.Api.Controllers
                 var param = request.Data.DeserializeObject<MWithdrawCashAuditInfo>();
                 param.Operation = GetOperation("提现审核");
                 Result result = WalletManageHelper.HandleWithdrawCash(param);
+                response = GetResponse(result);
                 response.Code = result.IsSucceed ? 200 : 400;
                 response.Mesg = result.IsSucceed ? "审核成功" : result.Message;
-                response = GetResponse(result);
             }
             catch (Exception ex)
             {
@@ -549,7 +550,7 @@ namespace Go.Wallet.Api.Controllers
 
             var ms = Common.DownReportHelper.BuildToExcel(dt);
             ms.Seek(0, SeekOrigin.Begin);
-            var fileName = "提现记录报表" + DateTime.Now.ToString("yyyy-MM-dd-hhss") + ".xls";
+            var fileName = "提现记录报表" + DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";
             HttpResponseMessage result = new HttpResponseMessage(HttpStatusCode.OK);
             result.Content = new StreamContent(ms);
             result.Content.Headers.ContentType = new MediaTypeHeaderValue(@"application/vnd.ms-excel");
@@ -668,6 +669,7 @@ namespace Go.Wallet.Api.Controllers
             catch (Exception ex)
             {
                 LogService.WriteLog(ex, "生成绑定微信提现账号异常，信息：" + walletId);
+                return new HttpResponseMessage(HttpStatusCode.InternalServerError);
             }
             HttpResponseMessage result = new HttpResponseMessage(HttpStatusCode.OK)
             {
@@ -691,6 +693,8 @@ namespace Go.Wallet.Api.Controllers
                 if (param == null || string.IsNullOrWhiteSpace(param.WalletId) || string.IsNullOrWhiteSpace(param.Account)
                     || string.IsNullOrWhiteSpace(param.AccountName))
                     throw new CustomException("缺少参数");
+                if (!IsCallersWallet(param.WalletId))
+                    throw new CustomException("无权操作该钱包");
 
                 //调用钱包服务绑定账号
                 MWalletResult<string> result;
@@ -756,6 +760,8 @@ namespace Go.Wallet.Api.Controllers
                 if (param == null || param.WalletId.IsNullOrEmpty() || param.BankAccountName.IsNullOrEmpty()
                     || param.BankCardNo.IsNullOrEmpty())
                     throw new CustomException("缺少参数");
+                if (!IsCallersWallet(param.WalletId))
+                    throw new CustomException("无权操作该钱包");
                 //调用钱包服务绑定账号
                 MWalletResult result;
 
@@ -903,7 +909,7 @@ namespace Go.Wallet.Api.Controllers
             if (user == null || user.Id <= 0 || user.UserCenterUserId <= 0)
             {
                 user = WeiXinShopUserHelper.QueryVipInfoByOpenId(openId, officialAccountId);
-                if (user.UserCenterUserId <= 0)
+                if (user != null && user.UserCenterUserId <= 0)
                 {
                     //同步会员
                     WeiXinShopUserHelper.AddNewVip(user.OpenId, user.OfficialAccountsId, 0, 0, 0, user.ShopId);
@@ -1022,8 +1028,10 @@ namespace Go.Wallet.Api.Controllers
                 if (param == null || string.IsNullOrWhiteSpace(param.WalletId) || string.IsNullOrWhiteSpace(param.PayPassword))
                     throw new CustomException("参数错误");
                 param.WalletId = param.WalletId.Length != 18 ? "S" + param.WalletId : param.WalletId;
+                if (!IsCallersWallet(param.WalletId))
+                    throw new CustomException("无权操作该钱包");
                 Result result = WalletManageHelper.SetWalletPayPassword(param.WalletId, param.PayPassword);
-                LogService.SaveLog("SetWalletPayPassword", param, result, "WalletManageHelperApi");
+                LogService.SaveLog("SetWalletPayPassword", param.WalletId, result, "WalletManageHelperApi");
                 response = GetResponse(result);
             }
             catch (CustomException ce)
@@ -1032,7 +1040,7 @@ namespace Go.Wallet.Api.Controllers
             }
             catch (Exception ex)
             {
-                LogService.WriteLog(ex, "设置钱包支付密码异常，信息：" + request.SerializeObject());
+                LogService.WriteLog(ex, "设置钱包支付密码异常");
             }
             return response;
         }
