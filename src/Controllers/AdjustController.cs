@@ -84,7 +84,7 @@ namespace Go.Wallet.Api.Controllers
             }
             MemoryStream mem = DownReportHelper.BuildToExcel(dtInfo);
             mem.Seek(0, SeekOrigin.Begin);
-            string fileName = "调账记录" + DateTime.Now.ToString("yyyy-MM-dd-hhss") + ".xls";
+            string fileName = "调账记录" + DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";
             var result2 = new HttpResponseMessage(HttpStatusCode.OK);
             result2.Content = new StreamContent(mem);
             result2.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");

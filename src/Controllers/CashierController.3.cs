@@ -69,7 +69,7 @@ namespace Go.Wallet.Api.Controllers
             Stream stream = DownReportHelper.BuildToExcel(exportTable);
 
             stream.Seek(0, SeekOrigin.Begin);
-            string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-hhss")}.xls";//获取下载文件名
+            string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.xls";//获取下载文件名
 
 
             var result1 = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
@@ -120,7 +120,7 @@ namespace Go.Wallet.Api.Controllers
             Stream stream = DownReportHelper.BuildToExcel(exportTable);
 
             stream.Seek(0, SeekOrigin.Begin);
-            string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-hhss")}.xls";//获取下载文件名
+            string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.xls";//获取下载文件名
 
             var result1 = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
             result1.Content = new StreamContent(stream);
@@ -164,7 +164,7 @@ namespace Go.Wallet.Api.Controllers
             Stream stream = DownReportHelper.BuildToExcel(exportTable);
 
             stream.Seek(0, SeekOrigin.Begin);
-            string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-hhss")}.xls";//获取下载文件名
+            string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.xls";//获取下载文件名
 
 
             var result1 = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
@@ -227,7 +227,7 @@ namespace Go.Wallet.Api.Controllers
             Stream stream = DownReportHelper.BuildToExcel(exportTable);
 
             stream.Seek(0, SeekOrigin.Begin);
-            string fileName = $"交易记录报表{DateTime.Now.ToString("yyyy-MM-dd-hhss")}.xls";//获取下载文件名
+            string fileName = $"交易记录报表{DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.xls";//获取下载文件名
 
 
             var result1 = new HttpResponseMessage(System.Net.HttpStatusCode.OK);

@@ -249,7 +249,7 @@ namespace Go.Wallet.Api.Controllers
             stream.Seek(0, SeekOrigin.Begin);
             // "hh" is the 12-hour clock and no minutes are included, so 14:05:30 gives "02" then
             // "30", e.g. 授信账单明细2024-01-02-0230.xls.
-            var fileName = "授信账单明细"+ DateTime.Now.ToString("yyyy-MM-dd-hhss") + ".xls";  // 文件名称  
+            var fileName = "授信账单明细"+ DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";  // 文件名称  
             var responseMessage = new HttpResponseMessage(HttpStatusCode.OK)
             {
                 Content = new StreamContent(stream)

@@ -527,7 +527,7 @@ namespace Go.Wallet.Api.Controllers
             var stream = DownReportHelper.BuildToExcel(dt);
 
             stream.Seek(0,SeekOrigin.Begin);
-            string fileName = "充值记录报表" + DateTime.Now.ToString("yyyy-MM-dd-hhss") + ".xls";
+            string fileName = "充值记录报表" + DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";
             HttpResponseMessage result1 = new HttpResponseMessage(HttpStatusCode.OK);
             result1.Content = new StreamContent(stream);
             {
