@@ -502,15 +502,15 @@ namespace Go.Wallet.Api.Controllers
                 {
                     // The dictionary maps WalletId to OutAccount. Several wallets may share one
                     // external account; FirstOrDefault below then fills only the first of them.
-                    Dictionary<string, string> walletDic = list.ToDictionary(temp => temp.WalletId, temp => temp.OutAccount);
+                    Dictionary<string, string> walletDic = list.Where(temp => !string.IsNullOrEmpty(temp.WalletId)).ToDictionary(temp => temp.WalletId, temp => temp.OutAccount);
                     outAccount.AddRange(walletDic.Values);
-                    var info = GetUserByOutAccount(outAccount, us, comps);
                     //成功或失败都要清空，这样导出的结果与列表结果一样
                     foreach (var w in list)
                     {
                         w.OutAccount = "";
                         w.OutAccountName = "";
                     }
+                    var info = GetUserByOutAccount(outAccount, us, comps);
 
                     if (info.Any())
                     {
