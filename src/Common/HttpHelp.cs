@@ -14,6 +14,12 @@ namespace Go.Wallet.Api.Common
     /// </summary>
     public class HttpHelp
     {
+        // The handler goes on a process-wide static, so it is added once, before the first call.
+        static HttpHelp()
+        {
+            ServicePointManager.ServerCertificateValidationCallback += RemoteCertificateValidate;
+        }
+
         static bool RemoteCertificateValidate(
            object sender, System.Security.Cryptography.X509Certificates.X509Certificate cert,
             System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors error)
@@ -33,9 +39,6 @@ namespace Go.Wallet.Api.Common
             string responseResult = string.Empty;
             try
             {
-                // The handler goes on a process-wide static: taken off first, so it is there once.
-                ServicePointManager.ServerCertificateValidationCallback -= RemoteCertificateValidate;
-                ServicePointManager.ServerCertificateValidationCallback += RemoteCertificateValidate;
                 using HttpClient httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(expireSeconds);
 
@@ -68,8 +71,6 @@ namespace Go.Wallet.Api.Common
             HeaderDeal(headers);
             try
             {
-                ServicePointManager.ServerCertificateValidationCallback -= RemoteCertificateValidate;
-                ServicePointManager.ServerCertificateValidationCallback += RemoteCertificateValidate;
                 using HttpClient httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromMinutes(5);
 
