@@ -10,24 +10,24 @@ namespace Go.Wallet.Api.Common
         private readonly int? _minute;
         private readonly int? _second;
         private readonly Action _action;
-        private readonly bool _isAutoRest;
+        private readonly bool _isAutoReset;
 
         /// <summary>
-        /// isAutoRest maps to Timer.AutoReset; when it is false, the handler restarts the timer
+        /// isAutoReset maps to Timer.AutoReset; when it is false, the handler restarts the timer
         /// itself after each tick.
         /// </summary>
-        internal ActionTimer(Action action, double interval, bool isAutoRest, int? hour, int? minute, int? second)
+        internal ActionTimer(Action action, double interval, bool isAutoReset, int? hour, int? minute, int? second)
         {
             _action = action;
             _hour = hour;
             _minute = minute;
             _second = second;
-            _isAutoRest = isAutoRest;
+            _isAutoReset = isAutoReset;
             //使用System.Timers计时器创建一个定时器
             _timer = new Timers.Timer
             {
                 Interval = interval, //设置计时器事件间隔执行时间
-                AutoReset = isAutoRest,//是否重复执行
+                AutoReset = isAutoReset,//是否重复执行
                 Enabled = true
             };
             // Elapsed is hooked after Start, so a very short interval could fire before the
@@ -52,7 +52,7 @@ namespace Go.Wallet.Api.Common
             }
             finally
             {
-                if (!_isAutoRest)
+                if (!_isAutoReset)
                 {
                     _timer.Start();
                 }

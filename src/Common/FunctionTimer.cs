@@ -37,9 +37,9 @@ namespace Go.Wallet.Api.Common
             {
                 if (IsStartTask(e))
                 {
-                    bool isIgnoreError = _func.Invoke();
+                    bool isDone = _func.Invoke();
                     // false means not done yet, so the timer is started again for another tick.
-                    if (!isIgnoreError)
+                    if (!isDone)
                     {
                         _timer.Start();
                     }
