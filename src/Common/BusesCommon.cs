@@ -19,9 +19,7 @@ namespace Go.Wallet.Api.Common
         /// </summary>
         public static Dictionary<string, string> GetBussins(string key, RedisConfig con)
         {
-            var ret = new RedisHelper().GetAllHash(key, con);
-
-            return ret;
+            return new RedisHelper().GetAllHash(key, con);
         }
 
         /// <summary>
@@ -48,7 +46,7 @@ namespace Go.Wallet.Api.Common
         public static Result MicroLogin(int type , bool force = false)
         {
             string account = null;
-            string pwd = null;
+            string formBody = null;
             string jwtKey = null;
             Result ret = new Result();
             string cachekey = "Token";
@@ -63,18 +61,14 @@ namespace Go.Wallet.Api.Common
                 {
                     account = secretofJwt.Split('^')[0];
                     jwtKey = secretofJwt.Split('^')[1];
-                    var dataFr = string.Format("Client_Secret=CLIENT_SECRET_PLACEHOLDER&client_id=go_account_client&Grant_Type=go_account&account={0}&shopid=0", Uri.EscapeDataString(account));
-                    // Despite the name, pwd carries the whole urlencoded form body sent to the
-                    // token endpoint.
-                    pwd = dataFr;
+                    formBody = string.Format("Client_Secret=CLIENT_SECRET_PLACEHOLDER&client_id=go_account_client&Grant_Type=go_account&account={0}&shopid=0", Uri.EscapeDataString(account));
 
                 }
                 else
                 {
                     account = secretofJwt.Split('^')[2];
                     jwtKey = secretofJwt.Split('^')[3];
-                    var dataFr = string.Format("Client_Secret=CLIENT_SECRET_PLACEHOLDER&client_id=go_account_pwd_client&Grant_Type=go_account_pwd&account={0}&pwd={1}&shopid=0", Uri.EscapeDataString(account), Uri.EscapeDataString(jwtKey));
-                    pwd = dataFr;
+                    formBody = string.Format("Client_Secret=CLIENT_SECRET_PLACEHOLDER&client_id=go_account_pwd_client&Grant_Type=go_account_pwd&account={0}&pwd={1}&shopid=0", Uri.EscapeDataString(account), Uri.EscapeDataString(jwtKey));
                 }
 
                 
@@ -96,7 +90,7 @@ namespace Go.Wallet.Api.Common
                 }
                 string url = string.Format("{0}/IdentityServer/connect/token", Config.WdGatewayUrl);
 
-                data  = HttpHelp.PostForm<Dictionary<string, object>>(url, pwd);
+                data  = HttpHelp.PostForm<Dictionary<string, object>>(url, formBody);
 
                 Log.LogManager.Debug("Back4-5", new { url }, data?.ContainsKey("access_token"));
 

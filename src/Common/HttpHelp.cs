@@ -29,10 +29,10 @@ namespace Go.Wallet.Api.Common
         }
 
         /// <summary>
-        /// json must already be an urlencoded form string. A non-success status throws, and a
+        /// formBody must already be an urlencoded form string. A non-success status throws, and a
         /// string T returns the raw body.
         /// </summary>
-        public static T PostForm<T>(string url, string json, int expireSeconds = 300, string methodName = "PostForm")
+        public static T PostForm<T>(string url, string formBody, int expireSeconds = 300, string methodName = "PostForm")
 
         {
             DateTime startDt = DateTime.Now;
@@ -42,7 +42,7 @@ namespace Go.Wallet.Api.Common
                 using HttpClient httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(expireSeconds);
 
-                HttpContent httpContent = new StringContent(json);
+                HttpContent httpContent = new StringContent(formBody);
                 httpContent.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
                 // Blocks on .Result, so failures surface wrapped in AggregateException.
                 using HttpResponseMessage httpResponse = httpClient.PostAsync(url, httpContent).Result;
