@@ -44,15 +44,15 @@ namespace Go.Wallet.Api.Common
                         {
                             //有","，估计多个代理。取第一个不是内网的IP。
                             result = result.Replace(" ", "").Replace("'", "");
-                            string[] temparyip = result.Split(",;".ToCharArray());
-                            for (int i = 0; i < temparyip.Length; i++)
+                            string[] forwardedIps = result.Split(",;".ToCharArray());
+                            for (int i = 0; i < forwardedIps.Length; i++)
                             {
-                                if (IsIPAddress(temparyip[i])
-                                    && temparyip[i].Substring(0, 3) != "10."
-                                    && temparyip[i].Substring(0, 7) != "192.168"
-                                    && temparyip[i].Substring(0, 7) != "172.16.")
+                                if (IsIPAddress(forwardedIps[i])
+                                    && forwardedIps[i].Substring(0, 3) != "10."
+                                    && forwardedIps[i].Substring(0, 7) != "192.168"
+                                    && forwardedIps[i].Substring(0, 7) != "172.16.")
                                 {
-                                    return temparyip[i];    //找到不是内网的地址
+                                    return forwardedIps[i];    //找到不是内网的地址
                                 }
                             }
                             result = null;    //没有可用的外网地址，取连接的IP
@@ -74,14 +74,14 @@ namespace Go.Wallet.Api.Common
         }
 
         [ExecutionPoint]
-        private static bool IsIPAddress(string str1)
+        private static bool IsIPAddress(string ip)
         {
-            if (str1 == null || str1 == string.Empty || str1.Length < 7 || str1.Length > 15) return false;
+            if (ip == null || ip == string.Empty || ip.Length < 7 || ip.Length > 15) return false;
 
             string regformat = @"^\d{1,3}[\.]\d{1,3}[\.]\d{1,3}[\.]\d{1,3}$";
 
             Regex regex = new Regex(regformat, RegexOptions.IgnoreCase);
-            return regex.IsMatch(str1);
+            return regex.IsMatch(ip);
         }
 
         /// <summary>
@@ -99,11 +99,11 @@ namespace Go.Wallet.Api.Common
                 UserMenu_NoEnum = new UserAuthorMenu_NoEnum() { IsSucceed = true, UserMenuList = new List<MenuManage_NoEnum>() }
             };
 
-            var redis = Redis.GetHashValue(token, "user", Config.RedisUserConfiguration);
+            var userJson = Redis.GetHashValue(token, "user", Config.RedisUserConfiguration);
 
-            if (!string.IsNullOrEmpty(redis))
+            if (!string.IsNullOrEmpty(userJson))
             {
-                model.Model = JsonConvert.DeserializeObject<EmployeeAndVipInfo>(redis);
+                model.Model = JsonConvert.DeserializeObject<EmployeeAndVipInfo>(userJson);
 
                 var redisMenu_NoEnum = Redis.GetHashValue(token, "menu", Config.RedisUserConfiguration);
                 if (!string.IsNullOrEmpty(redisMenu_NoEnum))
@@ -213,8 +213,7 @@ namespace Go.Wallet.Api.Common
             code.ImageHeight = height.HasValue ? height.Value : 40;
             var text = code.CreateValidateCode();
             Redis.SetRedis(ValidateCodeKeyPrefix + key, text, DateTime.Now.AddMinutes(20), Config.RedisUserConfiguration);
-            var result = code.CreateValidateGraphic(text);
-            return result;
+            return code.CreateValidateGraphic(text);
         }
 
         [ExecutionPoint]
@@ -356,9 +355,9 @@ namespace Go.Wallet.Api.Common
         {
             var result = new Result();
             //总管理开关调试中
-            var cc = Redis.GetRedis<int>("Wallet_BackSys_SecdChk", Config.RedisSysParamConfiguration);
-            var init = cc == 1;
-            if (init)
+            var masterSwitch = Redis.GetRedis<int>("Wallet_BackSys_SecdChk", Config.RedisSysParamConfiguration);
+            var skipCheck = masterSwitch == 1;
+            if (skipCheck)
             {
                 result.IsSucceed = true;
                 result.ErrorCode = 100; //自定义返回码
@@ -367,26 +366,26 @@ namespace Go.Wallet.Api.Common
 
             string redisKey = userName + ipAddress;
             //用户对应IP白名单调试中
-            var dd = Redis.GetRedis<int>(redisKey, Config.RedisUserConfiguration);
-            if (dd == 1)
+            var userIpWhitelisted = Redis.GetRedis<int>(redisKey, Config.RedisUserConfiguration);
+            if (userIpWhitelisted == 1)
             {
                 result.IsSucceed = true;
                 return result;
             }
 
             //业务IP白名单调试中
-            string Allip = Redis.GetRedis<string>("PlatformWhiteIPList", Config.RedisSysParamConfiguration);
-            var rr = Allip.IsNullOrEmpty();
-            if (!Allip.IsNullOrEmpty())
+            string whiteIpList = Redis.GetRedis<string>("PlatformWhiteIPList", Config.RedisSysParamConfiguration);
+            var isAllowed = whiteIpList.IsNullOrEmpty();
+            if (!whiteIpList.IsNullOrEmpty())
             {
-                List<string> newList = Allip.Split('|')?.ToList();
+                List<string> newList = whiteIpList.Split('|')?.ToList();
                 if (newList?.Count > 0)
                 {
-                    rr = newList.Any(p => p == ipAddress);
+                    isAllowed = newList.Any(p => p == ipAddress);
                 }
-                else rr = true;
+                else isAllowed = true;
             }
-            result.IsSucceed = rr;
+            result.IsSucceed = isAllowed;
             return result;
         }
 
