@@ -128,13 +128,13 @@ namespace Go.Wallet.Api.Common
         /// <param name="hashId"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public bool SetPidParmRedis(string hashId, string key, string unifiedOrderResultSt)
+        public bool SetPidParmRedis(string hashId, string key, string value)
         {
             // The connection always uses redisUserConfiguration, whatever store the caller reads
             // from elsewhere.
             using (var redis = new DoRedisHash(RedisConfig.redisUserConfiguration.ToString()))
             {
-                return SetRedisPidParm(redis, hashId, key, unifiedOrderResultSt);
+                return SetRedisPidParm(redis, hashId, key, value);
             }
         }
         /// <summary>
@@ -143,9 +143,9 @@ namespace Go.Wallet.Api.Common
         /// <param name="hashId"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public bool SetPidParmRedis(string key, string hashId, string value, int time, RedisConfig reConfig)
+        public bool SetPidParmRedis(string key, string hashId, string value, int time, RedisConfig redisConfig)
         {
-            using (var redis = new DoRedisHash(reConfig.ToString()))
+            using (var redis = new DoRedisHash(redisConfig.ToString()))
             {
                 return SetRedisPidParm(redis, key, hashId, value, time);
             }
@@ -157,12 +157,12 @@ namespace Go.Wallet.Api.Common
         /// <param name="client"></param>
         /// <param name="hashId"></param>
         /// <param name="key"></param>
-        /// <param name="unifiedOrderResultSt"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        private bool SetRedisPidParm(DoRedisHash client, string hashId, string key, string unifiedOrderResultSt)
+        private bool SetRedisPidParm(DoRedisHash client, string hashId, string key, string value)
         {
             //设置hash
-            client.SetEntryInHash(hashId, key, unifiedOrderResultSt);
+            client.SetEntryInHash(hashId, key, value);
             // Redis expiry applies to the whole hash key, so each write resets the 60-minute
             // lifetime of every field in the hash.
             client.SetExpire(hashId, TimeSpan.FromMinutes(60)); //设置60分钟

@@ -23,15 +23,15 @@ namespace Go.Wallet.Api.Filters
         {
             #region redis校验
 
-            string userName = null;
+            string user = null;
             string walletId = null;
             IEnumerable<string> authorizationHeaders;
             IEnumerable<string> walletKeys;
 
             if (actionContext.Request.Headers.TryGetValues("Authorization", out authorizationHeaders))
             {
-                userName = authorizationHeaders?.FirstOrDefault();
-                userName = Redis.GetHashValue(userName, "user", "redisUserConfiguration");
+                user = authorizationHeaders?.FirstOrDefault();
+                user = Redis.GetHashValue(user, "user", "redisUserConfiguration");
             }
 
             if (actionContext.Request.Headers.TryGetValues("WalletKey", out walletKeys))
@@ -40,7 +40,7 @@ namespace Go.Wallet.Api.Filters
                 walletId = new RedisHelper().GetParmRedis<string>(walletId, "WalletId", RedisConfig.redisWalletConfiguration);
             }
 
-            if (userName.IsNullOrEmpty() && walletId.IsNullOrEmpty())
+            if (user.IsNullOrEmpty() && walletId.IsNullOrEmpty())
             {
                 actionContext.Response = new HttpResponseMessage(HttpStatusCode.OK)
                 {

@@ -14,11 +14,11 @@ namespace Go.Wallet.Api.Filters
     {
         public override void OnException(HttpActionExecutedContext actionExecutedContext)
         {
-            string Param = actionExecutedContext.ActionContext.ActionArguments.SerializeObject();
+            string param = actionExecutedContext.ActionContext.ActionArguments.SerializeObject();
 
             //记录异常原因
-            SoltaLin.NetFrameWork.Common.Write.LogService.WriteLog(actionExecutedContext.Exception, "请求异常，信息：" + Param);
-            Go.Log.Core.Log.LogManager.Exception(actionExecutedContext.Exception, "全局异常捕获", Param,null, null);
+            SoltaLin.NetFrameWork.Common.Write.LogService.WriteLog(actionExecutedContext.Exception, "请求异常，信息：" + param);
+            Go.Log.Core.Log.LogManager.Exception(actionExecutedContext.Exception, "全局异常捕获", param,null, null);
 
             actionExecutedContext.Response = new HttpResponseMessage(HttpStatusCode.OK)
             {
