@@ -44,7 +44,7 @@ namespace Go.Wallet.Api.Controllers
         /// Name of the cache hash that holds one JSON entry per bank icon; GetBankIcon reads all of
         /// it.
         /// </summary>
-        public readonly static string HashId;
+        public readonly static string BankIconHashId;
 
         #region 属性
         /// <summary>
@@ -60,7 +60,7 @@ namespace Go.Wallet.Api.Controllers
         {
             //登录redis
             UserRedisConnectString = "redisUserConfiguration";
-            HashId = "Wallet_Bank_Icon";
+            BankIconHashId = "Wallet_Bank_Icon";
         }
 
         //当前登录账号对应的公司信息
@@ -88,8 +88,7 @@ namespace Go.Wallet.Api.Controllers
         {
             get
             {
-                var WapHostUrl = Go.WechatBusiness.Common.Redis.GetRedis<string>("WapHostUrl", UserRedisConnectString);
-                return WapHostUrl;
+                return Go.WechatBusiness.Common.Redis.GetRedis<string>("WapHostUrl", UserRedisConnectString);
             }
         }
         #endregion
@@ -146,9 +145,7 @@ namespace Go.Wallet.Api.Controllers
                 token = headToken;
             }
 
-            var output = UserUtility.GetEmployee(token);
-
-            return output;
+            return UserUtility.GetEmployee(token);
         }
 
         /// <summary>
@@ -360,14 +357,12 @@ namespace Go.Wallet.Api.Controllers
         {
             // Data holds the whole serialized Result, message included, not just a payload field.
             // A failed result gives code 400.
-            var output = new Go.Wallet.Api.Models.Response
+            return new Go.Wallet.Api.Models.Response
             {
                 Code = result.IsSucceed ? 200 : 400,
                 Mesg = result.Message,
                 Data = result.SerializeObject()
             };
-
-            return output;
         }
 
         /// <summary>
@@ -379,13 +374,11 @@ namespace Go.Wallet.Api.Controllers
         {
             // Always reports 200; whatever is passed in, even a failure object, is only serialized
             // into Data.
-            var output = new Go.Wallet.Api.Models.Response
+            return new Go.Wallet.Api.Models.Response
             {
                 Code = 200,
                 Data = result.SerializeObject()
             };
-
-            return output;
         }
 
         /// <summary>
@@ -403,13 +396,11 @@ namespace Go.Wallet.Api.Controllers
                 Rows = result.Data
             };
 
-            var output = new Go.Wallet.Api.Models.Response
+            return new Go.Wallet.Api.Models.Response
             {
                 Code = 200,
                 Data = pagingResult.SerializeObject()
             };
-
-            return output;
         }
 
         /// <summary>
@@ -430,13 +421,11 @@ namespace Go.Wallet.Api.Controllers
                 Rows = totalView
             };
 
-            var output = new Go.Wallet.Api.Models.Response
+            return new Go.Wallet.Api.Models.Response
             {
                 Code = 200,
                 Data = pagingResult.SerializeObject()
             };
-
-            return output;
         }
 
         /// <summary>
@@ -458,14 +447,12 @@ namespace Go.Wallet.Api.Controllers
                 pagingResult.Rows = result.Data;
             }
 
-            var output = new Go.Wallet.Api.Models.Response
+            return new Go.Wallet.Api.Models.Response
             {
                 Code = result != null && result.IsSuccessed ? 200 : 400,
                 Data = pagingResult.SerializeObject(),
                 Mesg = result?.Message
             };
-
-            return output;
         }
 
         /// <summary>
@@ -486,13 +473,11 @@ namespace Go.Wallet.Api.Controllers
                 Rows = totalView
             };
 
-            var output = new Go.Wallet.Api.Models.Response
+            return new Go.Wallet.Api.Models.Response
             {
                 Code = 200,
                 Data = pagingResult.SerializeObject()
             };
-
-            return output;
         }
 
         /// <summary>
@@ -928,8 +913,7 @@ namespace Go.Wallet.Api.Controllers
                     {
                         // Listed Administration users get the company account instead of a
                         // per-user account.
-                        result = ConvertExtension.ConvertBusinessAccountToWalletOutAccount(false, false, model.CompanyID);
-                        return result;
+                        return ConvertExtension.ConvertBusinessAccountToWalletOutAccount(false, false, model.CompanyID);
                     }
                 }
                 //BELONG:729-758 原有逻辑是 非门店，使用 Z+合作商ID , 门店 使用 S+门店， 增加了零售连锁门店后，零售连锁门店 可能是管理员，如果是 管理员，使用Z+合作商ID ，否则使用门店ID ， 这样就影响非管理员员工登录使用 Z+合作商ID 获取数据。
@@ -971,9 +955,7 @@ namespace Go.Wallet.Api.Controllers
 
             // Unlike GetCompanyInfo, this asks the user service through UserUtility instead of
             // reading the login cache hash.
-            var output = UserUtility.GetSupplierManager(token);
-
-            return output;
+            return UserUtility.GetSupplierManager(token);
         }
 
 
@@ -981,11 +963,10 @@ namespace Go.Wallet.Api.Controllers
         {
             // The hash keys are ignored; each value must be a JSON bank icon, and the list follows
             // the order the hash returns.
-            Dictionary<string, string> list = new RedisHelper().GetAllHash(HashId, RedisConfig.redisWalletConfiguration);
+            Dictionary<string, string> list = new RedisHelper().GetAllHash(BankIconHashId, RedisConfig.redisWalletConfiguration);
 
 
-            List<Go.Wallet.Api.Models.BankIcon> entityList = list.Select(obj => obj.Value.DeserializeObject<Go.Wallet.Api.Models.BankIcon>()).ToList();
-            return entityList;
+            return list.Select(obj => obj.Value.DeserializeObject<Go.Wallet.Api.Models.BankIcon>()).ToList();
         }
 
         #region 获取提现钱包和管理钱包 + string GetWalletOutAccountByCompanyId(int companyId, int bizType = 0, string token = null)
@@ -1004,9 +985,7 @@ namespace Go.Wallet.Api.Controllers
                 return "Z1";
             }
 
-            var merchant = "S" + companyId;
-
-            return merchant;
+            return "S" + companyId;
         }
         /// <summary>
         /// 计算用户的收取提现金的钱包账户  + string GetWalletOutAccountByCompanyIdV2(int companyId, int bizType = 0, string token = null)
@@ -1026,9 +1005,7 @@ namespace Go.Wallet.Api.Controllers
                 return "Z1";
             }
 
-            var merchant = "S" + companyId;
-
-            return merchant;
+            return "S" + companyId;
         }
         #endregion
 
@@ -1039,7 +1016,7 @@ namespace Go.Wallet.Api.Controllers
         /// 获取指定门店对应钱包的钱包账户，companyId 是门店 ，不是公司
         /// </summary>
         /// <returns></returns>
-        public static MWallet GetWalletFoCompany(int companyId)
+        public static MWallet GetWalletForCompany(int companyId)
         {
             // Always uses the "S" prefix with no special case, so id 1 gives "S1" here, not "Z1".
             // A failed query gives null instead of throwing.

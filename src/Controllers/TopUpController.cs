@@ -70,7 +70,7 @@ namespace Go.Wallet.Api.Controllers
                     response.Mesg = "入参CompanyId为0";
                     return response;
                 }
-                companyWalletID = GetWalletFoCompany(model.CompanyId)?.ID;
+                companyWalletID = GetWalletForCompany(model.CompanyId)?.ID;
 
                 MRechargeInfo mrecharge = new MRechargeInfo()
                 {
@@ -221,7 +221,7 @@ namespace Go.Wallet.Api.Controllers
                 companyWalletID = model.WalletId;
                 // 如果没有传钱包ID，主钱包ID
                 if(companyWalletID.IsNullOrEmpty())
-                    companyWalletID = GetWalletFoCompany(model.CompanyId)?.ID;
+                    companyWalletID = GetWalletForCompany(model.CompanyId)?.ID;
 
 
                 var walletKey = HttpContext.Current.Request.Headers["WalletKey"];
