@@ -61,15 +61,15 @@ namespace Go.Wallet.Api.Controllers
                     model.Partner = UserHelperV2.GetPartnerModelByCompanyId(supplierView.MerchantID);
                 }
                 // 用于解决小程序在前端登陆页使用错误的companyid和Back4参数传参 后端自动获取真实companyid和Back4
-                var WalletX = 2;
+                var loginType = 2;
                 var IsPartner = true;
                 if (employee.Model.CompanyID == 1)
                 {
-                    WalletX = 1;
+                    loginType = 1;
                     IsPartner = false;
                 }
-                LogManager.Debug("Back4--7",  new { WalletX = WalletX, IsPartner = IsPartner }, null, null);
-                employee.Model.BackUp4 = "Bearer " + BusesCommon.MicroLogin(WalletX, IsPartner).Message;
+                LogManager.Debug("Back4--7",  new { WalletX = loginType, IsPartner = IsPartner }, null, null);
+                employee.Model.BackUp4 = "Bearer " + BusesCommon.MicroLogin(loginType, IsPartner).Message;
             }
 
             LogManager.Debug("Back4--6", employee?.Model);
@@ -89,12 +89,11 @@ namespace Go.Wallet.Api.Controllers
             menulist.Add(new MenuManage_NoEnum { MenuName = "首页", MenuIco = "1", Sort = 1, MenuUrl = "html/wallet/walletIndex.html", MenuDescribe = "html/wallet/walletIndex.html" });
             menulist.Add(new MenuManage_NoEnum { MenuName = "记录报表", MenuIco = "2", Sort = 2, MenuUrl = "html/wallet/userWithdrawRecord.html", MenuDescribe = "html/wallet/userWithdrawRecord.html" });
             menulist.Add(new MenuManage_NoEnum { MenuName = "对账单", MenuIco = "3", Sort = 3, MenuUrl = "html/wallet/propertyCheckBill.html", MenuDescribe = "html/wallet/propertyCheckBill.html" });
-            var menus = menulist;
             if (isAdmin)
             {
-                menus.Add(new MenuManage_NoEnum { MenuName = "账户设置", MenuIco = "4", Sort = 4, MenuUrl = "html/wallet/accountSettings.html", MenuDescribe = "html/wallet/accountSettings.html" });
+                menulist.Add(new MenuManage_NoEnum { MenuName = "账户设置", MenuIco = "4", Sort = 4, MenuUrl = "html/wallet/accountSettings.html", MenuDescribe = "html/wallet/accountSettings.html" });
             }
-            return menus;
+            return menulist;
         }
         /// <summary>
         /// 会员可查看菜单集合
@@ -127,8 +126,8 @@ namespace Go.Wallet.Api.Controllers
 
                 if (token.IsNullOrEmpty() && !walletkey.IsNullOrEmpty())
                 {
-                    var adminId = GetWalletIdV2();
-                    bool isAdmin = (adminId.Type & 1) == 1;
+                    var walletInfo = GetWalletIdV2();
+                    bool isAdmin = (walletInfo.Type & 1) == 1;
 
                     return GetResponse(CreateMenu(isAdmin));
                 }
@@ -219,19 +218,19 @@ namespace Go.Wallet.Api.Controllers
             {
                 Code = 200,
             };
-            var WhetherNotify = new System.Collections.Generic.List<string>();
+            var notifyCompanyIds = new System.Collections.Generic.List<string>();
             try
             {
                 var loginInfo = BaseController.GetEmployee();
                 //贴牌商公司编号Parm_Value
-                WhetherNotify = new RedisHelper().GetParmRedis("钱包_WhetherNotify_CompanyId", Common.RedisConfig.redisDictionConfiguration);
-                if (WhetherNotify == null || loginInfo == null)
+                notifyCompanyIds = new RedisHelper().GetParmRedis("钱包_WhetherNotify_CompanyId", Common.RedisConfig.redisDictionConfiguration);
+                if (notifyCompanyIds == null || loginInfo == null)
                 {
                     response.Data = false.ToString();
                 }
                 else
                 {
-                    response.Data = WhetherNotify.Exists(p => p == loginInfo.Model.CompanyID.ToString()).ToString();
+                    response.Data = notifyCompanyIds.Exists(p => p == loginInfo.Model.CompanyID.ToString()).ToString();
                 }
             }
             catch (Exception e)
@@ -270,8 +269,7 @@ namespace Go.Wallet.Api.Controllers
 
                 if (employee == null)
                 {
-                    responseResult = CtWalletKey();
-                    return responseResult;
+                    return GetLoginInfoByWalletKey();
                 }
                 model = new LoginModel
                 {
@@ -313,7 +311,7 @@ namespace Go.Wallet.Api.Controllers
 
         }
 
-        private Response CtWalletKey()
+        private Response GetLoginInfoByWalletKey()
         {
             Response response = new Response();
             var key = BaseController.GetWalletIdV2();
@@ -523,14 +521,14 @@ namespace Go.Wallet.Api.Controllers
             Employee employee = BaseController.GetEmployee();
             if (updateInfo == null || employee?.Model == null) return GetResponse(new Result(false, employee?.Model == null ? "获取登陆信息失败" : "参数错误"));
             updateInfo.UserId = employee.Model.UserID;
-            Result response = UserHelper.UpdateLoginPassword(updateInfo, new Operational
+            Result result = UserHelper.UpdateLoginPassword(updateInfo, new Operational
             {
                 Operator = employee.Model.LoginID,
                 OperationDateTime = DateTime.Now,
                 OperationContent = "修改密码",
                 OperatorName = employee.Model.UserName,
             });
-            return GetResponse(response);
+            return GetResponse(result);
         }
 
 
@@ -584,9 +582,9 @@ namespace Go.Wallet.Api.Controllers
                 codeValidated = true;
 
                 string ipKey = reqParm.UserName + UserUtility.IPAddress;
-                var LoginSilentTime = Redis.GetRedis<int>("Wallet_BackSys_LoginSilentTime", Common.Config.RedisSysParamConfiguration);
+                var loginSilentTime = Redis.GetRedis<int>("Wallet_BackSys_LoginSilentTime", Common.Config.RedisSysParamConfiguration);
                 //登录错误次数存储redis
-                Redis.SetRedis<int>(ipKey, 1, DateTime.Now.AddMinutes(LoginSilentTime), Common.Config.RedisUserConfiguration);
+                Redis.SetRedis<int>(ipKey, 1, DateTime.Now.AddMinutes(loginSilentTime), Common.Config.RedisUserConfiguration);
             }
             catch (Exception e)
             {
@@ -654,10 +652,10 @@ namespace Go.Wallet.Api.Controllers
                 if (loginByCode.IsSucceed)
                 {
                     loginByCode = UserUtility.FilterMenu(loginByCode);
-                    var b = UserUtility.SetRedisHash(loginByCode);
+                    var saveResult = UserUtility.SetRedisHash(loginByCode);
 
-                    loginByCode.IsSucceed = b.IsSucceed;
-                    loginByCode.Message = b.Message;
+                    loginByCode.IsSucceed = saveResult.IsSucceed;
+                    loginByCode.Message = saveResult.Message;
                 }
 
                 LoginModel model = new LoginModel
@@ -717,15 +715,13 @@ namespace Go.Wallet.Api.Controllers
             }
 
 
-            Response response = new Response
+            return new Response
             {
                 Code = 200,
                 Mesg = "",
                 Data = "",
 
             };
-
-            return response;
         }
 
     }

@@ -27,20 +27,20 @@ namespace Go.Wallet.Api.Controllers
             Response response = new Response() { Code = 400 };
             try
             {
-                var p = request.Data.DeserializeObject<UpdateLinkParamAPI>();
+                var param = request.Data.DeserializeObject<UpdateLinkParamAPI>();
 
-                if (p == null)
+                if (param == null)
                 {
                     response.Mesg = "参数异常";
                     return response;
                 }
-                if (string.IsNullOrWhiteSpace(p.ID) || string.IsNullOrWhiteSpace(p.LinkMan))
+                if (string.IsNullOrWhiteSpace(param.ID) || string.IsNullOrWhiteSpace(param.LinkMan))
                 {
                     response.Mesg = "更新信息异常";
                     return response;
                 }
-                p.Operation = GetOperation2("修改账号Linkman");
-                SoltaLin.NetFrameWork.Common.Code.Result result = WalletManageHelper.UpdateLinkMan(p.SerializeObject());
+                param.Operation = GetOperation2("修改账号Linkman");
+                SoltaLin.NetFrameWork.Common.Code.Result result = WalletManageHelper.UpdateLinkMan(param.SerializeObject());
                 response = GetResponse(result);
             }
             catch (Exception e)
