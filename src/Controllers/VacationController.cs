@@ -26,24 +26,24 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response JudgeVacation([FromBody] Request request)
         {
-            var reponse = new Response()
+            var response = new Response()
             {
                 Code = (int)HttpStatusCode.BadRequest
             };
             try
             {
                 var result = WalletManageHelper.JudgeVacation();
-                reponse.Code = result.IsSucceed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
-                reponse.Mesg = result.Message;
-                reponse.Data = result.Data.ToString();
+                response.Code = result.IsSucceed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
+                response.Mesg = result.Message;
+                response.Data = result.Data.ToString();
             }
             catch (Exception ex)
             {
-                Log.LogManager.Exception(ex, "获取授信账单异常", request.Data, reponse);
-                reponse.Code = (int)HttpStatusCode.BadRequest;
-                reponse.Mesg = $"获取异常";
+                Log.LogManager.Exception(ex, "获取授信账单异常", request.Data, response);
+                response.Code = (int)HttpStatusCode.BadRequest;
+                response.Mesg = $"获取异常";
             }
-            return reponse;
+            return response;
         }
     }
 }

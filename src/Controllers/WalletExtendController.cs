@@ -20,7 +20,7 @@ namespace Go.Wallet.Api.Controllers
         [HttpGet, HttpPost]
         public Response InsertOrUpdate([FromBody] Request request)
         {
-            var reponse = new Response()
+            var response = new Response()
             {
                 Code = (int)HttpStatusCode.BadRequest
             };
@@ -30,33 +30,33 @@ namespace Go.Wallet.Api.Controllers
                 param = request?.Data.DeserializeObject<InsertUpdateWalletExtendParam>();
                 if (param == null)
                 {
-                    reponse.Mesg = "参数错误";
-                    return reponse;
+                    response.Mesg = "参数错误";
+                    return response;
                 }
 
                 var result = WalletManageHelper.InsertOrUpdate(param);
                 if (result.IsSucceed)
                 {
-                    reponse.Code = (int)HttpStatusCode.OK;
-                    reponse.Mesg = "操作成功";
+                    response.Code = (int)HttpStatusCode.OK;
+                    response.Mesg = "操作成功";
                 }
                 else
                 {
-                    reponse.Code = (int)HttpStatusCode.BadRequest;
-                    reponse.Mesg = result?.Message;
+                    response.Code = (int)HttpStatusCode.BadRequest;
+                    response.Mesg = result?.Message;
                 }
             }
             catch (Exception ex)
             {
-                reponse.Mesg = "插入或更新短信通知配置失败，请稍后再试";
-                Log.LogManager.Exception(ex, "InsertOrUpdate-e", request?.Data, reponse);
+                response.Mesg = "插入或更新短信通知配置失败，请稍后再试";
+                Log.LogManager.Exception(ex, "InsertOrUpdate-e", request?.Data, response);
             }
             finally
             {
-                Log.LogManager.Info("InsertOrUpdate-i", request?.Data, reponse);
+                Log.LogManager.Info("InsertOrUpdate-i", request?.Data, response);
             }
 
-            return reponse;
+            return response;
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Go.Wallet.Api.Controllers
         [HttpGet, HttpPost]
         public Response QueWalletExtend([FromBody] Request request)
         {
-            var reponse = new Response()
+            var response = new Response()
             {
                 Code = (int)HttpStatusCode.BadRequest
             };
@@ -77,34 +77,34 @@ namespace Go.Wallet.Api.Controllers
                 param = request?.Data;
                 if (param == null)
                 {
-                    reponse.Mesg = "参数错误";
-                    return reponse;
+                    response.Mesg = "参数错误";
+                    return response;
                 }
 
                 var result = WalletManageHelper.QueWalletExtend(param);
                 if (result.IsSucceed)
                 {
-                    reponse.Code = (int)HttpStatusCode.OK;
-                    reponse.Data = result.Data?.SerializeObject();
-                    reponse.Mesg = "操作成功";
+                    response.Code = (int)HttpStatusCode.OK;
+                    response.Data = result.Data?.SerializeObject();
+                    response.Mesg = "操作成功";
                 }
                 else
                 {
-                    reponse.Code = (int)HttpStatusCode.BadRequest;
-                    reponse.Mesg = result?.Message;
+                    response.Code = (int)HttpStatusCode.BadRequest;
+                    response.Mesg = result?.Message;
                 }
             }
             catch (Exception ex)
             {
-                reponse.Mesg = "查询短信通知配置失败，请稍后再试";
-                Log.LogManager.Exception(ex, "QueWalletExtend-e", request?.Data, reponse);
+                response.Mesg = "查询短信通知配置失败，请稍后再试";
+                Log.LogManager.Exception(ex, "QueWalletExtend-e", request?.Data, response);
             }
             finally
             {
-                Log.LogManager.Info("QueWalletExtend-i", request?.Data, reponse);
+                Log.LogManager.Info("QueWalletExtend-i", request?.Data, response);
             }
 
-            return reponse;
+            return response;
 
         }
     }

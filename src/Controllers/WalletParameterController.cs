@@ -26,7 +26,7 @@ namespace Go.Wallet.Api.Controllers
         [CustomAction]
         public Response QueryCellphoneV4([FromBody] Request request)
         {
-            var reponse = new Response()
+            var response = new Response()
             {
                 Code = (int)HttpStatusCode.BadRequest
             };
@@ -35,34 +35,34 @@ namespace Go.Wallet.Api.Controllers
                 var param = request.Data.DeserializeObject<string>();
                 if (param.IsNullOrEmpty())
                 {
-                    reponse.Mesg = "入参walletId为空！";
-                    return reponse;
+                    response.Mesg = "入参walletId为空！";
+                    return response;
                 }
 
                 var ope = GetOperation();
                 var returnResult = WalletManageHelper.QueryCellphone(param, ope);
                 if (returnResult == null)
                 {
-                    reponse.Code = (int)HttpStatusCode.BadRequest;
-                    reponse.Mesg = "查询异常";
+                    response.Code = (int)HttpStatusCode.BadRequest;
+                    response.Mesg = "查询异常";
                 }
                 else
                 {
-                    reponse.Code = returnResult.IsSuccessed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
-                    reponse.Mesg = returnResult?.Message;
-                    reponse.Data = returnResult.Result;
+                    response.Code = returnResult.IsSuccessed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
+                    response.Mesg = returnResult?.Message;
+                    response.Data = returnResult.Result;
                 }
             }
             catch (Exception ex)
             {
-                reponse.Mesg = ex.Message;
-                Log.LogManager.Exception(ex, "QueryCellphoneV4-e", request.Data, reponse);
+                response.Mesg = ex.Message;
+                Log.LogManager.Exception(ex, "QueryCellphoneV4-e", request.Data, response);
             }
             finally
             {
-                Log.LogManager.Debug("QueryCellphoneV4-d", request.Data, reponse);
+                Log.LogManager.Debug("QueryCellphoneV4-d", request.Data, response);
             }
-            return reponse;
+            return response;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Go.Wallet.Api.Controllers
         [CustomAction]
         public Response SetCellphoneV4([FromBody] Request request)
         {
-            var reponse = new Response()
+            var response = new Response()
             {
                 Code = (int)HttpStatusCode.BadRequest
             };
@@ -83,39 +83,39 @@ namespace Go.Wallet.Api.Controllers
                 var ope = GetOperationV3();
                 if (ope == null || ope.OperatorCompanyId != "1")
                 {
-                    reponse.Mesg = "操作人信息异常！";
-                    return reponse;
+                    response.Mesg = "操作人信息异常！";
+                    return response;
                 }
 
                 var param = request.Data?.DeserializeObject<SetPhoneMod>();
                 if (param == null || param.Phone.IsNullOrEmpty() || param.WalletId.IsNullOrEmpty())
                 {
-                    reponse.Mesg = "入参为空！";
-                    return reponse;
+                    response.Mesg = "入参为空！";
+                    return response;
                 }
 
                 var returnResult = WalletManageHelper.SetWalletCellphone(param.WalletId, "-999", "-999", param.Phone, ope);
                 if (returnResult == null)
                 {
-                    reponse.Code = (int)HttpStatusCode.BadRequest;
-                    reponse.Mesg = "SetWalletCellphone异常";
+                    response.Code = (int)HttpStatusCode.BadRequest;
+                    response.Mesg = "SetWalletCellphone异常";
                 }
                 else
                 {
-                    reponse.Code = returnResult.IsSuccessed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
-                    reponse.Mesg = returnResult?.Message;
+                    response.Code = returnResult.IsSuccessed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
+                    response.Mesg = returnResult?.Message;
                 }
             }
             catch (Exception ex)
             {
-                reponse.Mesg = ex.Message;
-                Log.LogManager.Exception(ex, "SetCellphoneV4-e", request.Data, reponse);
+                response.Mesg = ex.Message;
+                Log.LogManager.Exception(ex, "SetCellphoneV4-e", request.Data, response);
             }
             finally
             {
-                Log.LogManager.Debug("QueryCellphoneV4-d", request.Data, reponse);
+                Log.LogManager.Debug("QueryCellphoneV4-d", request.Data, response);
             }
-            return reponse;
+            return response;
         }
     }
 }
