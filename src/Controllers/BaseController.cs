@@ -963,10 +963,10 @@ namespace Go.Wallet.Api.Controllers
         {
             // The hash keys are ignored; each value must be a JSON bank icon, and the list follows
             // the order the hash returns.
-            Dictionary<string, string> list = new RedisHelper().GetAllHash(BankIconHashId, RedisConfig.redisWalletConfiguration);
+            Dictionary<string, string> iconHash = new RedisHelper().GetAllHash(BankIconHashId, RedisConfig.redisWalletConfiguration);
 
 
-            return list.Select(obj => obj.Value.DeserializeObject<Go.Wallet.Api.Models.BankIcon>()).ToList();
+            return iconHash.Select(obj => obj.Value.DeserializeObject<Go.Wallet.Api.Models.BankIcon>()).ToList();
         }
 
         #region 获取提现钱包和管理钱包 + string GetWalletOutAccountByCompanyId(int companyId, int bizType = 0, string token = null)

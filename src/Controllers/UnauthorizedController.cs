@@ -112,11 +112,11 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 var header = HttpContext.Current.Request.Headers;
-                var m = request.Data.DeserializeObject<GetMenuTreeByUserIdModel>();
+                var menuParam = request.Data.DeserializeObject<GetMenuTreeByUserIdModel>();
 
                 string walletkey = header["WalletKey"];
 
-                if ((m == null || m.userId == 0 || m.companyId == 0) && (walletkey.IsNullOrEmpty() || !header["Authorization"].IsNullOrEmpty()))
+                if ((menuParam == null || menuParam.userId == 0 || menuParam.companyId == 0) && (walletkey.IsNullOrEmpty() || !header["Authorization"].IsNullOrEmpty()))
                 {
                     response.Mesg = "参数错误";
                     return response;
@@ -133,9 +133,9 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    m.menuType = "6";
-                    UserUtility.UpdateMenu(token, m.companyId);
-                    response = GetResponse(UserHelper.GetMenusList(m.userId, m.companyId, m.menuType));
+                    menuParam.menuType = "6";
+                    UserUtility.UpdateMenu(token, menuParam.companyId);
+                    response = GetResponse(UserHelper.GetMenusList(menuParam.userId, menuParam.companyId, menuParam.menuType));
                 }
 
 
@@ -166,19 +166,19 @@ namespace Go.Wallet.Api.Controllers
             {
 
 
-                var m = request.Data.DeserializeObject<GetMenuTreeByUserIdModel>();
+                var menuParam = request.Data.DeserializeObject<GetMenuTreeByUserIdModel>();
 
-                if (m == null || m.userId == 0 || m.companyId == 0)
+                if (menuParam == null || menuParam.userId == 0 || menuParam.companyId == 0)
                 {
                     response.Mesg = "参数错误";
                     return response;
                 }
 
-                m.menuType = "6";
+                menuParam.menuType = "6";
                 var requestHeaders = HttpContext.Current.Request.Headers;
                 var token = requestHeaders["Authorization"];
-                UserUtility.UpdateMenu(token, m.companyId);
-                response = GetResponse(UserHelper.GetMenusList(m.userId, m.companyId, m.menuType));
+                UserUtility.UpdateMenu(token, menuParam.companyId);
+                response = GetResponse(UserHelper.GetMenusList(menuParam.userId, menuParam.companyId, menuParam.menuType));
             }
             catch (Exception e)
             {
