@@ -16,7 +16,7 @@ using SmsType = SoltaLin.NetFrameWork.Enum.SmsType;
 namespace Go.Wallet.Api.Controllers
 {
     /// <summary>
-    /// 收银台: the public routes of the [ExecutionPoint]/*Impl bodies, and the members the other pieces call.
+    /// 收银台: the public routes of the [ExecutionPoint]/*Impl bodies, and the helper members the other partial files call.
     /// </summary>
     public partial class CashierController : BaseController
     {
@@ -47,7 +47,7 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response SendSmsCodeWithoutPayPassword([FromBody] Request request) => SendSmsCodeWithoutPayPasswordImpl(request);
 
-        /// <summary>The business names of the dictionary, for the .6/.9 callers that name the Redis section.</summary>
+        /// <summary>The business names of the dictionary, for the bill queries and exports that name the Redis section.</summary>
         private Dictionary<string, string> GetBussins(string key, Common.RedisConfig con) => BusesCommon.GetBussins(key, con);
 
         private Response response(string code, string mesg, object data = null) =>
