@@ -104,10 +104,6 @@ namespace Go.Wallet.Api.Controllers
 
         private static readonly string smsCodeActivitySalt = ConfigurationManager.AppSettings["SmsCodeActivitySalt"] ?? string.Empty;
 
-        private sealed class JsonText { public string Serialize(object value) => value.SerializeObject(); }
-
-        private static readonly JsonText dis = new JsonText();
-
         /// <summary>
         /// Signed request data of SendSmsCodeV3: S must be the 16-character MD5 (BCodeUtilityTool.MD5Encypt16) of
         /// data + "&" + MC + the signing key of the wallet holder's app (setting or system parameter

@@ -164,7 +164,7 @@ namespace Go.Wallet.Api.Controllers
                         dm4.RewardMoney = mRangeMerchant.RewardMoney.ToString("0.00");
                     }
                     response.Code = 200;
-                    response.Data = dis.Serialize(new
+                    response.Data = JsonConvert.SerializeObject(new
                     {
                         RewardList = dms,
                         WorkIntegralModel = dm2,
