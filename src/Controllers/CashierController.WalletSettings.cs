@@ -110,86 +110,86 @@ namespace Go.Wallet.Api.Controllers
                     var pop_position = com.gbicc.database.udao.AddressDBUtil.GetClient().getInfoList(typeof(PopularizePosition), $"where  IsDelete=0 and WalletId='{operationModel.WalletId.Replace("'", "''")}'");
 
                     Dictionary<string, string> dic = GetBussins("2300000", con);
-                    List<dynamic> dms = new List<dynamic>();
+                    List<dynamic> rewards = new List<dynamic>();
                     foreach (MerchantReward item in reward_list)
                     {
-                        dynamic dm = new ExpandoObject();
-                        dm.RewardID = item.ID;
-                        dm.UnpaidAmount = item.RewardMoney.ToString("0.00");
-                        dm.SettleStatus = (int)item.SettleStatus;
-                        dm.RewardNoteID = item.RewardNoteID;
-                        dm.Amount = item.TotalAmount.ToString("0.00");
-                        dm.Month = item.AddTime.ToString("yyyy-MM");
+                        dynamic reward = new ExpandoObject();
+                        reward.RewardID = item.ID;
+                        reward.UnpaidAmount = item.RewardMoney.ToString("0.00");
+                        reward.SettleStatus = (int)item.SettleStatus;
+                        reward.RewardNoteID = item.RewardNoteID;
+                        reward.Amount = item.TotalAmount.ToString("0.00");
+                        reward.Month = item.AddTime.ToString("yyyy-MM");
                         PResult<MApp_L_ComMerchants> ent = ManagerService.ProService.GetMerchant(item.RecommendMerchantID);
                         if (ent != null && ent.Content != null)
                         {
-                            dm.Merchants = ent.Content.Name;
-                            dm.MerchantsID = ent.Content.ID;
+                            reward.Merchants = ent.Content.Name;
+                            reward.MerchantsID = ent.Content.ID;
                         }
                         else
                         {
-                            dm.Merchants = "";
-                            dm.MerchantsID = item.RecommendMerchantID;
+                            reward.Merchants = "";
+                            reward.MerchantsID = item.RecommendMerchantID;
                         }
-                        dm.BussinsID = item.BussinsID;
-                        dm.BussinsName = QueryBussinsName(dic, item.BussinsID);
-                        dms.Add(dm);
+                        reward.BussinsID = item.BussinsID;
+                        reward.BussinsName = QueryBussinsName(dic, item.BussinsID);
+                        rewards.Add(reward);
                     }
 
-                    MWorkerIntegral mworkermodel = ManagerService.WorkIntegralService.GetModel(operationModel.WalletId, operationModel.Phone);
-                    if (mworkermodel == null)
+                    MWorkerIntegral workerIntegral = ManagerService.WorkIntegralService.GetModel(operationModel.WalletId, operationModel.Phone);
+                    if (workerIntegral == null)
                     {
-                        mworkermodel = new Go.Wallet.Model.MWorkerIntegral();
-                        mworkermodel.WalletID = operationModel.WalletId;
-                        mworkermodel.MobilePhone = operationModel.Phone;
-                        ManagerService.WorkIntegralService.CreateData(mworkermodel);
+                        workerIntegral = new Go.Wallet.Model.MWorkerIntegral();
+                        workerIntegral.WalletID = operationModel.WalletId;
+                        workerIntegral.MobilePhone = operationModel.Phone;
+                        ManagerService.WorkIntegralService.CreateData(workerIntegral);
                     }
-                    dynamic dm2 = new ExpandoObject();
-                    dm2.WorkIntegralback = mworkermodel.Withdraw_Amount.ToString("0.00");
-                    dm2.WorkIntegral = ((long)mworkermodel.AdditionIntegral.ToMoney(mworkermodel.AdditionIntegralOriginDecimal)).ToString();
-                    dm2.Surplus = mworkermodel.Surplus.ToString();
+                    dynamic integralInfo = new ExpandoObject();
+                    integralInfo.WorkIntegralback = workerIntegral.Withdraw_Amount.ToString("0.00");
+                    integralInfo.WorkIntegral = ((long)workerIntegral.AdditionIntegral.ToMoney(workerIntegral.AdditionIntegralOriginDecimal)).ToString();
+                    integralInfo.Surplus = workerIntegral.Surplus.ToString();
 
-                    dynamic dm3 = new ExpandoObject();
-                    dm3.RequestUrl = operationModel.RequestUrl;
-                    dm3.ReceivedCodeUrl = operationModel.ReceivedCodeUrl;
-                    dm3.SweepCodeUrl = operationModel.SweepCodeUrl;
+                    dynamic appPages = new ExpandoObject();
+                    appPages.RequestUrl = operationModel.RequestUrl;
+                    appPages.ReceivedCodeUrl = operationModel.ReceivedCodeUrl;
+                    appPages.SweepCodeUrl = operationModel.SweepCodeUrl;
 
-                    dynamic dm4 = new System.Dynamic.ExpandoObject();
-                    dm4.PopCount = pop_position.Count;
-                    dm4.RewardMoney = "";
+                    dynamic promotersInfo = new System.Dynamic.ExpandoObject();
+                    promotersInfo.PopCount = pop_position.Count;
+                    promotersInfo.RewardMoney = "";
 
                     MRangeMerchant mRangeMerchant = UserManagerService.RangeMerchantService.GetModel(operationModel.WalletId, operationModel.Phone);
                     if (mRangeMerchant != null)
                     {
-                        dm4.RewardMoney = mRangeMerchant.RewardMoney.ToString("0.00");
+                        promotersInfo.RewardMoney = mRangeMerchant.RewardMoney.ToString("0.00");
                     }
                     response.Code = 200;
                     response.Data = JsonConvert.SerializeObject(new
                     {
-                        RewardList = dms,
-                        WorkIntegralModel = dm2,
-                        OperationModel = dm3,
-                        PromotersInfo = dm4
+                        RewardList = rewards,
+                        WorkIntegralModel = integralInfo,
+                        OperationModel = appPages,
+                        PromotersInfo = promotersInfo
                     });
                     response.Mesg = "请求成功";
                 }
                 else
                 {
-                    Result<object> r = DB_InfoManageService.GetModelByMyRecommendationCodeV3(request.MC, request.S);
-                    response.Code = r.ret;
-                    response.Mesg = r.msg;
-                    if (r.data != null)
+                    Result<object> recommendResult = DB_InfoManageService.GetModelByMyRecommendationCodeV3(request.MC, request.S);
+                    response.Code = recommendResult.ret;
+                    response.Mesg = recommendResult.msg;
+                    if (recommendResult.data != null)
                     {
-                        var m_bc = (MerchantBusinessCenter)r.data;
-                        string rAddress = CacheHelper.Get(CacheConfig.WechatScanLogo + m_bc.LogoImg) as string;
-                        if (string.IsNullOrWhiteSpace(rAddress))
+                        var businessCenter = (MerchantBusinessCenter)recommendResult.data;
+                        string qrCodeUrl = CacheHelper.Get(CacheConfig.WechatScanLogo + businessCenter.LogoImg) as string;
+                        if (string.IsNullOrWhiteSpace(qrCodeUrl))
                         {
-                            rAddress = "";
+                            qrCodeUrl = "";
                             //photo 用户二维码分享
-                            string _url = $"{HttpHelper.NetAddress}/MerchantBC/#/pages/merchantEntering/transactionLeft?data={request.Encry}";
+                            string shareUrl = $"{HttpHelper.NetAddress}/MerchantBC/#/pages/merchantEntering/transactionLeft?data={request.Encry}";
 
                             MemoryStream ms = null;
-                            QrCodeLogoHelper.QRCodeGeneratePicWithLogoNoAnti(_url, out ms);
+                            QrCodeLogoHelper.QRCodeGeneratePicWithLogoNoAnti(shareUrl, out ms);
 
                             if (ms != null)
                             {
@@ -199,7 +199,7 @@ namespace Go.Wallet.Api.Controllers
 
                                     if (res.code == 1)
                                     {
-                                        rAddress = res.imgurl;
+                                        qrCodeUrl = res.imgurl;
                                     }
                                 }
                                 catch (Exception ex)
@@ -207,10 +207,10 @@ namespace Go.Wallet.Api.Controllers
                                     WriteLog(ex, "上传二维码异常");
                                 }
 
-                                CacheHelper.Set(CacheConfig.WechatScanLogo + m_bc.LogoImg, rAddress, 10080);
+                                CacheHelper.Set(CacheConfig.WechatScanLogo + businessCenter.LogoImg, qrCodeUrl, 10080);
                             }
                         }
-                        ManagerService.MerchantBCService.AddMerchantsReportQrCode(m_bc.ID, rAddress);
+                        ManagerService.MerchantBCService.AddMerchantsReportQrCode(businessCenter.ID, qrCodeUrl);
                     }
                 }
             }
