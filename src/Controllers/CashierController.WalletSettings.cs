@@ -246,9 +246,9 @@ namespace Go.Wallet.Api.Controllers
             response.Code = 400;
             try
             {
-                var opention = GetOperationV3(request.Encry);
-                if (!string.IsNullOrWhiteSpace(opention.UserType)
-                    && opention.UserType == ((int)UserType.square).ToString())//个人助手账户不能请求此接口
+                var operation = GetOperationV3(request.Encry);
+                if (!string.IsNullOrWhiteSpace(operation.UserType)
+                    && operation.UserType == ((int)UserType.square).ToString())//个人助手账户不能请求此接口
                 {
                     response.Mesg = "设置钱包支付密码失败";
                     return response;
@@ -264,8 +264,8 @@ namespace Go.Wallet.Api.Controllers
                         response.Mesg = "设置支付密码失败";
                         return response;
                     }
-                    long fivem = Utility.MathHelper.GetTimeStampSeconds();
-                    if (fivem - long.Parse(timestamp) > 10) //超过10s算请求逻辑超时，判断为接口攻击 
+                    long nowSeconds = Utility.MathHelper.GetTimeStampSeconds();
+                    if (nowSeconds - long.Parse(timestamp) > 10) //超过10s算请求逻辑超时，判断为接口攻击 
                     {
                         response.Mesg = "操作超时，请检查网络是否正常";
                         return response;
@@ -281,7 +281,7 @@ namespace Go.Wallet.Api.Controllers
                         return response;
                     }
                     //验证密码是否正常
-                    MWalletResult verify_pwd = WalletManageHelper.VerifyWalletPaymentPassword(oldpwd, opention);
+                    MWalletResult verify_pwd = WalletManageHelper.VerifyWalletPaymentPassword(oldpwd, operation);
                     if (verify_pwd == null)
                     {
                         response.Mesg = "原支付密码测试失败";
@@ -319,7 +319,7 @@ namespace Go.Wallet.Api.Controllers
                     }
 
                 }
-                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(opention.WalletId, pwd);
+                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(operation.WalletId, pwd);
 
                 response.Mesg = wallet_backs.Message;
                 response.Code = wallet_backs.IsSucceed == true ? 200 : 900;
@@ -421,8 +421,8 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response SetPaymentAccount([FromBody] Request request)
         {
-            MPaymentAccount mpa = request.Data.DeserializeObject<MPaymentAccount>();
-            return SetPaymentAccountWorker(mpa);
+            MPaymentAccount account = request.Data.DeserializeObject<MPaymentAccount>();
+            return SetPaymentAccountWorker(account);
         }
 
         /// <summary>
@@ -435,17 +435,17 @@ namespace Go.Wallet.Api.Controllers
             response.Code = 400;
             try
             {
-                MPaymentAccount mpa = request.Data.DeserializeObject<MPaymentAccount>();
-                mpa.SignStatus = SignStatus.UnderReview;
+                MPaymentAccount account = request.Data.DeserializeObject<MPaymentAccount>();
+                account.SignStatus = SignStatus.UnderReview;
                 var oper = GetOperationV3("");
-                mpa.WalletID = oper.WalletId;
-                mpa.SignStatus = SignStatus.Available;
+                account.WalletID = oper.WalletId;
+                account.SignStatus = SignStatus.Available;
                 if (string.IsNullOrWhiteSpace(oper.WalletId))
                 {
                     response.Mesg = string.IsNullOrWhiteSpace(oper.WalletId) ? "获取钱包账户失败" : "获取钱包ID失败";
                     return response;
                 }
-                MWalletResult<string> result = WalletManageHelper.NewBindPaymentAccount(mpa, oper);
+                MWalletResult<string> result = WalletManageHelper.NewBindPaymentAccount(account, oper);
 
                 if (result == null)
                 {
@@ -469,18 +469,18 @@ namespace Go.Wallet.Api.Controllers
         /// <summary>
         /// 设置收款账户解码接口
         /// </summary>
-        /// <param name="mpa"></param>
+        /// <param name="account"></param>
         /// <returns></returns>
         [Go.Log.Core.AOP.Execution(LogLevel.Trace)]
-        private Response SetPaymentAccountWorker(MPaymentAccount mpa)
+        private Response SetPaymentAccountWorker(MPaymentAccount account)
         {
             Response response = new Response();
             response.Code = 400;
             try
             {
-                var operation = GetOperation(mpa.Phone);
-                mpa.WalletID = operation.WalletId;
-                MWalletResult verify_result = WalletManageHelper.VerifyWalletPaymentPassword(mpa.PaymentPassword, operation);
+                var operation = GetOperation(account.Phone);
+                account.WalletID = operation.WalletId;
+                MWalletResult verify_result = WalletManageHelper.VerifyWalletPaymentPassword(account.PaymentPassword, operation);
                 if (verify_result == null)
                 {
                     response.Mesg = "查询失败";
@@ -491,7 +491,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    MWalletResult<string> result = WalletManageHelper.SetPaymentAccount(mpa, operation);
+                    MWalletResult<string> result = WalletManageHelper.SetPaymentAccount(account, operation);
 
                     if (result == null)
                     {
@@ -909,12 +909,12 @@ namespace Go.Wallet.Api.Controllers
                     }
                 }
 
-                MPaymentAccount mpaentity = new MPaymentAccount();
-                mpaentity.WalletID = oper.WalletId;
-                mpaentity.Phone = oper.Phone;
-                mpaentity.PaymentPassword = pwd;
-                mpaentity.OldPaymentPassword = oldpwd;
-                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(mpaentity.WalletID, mpaentity.PaymentPassword);
+                MPaymentAccount paymentAccount = new MPaymentAccount();
+                paymentAccount.WalletID = oper.WalletId;
+                paymentAccount.Phone = oper.Phone;
+                paymentAccount.PaymentPassword = pwd;
+                paymentAccount.OldPaymentPassword = oldpwd;
+                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(paymentAccount.WalletID, paymentAccount.PaymentPassword);
 
                 response.Mesg = wallet_backs.Message;
                 response.Code = wallet_backs.IsSucceed == true ? 200 : 900;
@@ -937,15 +937,15 @@ namespace Go.Wallet.Api.Controllers
             response.Code = 400;
             try
             {
-                MPaymentAccount mpa = request.Data.DeserializeObject<MPaymentAccount>();
-                if (mpa == null || string.IsNullOrWhiteSpace(mpa.ID))
+                MPaymentAccount account = request.Data.DeserializeObject<MPaymentAccount>();
+                if (account == null || string.IsNullOrWhiteSpace(account.ID))
                 {
                     throw new CustomException("参数错误");
                 }
-                mpa.SignStatus = SignStatus.Available;
+                account.SignStatus = SignStatus.Available;
                 var operation = GetOperationV3("");
-                mpa.WalletID = operation.WalletId;
-                MWalletResult result = WalletManageHelper.DeletePaymentAccount(mpa, operation);
+                account.WalletID = operation.WalletId;
+                MWalletResult result = WalletManageHelper.DeletePaymentAccount(account, operation);
                 response.Code = result.IsSuccessed ? 200 : 400;
                 response.Mesg = result.Message;
             }
