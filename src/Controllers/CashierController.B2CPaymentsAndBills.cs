@@ -39,7 +39,7 @@ namespace Go.Wallet.Api.Controllers
                     return responseModel;
                 }
 
-                var ip = IPAddress;
+                var ip = ServerIPAddress;
                 var paymentInfoResult = WalletHelper.PaymentByCashierForB2C(reqData.Key, reqData.PayType, ip);
                 Log.LogManager.Info("WalletHelper.PaymentByCashierForB2C", new { reqData, ip }, paymentInfoResult);
 
@@ -80,7 +80,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     Key = reqData.Key,
                     PayType = reqData.PayType,
-                    Ip = IPAddress,
+                    Ip = ServerIPAddress,
                     InputPsd = reqData.InputPsd
                 };
                 reqData.InputPsd = null; //支付密码不写入日志
@@ -128,7 +128,7 @@ namespace Go.Wallet.Api.Controllers
                 }
 
 
-                reqData.Ip = IPAddress;
+                reqData.Ip = ServerIPAddress;
 
                 var paymentInfoResult = WalletHelper.PaymentByCashierForB2CV3(reqData);
                 Log.LogManager.Info("PaymentByCashierForB2CV3", reqData, paymentInfoResult);
@@ -177,7 +177,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     AccountType = accountType,
                     AppId = Common.Config.GetWxShopAppId(),
-                    Ip = IPAddress,
+                    Ip = ServerIPAddress,
                     Key = reqData.Key,
                     OpenId = reqData.OpenId,
                     Sign = string.Empty,

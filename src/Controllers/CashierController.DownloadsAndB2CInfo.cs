@@ -55,7 +55,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    exportTable = toBillDetailDataTable(resultView.Data);
+                    exportTable = ToBillDetailDataTable(resultView.Data);
                 }
             }
             catch (Exception ex)
@@ -106,7 +106,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    exportTable = toBillDetailDataTable(resultView.Data);
+                    exportTable = ToBillDetailDataTable(resultView.Data);
                 }
             }
             catch (Exception ex)
@@ -150,7 +150,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    exportTable = toBillDetailDataTable(result.Data);
+                    exportTable = ToBillDetailDataTable(result.Data);
                 }
             }
             catch (Exception ex)

@@ -356,7 +356,7 @@ namespace Go.Wallet.Api.Controllers
         /// 获取Ip
         /// </summary>
         /// <returns></returns>
-        private string getClientIp()
+        private string GetClientIp()
         {
             //获取客户端真实IP。原理是使用.net的提供的HttpContext。
 
@@ -373,15 +373,15 @@ namespace Go.Wallet.Api.Controllers
                     {
                         //有",",估计多个代理。取第一个不是内网的IP。
                         result = result.Replace(" ", "").Replace("'", "");
-                        string[] temparyip = result.Split(",;".ToCharArray());
-                        for (int i = 0; i < temparyip.Length; i++)
+                        string[] ips = result.Split(",;".ToCharArray());
+                        for (int i = 0; i < ips.Length; i++)
                         {
-                            if (IsIPAddress(temparyip[i])
-                                && temparyip[i].Substring(0, 3) != "10."
-                                && temparyip[i].Substring(0, 7) != "192.168"
-                                && temparyip[i].Substring(0, 7) != "172.16.")
+                            if (IsIPAddress(ips[i])
+                                && ips[i].Substring(0, 3) != "10."
+                                && ips[i].Substring(0, 7) != "192.168"
+                                && ips[i].Substring(0, 7) != "172.16.")
                             {
-                                return temparyip[i];    //找到不是内网的地址
+                                return ips[i];    //找到不是内网的地址
                             }
                         }
                         result = null;    //没有可用的外网地址，取连接的IP

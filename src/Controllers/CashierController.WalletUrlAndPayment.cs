@@ -85,18 +85,18 @@ namespace Go.Wallet.Api.Controllers
             return response;
         }
         #endregion
-        #region 验证字符串是否是IP地址 -- bool _IsIpAddress(string str1)
+        #region 验证字符串是否是IP地址 -- bool _IsIpAddress(string ip)
         [ExecutionPoint]
-        private bool _IsIpAddress(string str1)
+        private bool _IsIpAddress(string ip)
         {
-            if (str1 == null || str1 == string.Empty || str1.Length < 7 || str1.Length > 15)
+            if (ip == null || ip == string.Empty || ip.Length < 7 || ip.Length > 15)
             {
                 return false;
             }
 
             string pattern = @"^\d{1,3}[\.]\d{1,3}[\.]\d{1,3}[\.]\d{1,3}$";
             Regex validate = new Regex(pattern, RegexOptions.IgnoreCase);
-            return validate.IsMatch(str1);
+            return validate.IsMatch(ip);
         }
         #endregion
 

@@ -111,23 +111,22 @@ namespace Go.Wallet.Api.Controllers
         {
             return GetSecretAccountType(appId);
         }
-        private string IPAddress
+        private string ServerIPAddress
         {
             get
             {
                 System.Net.IPHostEntry ipEntry = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName());
-                string ip = ipEntry.AddressList[0].ToString();
-                return ip;
+                return ipEntry.AddressList[0].ToString();
             }
         }
-        private bool IsIPAddress(string str1)
+        private bool IsIPAddress(string ip)
         {
-            if (str1 == null || str1 == string.Empty || str1.Length < 7 || str1.Length > 15) return false;
+            if (ip == null || ip == string.Empty || ip.Length < 7 || ip.Length > 15) return false;
 
             string regFormat = @"^(1\d{2}|2[0-4]\d|25[0-5]|[1-9]\d|[1-9])\." + @"(1\d{2}|2[0-4]\d|25[0-5]|[1-9]\d|\d)\." + @"(1\d{2}|2[0-4]\d|25[0-5]|[1-9]\d|\d)\." + @"(1\d{2}|2[0-4]\d|25[0-5]|[1-9]\d|\d)$";
 
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(regFormat);
-            return regex.IsMatch(str1);
+            return regex.IsMatch(ip);
         }
         /// <summary>
         /// 沃享卡查询当前账户流水信息
@@ -315,7 +314,7 @@ namespace Go.Wallet.Api.Controllers
         }
 
 
-        private System.Data.DataTable toBillDetailDataTable(List<MBillDetailView> data)
+        private System.Data.DataTable ToBillDetailDataTable(List<MBillDetailView> data)
         {
             return Export(data);
         }
