@@ -224,7 +224,7 @@ namespace Go.Wallet.Api.Controllers
                 if (request == null || request.Data == null || request.Data.IsNullOrEmpty())
                 {
                     responseModel.Mesg = "参数为空或错误!";
-                    return responseModel; ;
+                    return responseModel;
                 }
                 var res = WalletManageHelper.QueryBaseTradeInfo(request.Data, new MWalletOperation());
                 responseModel.Code = 200;

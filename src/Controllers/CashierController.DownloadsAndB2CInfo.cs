@@ -38,15 +38,15 @@ namespace Go.Wallet.Api.Controllers
                 queryParams.Paging = new Paging() { GetRowsCount = false, PageSize = 60000, PageIndex = 0, PageCount = 0, RowsCount = 0 };
 
                 //账户的OutAccountIds改为WalletIds,所以此处需要转换(H5页面代码没改)
-                var  WalletIdss=GetWalletOutAccountByCompanyId(Convert.ToInt32( queryParams.WalletId), queryParams.BizType,token);
-                var result=  WalletManageHelper.QueryWalletBaseInfoByOutAccountId(WalletIdss, new MWalletOperation());
+                var  outAccountId=GetWalletOutAccountByCompanyId(Convert.ToInt32( queryParams.WalletId), queryParams.BizType,token);
+                var result=  WalletManageHelper.QueryWalletBaseInfoByOutAccountId(outAccountId, new MWalletOperation());
                 if (!result.IsSuccessed)
                 {
                     throw new CustomException("钱包账号不存在");
                 }
                 queryParams.WalletId = result.Result.ID;
-                var queryCodition = queryParams.SerializeObject().DeserializeObject<BillDetailCondition>();
-                MWalletPagedResult<MBillDetailView> resultView = WalletManageHelper.QueryBillDetail(queryCodition);
+                var queryCondition = queryParams.SerializeObject().DeserializeObject<BillDetailCondition>();
+                MWalletPagedResult<MBillDetailView> resultView = WalletManageHelper.QueryBillDetail(queryCondition);
 
                 if (resultView == null || !resultView.IsSuccessed || !resultView.Data.Any())
                 {
@@ -89,15 +89,15 @@ namespace Go.Wallet.Api.Controllers
                 PagingCondition<BillDetailRequest> pageCond = val.DeserializeObject<PagingCondition<BillDetailRequest>>();
                 BillDetailRequest queryParams = pageCond.Params;
                 queryParams.Paging = new Paging() { GetRowsCount = false, PageSize = 60000, PageIndex = 0, PageCount = 0, RowsCount = 0 };
-                var WalletIdss = GetWalletOutAccountByCompanyId(Convert.ToInt32(queryParams.WalletId), queryParams.BizType,token);
-                var result = WalletManageHelper.QueryWalletBaseInfoByOutAccountId(WalletIdss, new MWalletOperation());
+                var outAccountId = GetWalletOutAccountByCompanyId(Convert.ToInt32(queryParams.WalletId), queryParams.BizType,token);
+                var result = WalletManageHelper.QueryWalletBaseInfoByOutAccountId(outAccountId, new MWalletOperation());
                 if(!result.IsSuccessed)
                 {
                     throw new CustomException("钱包账号不存在");
                 }
                 queryParams.WalletId =result.Result.ID;
-                var queryCodition = queryParams.SerializeObject().DeserializeObject<BillDetailCondition>();
-                MWalletPagedResult<MBillDetailView> resultView = WalletManageHelper.QueryBillDetailByRept(queryCodition);
+                var queryCondition = queryParams.SerializeObject().DeserializeObject<BillDetailCondition>();
+                MWalletPagedResult<MBillDetailView> resultView = WalletManageHelper.QueryBillDetailByRept(queryCondition);
 
                 if (resultView == null || !resultView.IsSuccessed || !resultView.Data.Any())
                 {
@@ -140,8 +140,8 @@ namespace Go.Wallet.Api.Controllers
                 BillDetailRequest queryParams = pageCond.Params;
                 queryParams.Paging = new Paging() { GetRowsCount = false, PageSize = 60000, PageIndex = 0, PageCount = 0, RowsCount = 0 };
                 queryParams.WalletId = queryParams.WalletId;//账户ID未改导致的问题
-                var queryCodition = queryParams.SerializeObject().DeserializeObject<BillDetailCondition>();
-                MWalletPagedResult<MBillDetailView> result = WalletManageHelper.QueryBillDetailByRept(queryCodition);
+                var queryCondition = queryParams.SerializeObject().DeserializeObject<BillDetailCondition>();
+                MWalletPagedResult<MBillDetailView> result = WalletManageHelper.QueryBillDetailByRept(queryCondition);
 
                 if (result == null || !result.IsSuccessed || !result.Data.Any())
                 {
@@ -456,23 +456,23 @@ namespace Go.Wallet.Api.Controllers
         [HttpGet]
         public Result<object> GetUIVersionAndPushPhone()
         {
-            var repsonse = new Result<object>();
+            var response = new Result<object>();
             var wallet = BaseController.WalletV2?.ID;
             if (wallet.IsNullOrEmpty())
             {
-                repsonse.Message = "钱包id读取失败";
-                return repsonse;
+                response.Message = "钱包id读取失败";
+                return response;
             }
             var phoneResult = WalletManageHelper.QueryAssetsView(wallet);
             if (phoneResult == null || phoneResult?.Data?.Phone == null)
             {
-                repsonse.Message = string.Format("查询异常或手机号查询异常,钱包id:{0}未维护手机！", wallet);
-                return repsonse;
+                response.Message = string.Format("查询异常或手机号查询异常,钱包id:{0}未维护手机！", wallet);
+                return response;
             }
 
-            repsonse.Data = new { wallet = wallet, phone = phoneResult.Data.Phone };
-            repsonse.IsSucceed = true;
-            return repsonse;
+            response.Data = new { wallet = wallet, phone = phoneResult.Data.Phone };
+            response.IsSucceed = true;
+            return response;
         }
     }
 }

@@ -73,14 +73,14 @@ namespace Go.Wallet.Api.Controllers
                 else
                 {
                     var key = GetWalletOutAccountByCompanyId(Convert.ToInt32(param.OutAccount), param.BizType);
-                    var querwWalletResult = WalletManageHelper.QueryWalletBaseInfoByOutAccountId(key, new MWalletOperation());
-                    if (!querwWalletResult.IsSuccessed)
+                    var walletResult = WalletManageHelper.QueryWalletBaseInfoByOutAccountId(key, new MWalletOperation());
+                    if (!walletResult.IsSuccessed)
                     {
-                        result.Mesg = querwWalletResult.Message;
+                        result.Mesg = walletResult.Message;
                         return result;
                     }
 
-                    walletId = querwWalletResult.Result.ID;
+                    walletId = walletResult.Result.ID;
                 }
 
                 queryResult = WalletManageHelper.QueryBillSummaryV3(
@@ -371,7 +371,7 @@ namespace Go.Wallet.Api.Controllers
         private Response NewQueryPaymentAccountListImpl([FromBody] Request request)
         {
             var result = new Response { Code = 400 };
-            List<string> _lyOfflineBank = null;
+            List<string> lyOfflineBanks = null;
             try
             {
                 var account = request.Data.DeserializeObject<MPaymentAccount>();
@@ -380,7 +380,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     var lyOfflineBankStr = RedisHelper.GetParmRedisNew<string>("Wallet_Ly_OfflineBank",
                         account.CardType.ToString(), RedisConfig.redisDictionConfiguration);
-                    _lyOfflineBank = lyOfflineBankStr.DeserializeObject<List<string>>();
+                    lyOfflineBanks = lyOfflineBankStr.DeserializeObject<List<string>>();
                     account.CardType = 0;
                 }
                 var operation = GetOperation();
@@ -401,10 +401,10 @@ namespace Go.Wallet.Api.Controllers
                 }
 
                 var queryResult = WalletManageHelper.NewQueryPaymentAccountList(account, operation);
-                if (queryResult != null && _lyOfflineBank != null && _lyOfflineBank.Count > 0)
+                if (queryResult != null && lyOfflineBanks != null && lyOfflineBanks.Count > 0)
                 {
                     queryResult.Result = queryResult.Result
-                        .Where(paymentAccount => _lyOfflineBank.Contains(paymentAccount.PaymentAccount) || paymentAccount.InOrOut == InOrOut.In)
+                        .Where(paymentAccount => lyOfflineBanks.Contains(paymentAccount.PaymentAccount) || paymentAccount.InOrOut == InOrOut.In)
                         .ToList();
                 }
 

@@ -74,8 +74,8 @@ namespace Go.Wallet.Api.Controllers
                 {
                     throw new CustomException("缺少参数");
                 }
-                bool validDateCode = UserHelper.IsValidateCodeCorrect(model.Phone, model.SmsCode, SoltaLin.NetFrameWork.Enum.SmsType.NullPwdSmsCode);
-                if (!validDateCode)
+                bool isCodeCorrect = UserHelper.IsValidateCodeCorrect(model.Phone, model.SmsCode, SoltaLin.NetFrameWork.Enum.SmsType.NullPwdSmsCode);
+                if (!isCodeCorrect)
                 {
                     throw new CustomException("短信验证码错误");
                 }
@@ -110,8 +110,8 @@ namespace Go.Wallet.Api.Controllers
                 {
                     throw new CustomException("缺少参数");
                 }
-                bool validDateCode = UserHelper.IsValidateCodeCorrect(model.Phone, model.SmsCode, SoltaLin.NetFrameWork.Enum.SmsType.NullPwdSmsCode);
-                if (!validDateCode)
+                bool isCodeCorrect = UserHelper.IsValidateCodeCorrect(model.Phone, model.SmsCode, SoltaLin.NetFrameWork.Enum.SmsType.NullPwdSmsCode);
+                if (!isCodeCorrect)
                 {
                     throw new CustomException("短信验证码错误");
                 }
@@ -120,8 +120,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     token = HttpContext.Current.Request.Headers["Authorization"].Substring(0, 32);
                 }
-                string Salt = token;
-                string payPassword = AES.Decrypt(model.PayPassword, Salt);
+                string payPassword = AES.Decrypt(model.PayPassword, token);
                 var result = WalletManageHelper.ValidatePayPassword(model.WalletId, payPassword);
                 if (!result.IsSucceed)
                 {

@@ -56,23 +56,23 @@ namespace Go.Wallet.Api.Controllers
                 phone = userResult.Data.Phone;
                 if (!string.IsNullOrWhiteSpace(param.PayPassword))
                 {
-                    var passWallKey = HttpContext.Current.Request.Headers["WalletKey"];
-                    if (passWallKey.IsNullOrEmpty())
+                    var walletKey = HttpContext.Current.Request.Headers["WalletKey"];
+                    if (walletKey.IsNullOrEmpty())
                     {
-                        passWallKey = HttpContext.Current.Request.Headers["Authorization"].Substring(0, 32);
+                        walletKey = HttpContext.Current.Request.Headers["Authorization"].Substring(0, 32);
                     }
                     else
                     {
-                        passWallKey = passWallKey?.Length > 32 ? passWallKey?.Substring(0, 32) : passWallKey;
+                        walletKey = walletKey?.Length > 32 ? walletKey?.Substring(0, 32) : walletKey;
                     }
-                    var pass = AES.Decrypt(param.PayPassword, passWallKey);
-                    var outRusult = WalletManageHelper.ValidatePayPassword(userResult.Data.walletId, pass);
-                    if (!outRusult.IsSucceed)
+                    var pass = AES.Decrypt(param.PayPassword, walletKey);
+                    var validateResult = WalletManageHelper.ValidatePayPassword(userResult.Data.walletId, pass);
+                    if (!validateResult.IsSucceed)
                     {
-                        result.Mesg = outRusult.Message;
+                        result.Mesg = validateResult.Message;
                         return result;
                     }
-                    if (!outRusult.Data)
+                    if (!validateResult.Data)
                     {
                         result.Mesg = "支付密码错误";
                         return result;
@@ -127,23 +127,23 @@ namespace Go.Wallet.Api.Controllers
                 var phone = view.Data.Phone;
                 if (!string.IsNullOrWhiteSpace(param.PayPassword))
                 {
-                    var passWallKey = HttpContext.Current.Request.Headers["WalletKey"];
-                    if (passWallKey.IsNullOrEmpty())
+                    var walletKey = HttpContext.Current.Request.Headers["WalletKey"];
+                    if (walletKey.IsNullOrEmpty())
                     {
-                        passWallKey = HttpContext.Current.Request.Headers["Authorization"].Substring(0, 32);
+                        walletKey = HttpContext.Current.Request.Headers["Authorization"].Substring(0, 32);
                     }
                     else
                     {
-                        passWallKey = passWallKey?.Length > 32 ? passWallKey?.Substring(0, 32) : passWallKey;
+                        walletKey = walletKey?.Length > 32 ? walletKey?.Substring(0, 32) : walletKey;
                     }
-                    var pass = AES.Decrypt(param.PayPassword, passWallKey);
-                    var outRusult = WalletManageHelper.ValidatePayPassword(param.WalletId, pass);
-                    if (outRusult.IsSucceed == false)
+                    var pass = AES.Decrypt(param.PayPassword, walletKey);
+                    var validateResult = WalletManageHelper.ValidatePayPassword(param.WalletId, pass);
+                    if (validateResult.IsSucceed == false)
                     {
-                        result.Mesg = outRusult.Message;
+                        result.Mesg = validateResult.Message;
                         return result;
                     }
-                    if (outRusult.Data == false)
+                    if (validateResult.Data == false)
                     {
                         result.Mesg = "支付密码错误";
                         return result;
@@ -261,8 +261,7 @@ namespace Go.Wallet.Api.Controllers
                     throw new CustomException("短信验证码错误");
                 }
                 var isCorrect = UserHelper.IsValidateCodeCorrect(walletPhone, param.SmsCode, SoltaLin.NetFrameWork.Enum.SmsType.SetPayPassword);
-                var isWrong = !isCorrect;
-                if (isWrong)
+                if (!isCorrect)
                 {
                     throw new CustomException("短信验证码错误");
                 }
