@@ -27,32 +27,32 @@ namespace Go.Wallet.Api.Controllers
         {
             // The response starts as BadRequest, so every early return and the catch path report
             // failure unless the lookup explicitly succeeds.
-            Response r = new Response() { Code = (int)HttpStatusCode.BadRequest };
+            Response response = new Response() { Code = (int)HttpStatusCode.BadRequest };
             try
             {
                 dynamic json = request.Data.DeserializeObject<object>();
                 // A missing body, a missing Key, or a blank Key all count as a missing parameter.
                 if (json == null || json.Key == null || string.IsNullOrWhiteSpace(json.Key.ToString()))
                 {
-                    r.Mesg = "缺少参数";
-                    return r;
+                    response.Mesg = "缺少参数";
+                    return response;
                 }
 
                 Result<string> result = WalletHelper.QueryPreCreateOrderInfo("", json.Key.ToString());
                 // Only a successful lookup yields OK; the lookup's data and message pass through
                 // either way.
-                r.Code = result.IsSucceed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
-                r.Data = result.Data;
-                r.Mesg = result.Message;
+                response.Code = result.IsSucceed ? (int)HttpStatusCode.OK : (int)HttpStatusCode.BadRequest;
+                response.Data = result.Data;
+                response.Mesg = result.Message;
             }
             catch (Exception ex)
             {
-                r.Mesg = "获取钱包信息失败，请稍后再试";
+                response.Mesg = "获取钱包信息失败，请稍后再试";
                 // The raw request data and the failed response are logged with the exception.
-                LogManager.Exception(ex, "收银台-获取钱包信息异常", request.Data, r);
+                LogManager.Exception(ex, "收银台-获取钱包信息异常", request.Data, response);
             }
 
-            return r;
+            return response;
         }
     }
 }

@@ -99,8 +99,8 @@ namespace Go.Wallet.Api.Controllers
         private Result ValidateSmsCodeLogic(string code, MWalletOperation oper) => ValidateSmsCodeLogic(code, "", oper);
 
         /// <summary>Checks the "SmsCode" of a request body against the phone of the operation (the caller's wallet when none is given).</summary>
-        private Result ValidateSmsCodeForInterface(Dictionary<string, dynamic> i, MWalletOperation oper = null, string oldpwd = null) =>
-            ValidateSmsCodeLogic(Convert.ToString(i["SmsCode"]), "", oper ?? Operator);
+        private Result ValidateSmsCodeForInterface(Dictionary<string, dynamic> body, MWalletOperation oper = null, string oldpwd = null) =>
+            ValidateSmsCodeLogic(Convert.ToString(body["SmsCode"]), "", oper ?? Operator);
 
         private static readonly string smsCodeActivitySalt = ConfigurationManager.AppSettings["SmsCodeActivitySalt"] ?? string.Empty;
 

@@ -78,9 +78,9 @@ namespace Go.Wallet.Api.Controllers
                         return result;
                     }
                 }
-                var cSMSApi = new SendSmsCodeParamSMSApi();
-                cSMSApi.Phone = phone;
-                var res = BusesCommon.SendSmsCode(cSMSApi);
+                var smsParam = new SendSmsCodeParamSMSApi();
+                smsParam.Phone = phone;
+                var res = BusesCommon.SendSmsCode(smsParam);
                 if (!res.IsSucceed)
                 {
                     result.Mesg = res.Message;
@@ -149,9 +149,9 @@ namespace Go.Wallet.Api.Controllers
                         return result;
                     }
                 }
-                var cSMSApi = new SendSmsCodeParamSMSApi();
-                cSMSApi.Phone = phone;
-                var res = BusesCommon.SendSmsCode(cSMSApi);
+                var smsParam = new SendSmsCodeParamSMSApi();
+                smsParam.Phone = phone;
+                var res = BusesCommon.SendSmsCode(smsParam);
                 if (!res.IsSucceed)
                 {
                     result.Mesg = res.Message;
