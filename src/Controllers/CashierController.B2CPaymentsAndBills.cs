@@ -317,20 +317,20 @@ namespace Go.Wallet.Api.Controllers
                 }
                 queryParam.WalletId = walletResult.Result.ID;
                 var detailCondition = queryParam.SerializeObject().DeserializeObject<BillDetailCondition>();
-                var WalletResult = WalletManageHelper.QueryBillDetail(detailCondition);
+                var billResult = WalletManageHelper.QueryBillDetail(detailCondition);
                 var qResult = new QueryResult<QueryBillDetailModel>(new Paging()
                 {
-                    GetRowsCount = WalletResult.Paging.GetRowsCount,
-                    PageCount = WalletResult.Paging.PageCount,
-                    PageIndex = WalletResult.Paging.PageIndex,
-                    PageSize = WalletResult.Paging.PageSize,
-                    RowsCount = WalletResult.Paging.RowsCount
+                    GetRowsCount = billResult.Paging.GetRowsCount,
+                    PageCount = billResult.Paging.PageCount,
+                    PageIndex = billResult.Paging.PageIndex,
+                    PageSize = billResult.Paging.PageSize,
+                    RowsCount = billResult.Paging.RowsCount
                 }, new List<QueryBillDetailModel>());
                 var busdic = GetBussins("钱包_wallet_busins", Go.Wallet.Api.Common.RedisConfig.redisDictionConfiguration);
 
-                if (WalletResult.Data != null && WalletResult.Data.Any())
+                if (billResult.Data != null && billResult.Data.Any())
                 {
-                    foreach (var cm in WalletResult.Data)
+                    foreach (var cm in billResult.Data)
                     {
                         var bill = cm.CopyToModel<MBillDetailView, QueryBillDetailModel>();
                         if (null != bill)
@@ -341,7 +341,7 @@ namespace Go.Wallet.Api.Controllers
                     }
                 }
 
-                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = WalletResult.TotalView };
+                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = billResult.TotalView };
                 responseModel = this.GetResponse(qResult, result);
             }
             catch (Exception ex)
@@ -382,19 +382,19 @@ namespace Go.Wallet.Api.Controllers
                     queryParam.WalletId = walletResult.Result.ID;
                 }
                 var detailCondition = queryParam.SerializeObject().DeserializeObject<BillDetailCondition>();
-                var WalletResult = WalletManageHelper.QueryBillDetailByRept(detailCondition);
+                var billResult = WalletManageHelper.QueryBillDetailByRept(detailCondition);
                 var qResult = new QueryResult<QueryBillDetailModel>(new Paging()
                 {
-                    GetRowsCount = WalletResult.Paging.GetRowsCount,
-                    PageCount = WalletResult.Paging.PageCount,
-                    PageIndex = WalletResult.Paging.PageIndex,
-                    PageSize = WalletResult.Paging.PageSize,
-                    RowsCount = WalletResult.Paging.RowsCount
+                    GetRowsCount = billResult.Paging.GetRowsCount,
+                    PageCount = billResult.Paging.PageCount,
+                    PageIndex = billResult.Paging.PageIndex,
+                    PageSize = billResult.Paging.PageSize,
+                    RowsCount = billResult.Paging.RowsCount
                 }, new List<QueryBillDetailModel>());
                 var busdic = GetBussins("钱包_wallet_busins", Common.RedisConfig.redisDictionConfiguration);
-                if (WalletResult.Data != null && WalletResult.Data.Any())
+                if (billResult.Data != null && billResult.Data.Any())
                 {
-                    foreach (var cm in WalletResult.Data)
+                    foreach (var cm in billResult.Data)
                     {
                         var bill = cm.CopyToModel<MBillDetailView, QueryBillDetailModel>();
                         if (null != bill)
@@ -404,7 +404,7 @@ namespace Go.Wallet.Api.Controllers
                         }
                     }
                 }
-                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = WalletResult.TotalView };
+                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = billResult.TotalView };
                 responseModel = this.GetResponse(qResult, result);
             }
             catch (Exception ex)
@@ -438,19 +438,19 @@ namespace Go.Wallet.Api.Controllers
                     queryParam.WalletId = queryParam.WalletId;
                 }
                 var detailCondition = queryParam.SerializeObject().DeserializeObject<BillDetailCondition>();
-                var WalletResult = WalletManageHelper.QueryBillDetailByRept(detailCondition);
+                var billResult = WalletManageHelper.QueryBillDetailByRept(detailCondition);
                 var qResult = new QueryResult<QueryBillDetailModel>(new Paging()
                 {
-                    GetRowsCount = WalletResult.Paging.GetRowsCount,
-                    PageCount = WalletResult.Paging.PageCount,
-                    PageIndex = WalletResult.Paging.PageIndex,
-                    PageSize = WalletResult.Paging.PageSize,
-                    RowsCount = WalletResult.Paging.RowsCount
+                    GetRowsCount = billResult.Paging.GetRowsCount,
+                    PageCount = billResult.Paging.PageCount,
+                    PageIndex = billResult.Paging.PageIndex,
+                    PageSize = billResult.Paging.PageSize,
+                    RowsCount = billResult.Paging.RowsCount
                 }, new List<QueryBillDetailModel>());
                 var busdic = GetBussins("钱包_wallet_busins", Go.Wallet.Api.Common.RedisConfig.redisDictionConfiguration);
-                if (WalletResult.Data != null && WalletResult.Data.Any())
+                if (billResult.Data != null && billResult.Data.Any())
                 {
-                    foreach (var cm in WalletResult.Data)
+                    foreach (var cm in billResult.Data)
                     {
                         var bill = cm.CopyToModel<MBillDetailView, QueryBillDetailModel>();
                         if (null != bill)
@@ -460,7 +460,7 @@ namespace Go.Wallet.Api.Controllers
                         }
                     }
                 }
-                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = WalletResult.TotalView };
+                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = billResult.TotalView };
                 responseModel = this.GetResponse(qResult, result);
             }
             catch (Exception ex)
