@@ -39,7 +39,7 @@ namespace Go.Wallet.Api.Controllers
                     return responseModel;
                 }
 
-                var ip = IPAddress;
+                var ip = ServerIPAddress;
                 var paymentInfoResult = WalletHelper.PaymentByCashierForB2C(reqData.Key, reqData.PayType, ip);
                 Log.LogManager.Info("WalletHelper.PaymentByCashierForB2C", new { reqData, ip }, paymentInfoResult);
 
@@ -80,7 +80,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     Key = reqData.Key,
                     PayType = reqData.PayType,
-                    Ip = IPAddress,
+                    Ip = ServerIPAddress,
                     InputPsd = reqData.InputPsd
                 };
                 reqData.InputPsd = null; //支付密码不写入日志
@@ -128,7 +128,7 @@ namespace Go.Wallet.Api.Controllers
                 }
 
 
-                reqData.Ip = IPAddress;
+                reqData.Ip = ServerIPAddress;
 
                 var paymentInfoResult = WalletHelper.PaymentByCashierForB2CV3(reqData);
                 Log.LogManager.Info("PaymentByCashierForB2CV3", reqData, paymentInfoResult);
@@ -177,7 +177,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     AccountType = accountType,
                     AppId = Common.Config.GetWxShopAppId(),
-                    Ip = IPAddress,
+                    Ip = ServerIPAddress,
                     Key = reqData.Key,
                     OpenId = reqData.OpenId,
                     Sign = string.Empty,
@@ -224,7 +224,7 @@ namespace Go.Wallet.Api.Controllers
                 if (request == null || request.Data == null || request.Data.IsNullOrEmpty())
                 {
                     responseModel.Mesg = "参数为空或错误!";
-                    return responseModel; ;
+                    return responseModel;
                 }
                 var res = WalletManageHelper.QueryBaseTradeInfo(request.Data, new MWalletOperation());
                 responseModel.Code = 200;
@@ -317,20 +317,20 @@ namespace Go.Wallet.Api.Controllers
                 }
                 queryParam.WalletId = walletResult.Result.ID;
                 var detailCondition = queryParam.SerializeObject().DeserializeObject<BillDetailCondition>();
-                var WalletResult = WalletManageHelper.QueryBillDetail(detailCondition);
+                var billResult = WalletManageHelper.QueryBillDetail(detailCondition);
                 var qResult = new QueryResult<QueryBillDetailModel>(new Paging()
                 {
-                    GetRowsCount = WalletResult.Paging.GetRowsCount,
-                    PageCount = WalletResult.Paging.PageCount,
-                    PageIndex = WalletResult.Paging.PageIndex,
-                    PageSize = WalletResult.Paging.PageSize,
-                    RowsCount = WalletResult.Paging.RowsCount
+                    GetRowsCount = billResult.Paging.GetRowsCount,
+                    PageCount = billResult.Paging.PageCount,
+                    PageIndex = billResult.Paging.PageIndex,
+                    PageSize = billResult.Paging.PageSize,
+                    RowsCount = billResult.Paging.RowsCount
                 }, new List<QueryBillDetailModel>());
                 var busdic = GetBussins("钱包_wallet_busins", Go.Wallet.Api.Common.RedisConfig.redisDictionConfiguration);
 
-                if (WalletResult.Data != null && WalletResult.Data.Any())
+                if (billResult.Data != null && billResult.Data.Any())
                 {
-                    foreach (var cm in WalletResult.Data)
+                    foreach (var cm in billResult.Data)
                     {
                         var bill = cm.CopyToModel<MBillDetailView, QueryBillDetailModel>();
                         if (null != bill)
@@ -341,7 +341,7 @@ namespace Go.Wallet.Api.Controllers
                     }
                 }
 
-                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = WalletResult.TotalView };
+                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = billResult.TotalView };
                 responseModel = this.GetResponse(qResult, result);
             }
             catch (Exception ex)
@@ -382,19 +382,19 @@ namespace Go.Wallet.Api.Controllers
                     queryParam.WalletId = walletResult.Result.ID;
                 }
                 var detailCondition = queryParam.SerializeObject().DeserializeObject<BillDetailCondition>();
-                var WalletResult = WalletManageHelper.QueryBillDetailByRept(detailCondition);
+                var billResult = WalletManageHelper.QueryBillDetailByRept(detailCondition);
                 var qResult = new QueryResult<QueryBillDetailModel>(new Paging()
                 {
-                    GetRowsCount = WalletResult.Paging.GetRowsCount,
-                    PageCount = WalletResult.Paging.PageCount,
-                    PageIndex = WalletResult.Paging.PageIndex,
-                    PageSize = WalletResult.Paging.PageSize,
-                    RowsCount = WalletResult.Paging.RowsCount
+                    GetRowsCount = billResult.Paging.GetRowsCount,
+                    PageCount = billResult.Paging.PageCount,
+                    PageIndex = billResult.Paging.PageIndex,
+                    PageSize = billResult.Paging.PageSize,
+                    RowsCount = billResult.Paging.RowsCount
                 }, new List<QueryBillDetailModel>());
                 var busdic = GetBussins("钱包_wallet_busins", Common.RedisConfig.redisDictionConfiguration);
-                if (WalletResult.Data != null && WalletResult.Data.Any())
+                if (billResult.Data != null && billResult.Data.Any())
                 {
-                    foreach (var cm in WalletResult.Data)
+                    foreach (var cm in billResult.Data)
                     {
                         var bill = cm.CopyToModel<MBillDetailView, QueryBillDetailModel>();
                         if (null != bill)
@@ -404,7 +404,7 @@ namespace Go.Wallet.Api.Controllers
                         }
                     }
                 }
-                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = WalletResult.TotalView };
+                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = billResult.TotalView };
                 responseModel = this.GetResponse(qResult, result);
             }
             catch (Exception ex)
@@ -438,19 +438,19 @@ namespace Go.Wallet.Api.Controllers
                     queryParam.WalletId = queryParam.WalletId;
                 }
                 var detailCondition = queryParam.SerializeObject().DeserializeObject<BillDetailCondition>();
-                var WalletResult = WalletManageHelper.QueryBillDetailByRept(detailCondition);
+                var billResult = WalletManageHelper.QueryBillDetailByRept(detailCondition);
                 var qResult = new QueryResult<QueryBillDetailModel>(new Paging()
                 {
-                    GetRowsCount = WalletResult.Paging.GetRowsCount,
-                    PageCount = WalletResult.Paging.PageCount,
-                    PageIndex = WalletResult.Paging.PageIndex,
-                    PageSize = WalletResult.Paging.PageSize,
-                    RowsCount = WalletResult.Paging.RowsCount
+                    GetRowsCount = billResult.Paging.GetRowsCount,
+                    PageCount = billResult.Paging.PageCount,
+                    PageIndex = billResult.Paging.PageIndex,
+                    PageSize = billResult.Paging.PageSize,
+                    RowsCount = billResult.Paging.RowsCount
                 }, new List<QueryBillDetailModel>());
                 var busdic = GetBussins("钱包_wallet_busins", Go.Wallet.Api.Common.RedisConfig.redisDictionConfiguration);
-                if (WalletResult.Data != null && WalletResult.Data.Any())
+                if (billResult.Data != null && billResult.Data.Any())
                 {
-                    foreach (var cm in WalletResult.Data)
+                    foreach (var cm in billResult.Data)
                     {
                         var bill = cm.CopyToModel<MBillDetailView, QueryBillDetailModel>();
                         if (null != bill)
@@ -460,7 +460,7 @@ namespace Go.Wallet.Api.Controllers
                         }
                     }
                 }
-                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = WalletResult.TotalView };
+                var result = new DetailTotalView() { MBillDetailListView = qResult.Data, TotalView = billResult.TotalView };
                 responseModel = this.GetResponse(qResult, result);
             }
             catch (Exception ex)

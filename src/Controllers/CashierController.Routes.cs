@@ -16,7 +16,7 @@ using SmsType = SoltaLin.NetFrameWork.Enum.SmsType;
 namespace Go.Wallet.Api.Controllers
 {
     /// <summary>
-    /// 收银台: the public routes of the [ExecutionPoint]/*Impl bodies, and the members the other pieces call.
+    /// 收银台: the public routes of the [ExecutionPoint]/*Impl bodies, and the helper members the other partial files call.
     /// </summary>
     public partial class CashierController : BaseController
     {
@@ -47,7 +47,7 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response SendSmsCodeWithoutPayPassword([FromBody] Request request) => SendSmsCodeWithoutPayPasswordImpl(request);
 
-        /// <summary>The business names of the dictionary, for the .6/.9 callers that name the Redis section.</summary>
+        /// <summary>The business names of the dictionary, for the bill queries and exports that name the Redis section.</summary>
         private Dictionary<string, string> GetBussins(string key, Common.RedisConfig con) => BusesCommon.GetBussins(key, con);
 
         private Response response(string code, string mesg, object data = null) =>
@@ -99,14 +99,10 @@ namespace Go.Wallet.Api.Controllers
         private Result ValidateSmsCodeLogic(string code, MWalletOperation oper) => ValidateSmsCodeLogic(code, "", oper);
 
         /// <summary>Checks the "SmsCode" of a request body against the phone of the operation (the caller's wallet when none is given).</summary>
-        private Result ValidateSmsCodeForInterface(Dictionary<string, dynamic> i, MWalletOperation oper = null, string oldpwd = null) =>
-            ValidateSmsCodeLogic(Convert.ToString(i["SmsCode"]), "", oper ?? Operator);
+        private Result ValidateSmsCodeForInterface(Dictionary<string, dynamic> body, MWalletOperation oper = null, string oldpwd = null) =>
+            ValidateSmsCodeLogic(Convert.ToString(body["SmsCode"]), "", oper ?? Operator);
 
         private static readonly string smsCodeActivitySalt = ConfigurationManager.AppSettings["SmsCodeActivitySalt"] ?? string.Empty;
-
-        private sealed class JsonText { public string Serialize(object value) => value.SerializeObject(); }
-
-        private static readonly JsonText dis = new JsonText();
 
         /// <summary>
         /// Signed request data of SendSmsCodeV3: S must be the 16-character MD5 (BCodeUtilityTool.MD5Encypt16) of

@@ -110,86 +110,86 @@ namespace Go.Wallet.Api.Controllers
                     var pop_position = com.gbicc.database.udao.AddressDBUtil.GetClient().getInfoList(typeof(PopularizePosition), $"where  IsDelete=0 and WalletId='{operationModel.WalletId.Replace("'", "''")}'");
 
                     Dictionary<string, string> dic = GetBussins("2300000", con);
-                    List<dynamic> dms = new List<dynamic>();
+                    List<dynamic> rewards = new List<dynamic>();
                     foreach (MerchantReward item in reward_list)
                     {
-                        dynamic dm = new ExpandoObject();
-                        dm.RewardID = item.ID;
-                        dm.UnpaidAmount = item.RewardMoney.ToString("0.00");
-                        dm.SettleStatus = (int)item.SettleStatus;
-                        dm.RewardNoteID = item.RewardNoteID;
-                        dm.Amount = item.TotalAmount.ToString("0.00");
-                        dm.Month = item.AddTime.ToString("yyyy-MM");
+                        dynamic reward = new ExpandoObject();
+                        reward.RewardID = item.ID;
+                        reward.UnpaidAmount = item.RewardMoney.ToString("0.00");
+                        reward.SettleStatus = (int)item.SettleStatus;
+                        reward.RewardNoteID = item.RewardNoteID;
+                        reward.Amount = item.TotalAmount.ToString("0.00");
+                        reward.Month = item.AddTime.ToString("yyyy-MM");
                         PResult<MApp_L_ComMerchants> ent = ManagerService.ProService.GetMerchant(item.RecommendMerchantID);
                         if (ent != null && ent.Content != null)
                         {
-                            dm.Merchants = ent.Content.Name;
-                            dm.MerchantsID = ent.Content.ID;
+                            reward.Merchants = ent.Content.Name;
+                            reward.MerchantsID = ent.Content.ID;
                         }
                         else
                         {
-                            dm.Merchants = "";
-                            dm.MerchantsID = item.RecommendMerchantID;
+                            reward.Merchants = "";
+                            reward.MerchantsID = item.RecommendMerchantID;
                         }
-                        dm.BussinsID = item.BussinsID;
-                        dm.BussinsName = QueryBussinsName(dic, item.BussinsID);
-                        dms.Add(dm);
+                        reward.BussinsID = item.BussinsID;
+                        reward.BussinsName = QueryBussinsName(dic, item.BussinsID);
+                        rewards.Add(reward);
                     }
 
-                    MWorkerIntegral mworkermodel = ManagerService.WorkIntegralService.GetModel(operationModel.WalletId, operationModel.Phone);
-                    if (mworkermodel == null)
+                    MWorkerIntegral workerIntegral = ManagerService.WorkIntegralService.GetModel(operationModel.WalletId, operationModel.Phone);
+                    if (workerIntegral == null)
                     {
-                        mworkermodel = new Go.Wallet.Model.MWorkerIntegral();
-                        mworkermodel.WalletID = operationModel.WalletId;
-                        mworkermodel.MobilePhone = operationModel.Phone;
-                        ManagerService.WorkIntegralService.CreateData(mworkermodel);
+                        workerIntegral = new Go.Wallet.Model.MWorkerIntegral();
+                        workerIntegral.WalletID = operationModel.WalletId;
+                        workerIntegral.MobilePhone = operationModel.Phone;
+                        ManagerService.WorkIntegralService.CreateData(workerIntegral);
                     }
-                    dynamic dm2 = new ExpandoObject();
-                    dm2.WorkIntegralback = mworkermodel.Withdraw_Amount.ToString("0.00");
-                    dm2.WorkIntegral = ((long)mworkermodel.AdditionIntegral.ToMoney(mworkermodel.AdditionIntegralOriginDecimal)).ToString();
-                    dm2.Surplus = mworkermodel.Surplus.ToString();
+                    dynamic integralInfo = new ExpandoObject();
+                    integralInfo.WorkIntegralback = workerIntegral.Withdraw_Amount.ToString("0.00");
+                    integralInfo.WorkIntegral = ((long)workerIntegral.AdditionIntegral.ToMoney(workerIntegral.AdditionIntegralOriginDecimal)).ToString();
+                    integralInfo.Surplus = workerIntegral.Surplus.ToString();
 
-                    dynamic dm3 = new ExpandoObject();
-                    dm3.RequestUrl = operationModel.RequestUrl;
-                    dm3.ReceivedCodeUrl = operationModel.ReceivedCodeUrl;
-                    dm3.SweepCodeUrl = operationModel.SweepCodeUrl;
+                    dynamic appPages = new ExpandoObject();
+                    appPages.RequestUrl = operationModel.RequestUrl;
+                    appPages.ReceivedCodeUrl = operationModel.ReceivedCodeUrl;
+                    appPages.SweepCodeUrl = operationModel.SweepCodeUrl;
 
-                    dynamic dm4 = new System.Dynamic.ExpandoObject();
-                    dm4.PopCount = pop_position.Count;
-                    dm4.RewardMoney = "";
+                    dynamic promotersInfo = new System.Dynamic.ExpandoObject();
+                    promotersInfo.PopCount = pop_position.Count;
+                    promotersInfo.RewardMoney = "";
 
                     MRangeMerchant mRangeMerchant = UserManagerService.RangeMerchantService.GetModel(operationModel.WalletId, operationModel.Phone);
                     if (mRangeMerchant != null)
                     {
-                        dm4.RewardMoney = mRangeMerchant.RewardMoney.ToString("0.00");
+                        promotersInfo.RewardMoney = mRangeMerchant.RewardMoney.ToString("0.00");
                     }
                     response.Code = 200;
-                    response.Data = dis.Serialize(new
+                    response.Data = JsonConvert.SerializeObject(new
                     {
-                        RewardList = dms,
-                        WorkIntegralModel = dm2,
-                        OperationModel = dm3,
-                        PromotersInfo = dm4
+                        RewardList = rewards,
+                        WorkIntegralModel = integralInfo,
+                        OperationModel = appPages,
+                        PromotersInfo = promotersInfo
                     });
                     response.Mesg = "请求成功";
                 }
                 else
                 {
-                    Result<object> r = DB_InfoManageService.GetModelByMyRecommendationCodeV3(request.MC, request.S);
-                    response.Code = r.ret;
-                    response.Mesg = r.msg;
-                    if (r.data != null)
+                    Result<object> recommendResult = DB_InfoManageService.GetModelByMyRecommendationCodeV3(request.MC, request.S);
+                    response.Code = recommendResult.ret;
+                    response.Mesg = recommendResult.msg;
+                    if (recommendResult.data != null)
                     {
-                        var m_bc = (MerchantBusinessCenter)r.data;
-                        string rAddress = CacheHelper.Get(CacheConfig.WechatScanLogo + m_bc.LogoImg) as string;
-                        if (string.IsNullOrWhiteSpace(rAddress))
+                        var businessCenter = (MerchantBusinessCenter)recommendResult.data;
+                        string qrCodeUrl = CacheHelper.Get(CacheConfig.WechatScanLogo + businessCenter.LogoImg) as string;
+                        if (string.IsNullOrWhiteSpace(qrCodeUrl))
                         {
-                            rAddress = "";
+                            qrCodeUrl = "";
                             //photo 用户二维码分享
-                            string _url = $"{HttpHelper.NetAddress}/MerchantBC/#/pages/merchantEntering/transactionLeft?data={request.Encry}";
+                            string shareUrl = $"{HttpHelper.NetAddress}/MerchantBC/#/pages/merchantEntering/transactionLeft?data={request.Encry}";
 
                             MemoryStream ms = null;
-                            QrCodeLogoHelper.QRCodeGeneratePicWithLogoNoAnti(_url, out ms);
+                            QrCodeLogoHelper.QRCodeGeneratePicWithLogoNoAnti(shareUrl, out ms);
 
                             if (ms != null)
                             {
@@ -199,7 +199,7 @@ namespace Go.Wallet.Api.Controllers
 
                                     if (res.code == 1)
                                     {
-                                        rAddress = res.imgurl;
+                                        qrCodeUrl = res.imgurl;
                                     }
                                 }
                                 catch (Exception ex)
@@ -207,10 +207,10 @@ namespace Go.Wallet.Api.Controllers
                                     WriteLog(ex, "上传二维码异常");
                                 }
 
-                                CacheHelper.Set(CacheConfig.WechatScanLogo + m_bc.LogoImg, rAddress, 10080);
+                                CacheHelper.Set(CacheConfig.WechatScanLogo + businessCenter.LogoImg, qrCodeUrl, 10080);
                             }
                         }
-                        ManagerService.MerchantBCService.AddMerchantsReportQrCode(m_bc.ID, rAddress);
+                        ManagerService.MerchantBCService.AddMerchantsReportQrCode(businessCenter.ID, qrCodeUrl);
                     }
                 }
             }
@@ -246,9 +246,9 @@ namespace Go.Wallet.Api.Controllers
             response.Code = 400;
             try
             {
-                var opention = GetOperationV3(request.Encry);
-                if (!string.IsNullOrWhiteSpace(opention.UserType)
-                    && opention.UserType == ((int)UserType.square).ToString())//个人助手账户不能请求此接口
+                var operation = GetOperationV3(request.Encry);
+                if (!string.IsNullOrWhiteSpace(operation.UserType)
+                    && operation.UserType == ((int)UserType.square).ToString())//个人助手账户不能请求此接口
                 {
                     response.Mesg = "设置钱包支付密码失败";
                     return response;
@@ -264,8 +264,8 @@ namespace Go.Wallet.Api.Controllers
                         response.Mesg = "设置支付密码失败";
                         return response;
                     }
-                    long fivem = Utility.MathHelper.GetTimeStampSeconds();
-                    if (fivem - long.Parse(timestamp) > 10) //超过10s算请求逻辑超时，判断为接口攻击 
+                    long nowSeconds = Utility.MathHelper.GetTimeStampSeconds();
+                    if (nowSeconds - long.Parse(timestamp) > 10) //超过10s算请求逻辑超时，判断为接口攻击 
                     {
                         response.Mesg = "操作超时，请检查网络是否正常";
                         return response;
@@ -281,7 +281,7 @@ namespace Go.Wallet.Api.Controllers
                         return response;
                     }
                     //验证密码是否正常
-                    MWalletResult verify_pwd = WalletManageHelper.VerifyWalletPaymentPassword(oldpwd, opention);
+                    MWalletResult verify_pwd = WalletManageHelper.VerifyWalletPaymentPassword(oldpwd, operation);
                     if (verify_pwd == null)
                     {
                         response.Mesg = "原支付密码测试失败";
@@ -319,7 +319,7 @@ namespace Go.Wallet.Api.Controllers
                     }
 
                 }
-                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(opention.WalletId, pwd);
+                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(operation.WalletId, pwd);
 
                 response.Mesg = wallet_backs.Message;
                 response.Code = wallet_backs.IsSucceed == true ? 200 : 900;
@@ -421,8 +421,8 @@ namespace Go.Wallet.Api.Controllers
         [HttpPost]
         public Response SetPaymentAccount([FromBody] Request request)
         {
-            MPaymentAccount mpa = request.Data.DeserializeObject<MPaymentAccount>();
-            return SetPaymentAccountWorker(mpa);
+            MPaymentAccount account = request.Data.DeserializeObject<MPaymentAccount>();
+            return SetPaymentAccountWorker(account);
         }
 
         /// <summary>
@@ -435,17 +435,17 @@ namespace Go.Wallet.Api.Controllers
             response.Code = 400;
             try
             {
-                MPaymentAccount mpa = request.Data.DeserializeObject<MPaymentAccount>();
-                mpa.SignStatus = SignStatus.UnderReview;
+                MPaymentAccount account = request.Data.DeserializeObject<MPaymentAccount>();
+                account.SignStatus = SignStatus.UnderReview;
                 var oper = GetOperationV3("");
-                mpa.WalletID = oper.WalletId;
-                mpa.SignStatus = SignStatus.Available;
+                account.WalletID = oper.WalletId;
+                account.SignStatus = SignStatus.Available;
                 if (string.IsNullOrWhiteSpace(oper.WalletId))
                 {
                     response.Mesg = string.IsNullOrWhiteSpace(oper.WalletId) ? "获取钱包账户失败" : "获取钱包ID失败";
                     return response;
                 }
-                MWalletResult<string> result = WalletManageHelper.NewBindPaymentAccount(mpa, oper);
+                MWalletResult<string> result = WalletManageHelper.NewBindPaymentAccount(account, oper);
 
                 if (result == null)
                 {
@@ -469,18 +469,18 @@ namespace Go.Wallet.Api.Controllers
         /// <summary>
         /// 设置收款账户解码接口
         /// </summary>
-        /// <param name="mpa"></param>
+        /// <param name="account"></param>
         /// <returns></returns>
         [Go.Log.Core.AOP.Execution(LogLevel.Trace)]
-        private Response SetPaymentAccountWorker(MPaymentAccount mpa)
+        private Response SetPaymentAccountWorker(MPaymentAccount account)
         {
             Response response = new Response();
             response.Code = 400;
             try
             {
-                var operation = GetOperation(mpa.Phone);
-                mpa.WalletID = operation.WalletId;
-                MWalletResult verify_result = WalletManageHelper.VerifyWalletPaymentPassword(mpa.PaymentPassword, operation);
+                var operation = GetOperation(account.Phone);
+                account.WalletID = operation.WalletId;
+                MWalletResult verify_result = WalletManageHelper.VerifyWalletPaymentPassword(account.PaymentPassword, operation);
                 if (verify_result == null)
                 {
                     response.Mesg = "查询失败";
@@ -491,7 +491,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    MWalletResult<string> result = WalletManageHelper.SetPaymentAccount(mpa, operation);
+                    MWalletResult<string> result = WalletManageHelper.SetPaymentAccount(account, operation);
 
                     if (result == null)
                     {
@@ -909,12 +909,12 @@ namespace Go.Wallet.Api.Controllers
                     }
                 }
 
-                MPaymentAccount mpaentity = new MPaymentAccount();
-                mpaentity.WalletID = oper.WalletId;
-                mpaentity.Phone = oper.Phone;
-                mpaentity.PaymentPassword = pwd;
-                mpaentity.OldPaymentPassword = oldpwd;
-                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(mpaentity.WalletID, mpaentity.PaymentPassword);
+                MPaymentAccount paymentAccount = new MPaymentAccount();
+                paymentAccount.WalletID = oper.WalletId;
+                paymentAccount.Phone = oper.Phone;
+                paymentAccount.PaymentPassword = pwd;
+                paymentAccount.OldPaymentPassword = oldpwd;
+                Result wallet_backs = WalletManageHelper.SetWalletPayPassword(paymentAccount.WalletID, paymentAccount.PaymentPassword);
 
                 response.Mesg = wallet_backs.Message;
                 response.Code = wallet_backs.IsSucceed == true ? 200 : 900;
@@ -937,15 +937,15 @@ namespace Go.Wallet.Api.Controllers
             response.Code = 400;
             try
             {
-                MPaymentAccount mpa = request.Data.DeserializeObject<MPaymentAccount>();
-                if (mpa == null || string.IsNullOrWhiteSpace(mpa.ID))
+                MPaymentAccount account = request.Data.DeserializeObject<MPaymentAccount>();
+                if (account == null || string.IsNullOrWhiteSpace(account.ID))
                 {
                     throw new CustomException("参数错误");
                 }
-                mpa.SignStatus = SignStatus.Available;
+                account.SignStatus = SignStatus.Available;
                 var operation = GetOperationV3("");
-                mpa.WalletID = operation.WalletId;
-                MWalletResult result = WalletManageHelper.DeletePaymentAccount(mpa, operation);
+                account.WalletID = operation.WalletId;
+                MWalletResult result = WalletManageHelper.DeletePaymentAccount(account, operation);
                 response.Code = result.IsSuccessed ? 200 : 400;
                 response.Mesg = result.Message;
             }
