@@ -19,7 +19,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;
-using SoltaLin.NetFrameWork.Common.Extension;
 using SoltaLin.NetFrameWork.Common;
 using Go.Wallet.Api.Models;
 using SoltaLin.NetFrameWork.Enum;
@@ -231,7 +230,7 @@ namespace Go.Wallet.Api.Controllers
         public HttpResponseMessage DownLoadWallteV2Rept(string val, string token)
         {
             var condition = val.DeserializeObject<PagingCondition<QueryWalletConditionV2>>();
-            DataTable dtExel = null;
+            DataTable dtExcel = null;
             // The export ignores the caller's paging and takes the first page of at most 20000
             // rows. Row counting is switched off because no pager is shown.
             condition.Params.Paging = new Go.Wallet.Model.Response.Paging()
@@ -263,8 +262,8 @@ namespace Go.Wallet.Api.Controllers
             // download never fails on no data.
             if (result?.Data == null || !result.Data.Any())
             {
-                dtExel = new System.Data.DataTable("dataTable");
-                dtExel.Columns.Add("查询无数据导出", typeof(string));
+                dtExcel = new System.Data.DataTable("dataTable");
+                dtExcel.Columns.Add("查询无数据导出", typeof(string));
             }
             else
             {
@@ -291,15 +290,15 @@ namespace Go.Wallet.Api.Controllers
                     dr["用户名称"] = item.LinkMan;
                     dr["现金余额"] = item.Balance;
                     dr["冻结金额"] = item.FreezeBalance;
-                    dr["授信状态"] = GetStateSt(item.CreditAccountStatus);
+                    dr["授信状态"] = GetCreditStatusText(item.CreditAccountStatus);
                     dr["授信额度"] = item.CreditLimit;
                     dr["已用额度"] = item.UseCreditLimit;
                     dr["授信备注"] = item.Remark;
                     dt.Rows.Add(dr);
                 }
-                dtExel = dt;
+                dtExcel = dt;
             }
-            var stream = DownReportHelper.BuildToExcel(dtExel);
+            var stream = DownReportHelper.BuildToExcel(dtExcel);
             // BuildToExcel leaves the stream positioned at its end. Without rewinding,
             // StreamContent would send an empty body.
             stream.Seek(0, System.IO.SeekOrigin.Begin);
@@ -316,9 +315,9 @@ namespace Go.Wallet.Api.Controllers
         /// value shows as 未知, so a new status needs a case here or the export shows it as unknown.
         /// </summary>
         [ExecutionPoint]
-        private string GetStateSt(int _type)
+        private string GetCreditStatusText(int status)
         {
-            switch (_type)
+            switch (status)
             {
                 case 0://未开通
                     {
@@ -411,21 +410,21 @@ namespace Go.Wallet.Api.Controllers
                     var result = WalletManageHelper.QueryCreditOpeningById(model.WalletId, model.CreditAccountId);
                     try
                     {
-                        List<int> us = new List<int>();
-                        List<int> comps = new List<int>();
+                        List<int> userIds = new List<int>();
+                        List<int> companyIds = new List<int>();
                         if (result != null)
                         {
                             List<string> outAccounts = new List<string>() { result.OutAccount };
                             // Only one account is looked up, so at most one user is expected. The
                             // first match supplies the login ID and name.
-                            var info = GetUserByOutAccount(outAccounts, us, comps);
+                            var info = GetUserByOutAccount(outAccounts, userIds, companyIds);
                             if (info.Any())
                             {
-                                var temp = info.FirstOrDefault();
-                                if (temp != null)
+                                var user = info.FirstOrDefault();
+                                if (user != null)
                                 {
-                                    result.OutAccount = temp.LoginID;
-                                    result.OutAccountName = temp.UserName;
+                                    result.OutAccount = user.LoginID;
+                                    result.OutAccountName = user.UserName;
                                 }
                             }
                         }
@@ -477,13 +476,13 @@ namespace Go.Wallet.Api.Controllers
         private List<UserIdsInfoWallet> GetUserIdsWalletList()
         {
             // Lists the users behind every credit account external account, each tagged with its
-            // wallet ID. us and comps are filled by GetUserByOutAccount and then used to match
-            // users back to wallets.
+            // wallet ID. userIds and companyIds are filled by GetUserByOutAccount and then used to
+            // match users back to wallets.
             var walletList = WalletManageHelper.GetOutAcountList();
-            List<int> us = new List<int>();
-            List<int> comps = new List<int>();
-            var userIdsInfos = GetUserByOutAccount(walletList.Select(p => p.OutAccount).ToList(), us, comps);
-            return GetUserIdsInfoWalletList(userIdsInfos, us, comps, walletList);
+            List<int> userIds = new List<int>();
+            List<int> companyIds = new List<int>();
+            var userIdsInfos = GetUserByOutAccount(walletList.Select(p => p.OutAccount).ToList(), userIds, companyIds);
+            return GetUserIdsInfoWalletList(userIdsInfos, userIds, companyIds, walletList);
 
         }
         /// <summary>
@@ -494,8 +493,8 @@ namespace Go.Wallet.Api.Controllers
         private List<MWalletListView> GetWalletListAndUser(List<MWalletListView> list)
         {
             List<string> outAccount = new List<string>();
-            List<int> us = new List<int>();
-            List<int> comps = new List<int>();
+            List<int> userIds = new List<int>();
+            List<int> companyIds = new List<int>();
             try
             {
                 if (list.Any())
@@ -510,13 +509,13 @@ namespace Go.Wallet.Api.Controllers
                         w.OutAccount = "";
                         w.OutAccountName = "";
                     }
-                    var info = GetUserByOutAccount(outAccount, us, comps);
+                    var info = GetUserByOutAccount(outAccount, userIds, companyIds);
 
                     if (info.Any())
                     {
                         // Companies are matched before users. The "S" and "V" prefixes keep the
                         // two sets from colliding on the same number.
-                        foreach (var companyId in comps)
+                        foreach (var companyId in companyIds)
                         {
                             // If no wallet has this account, the default pair has a null Key, and
                             // the list lookup below then finds no row.
@@ -532,7 +531,7 @@ namespace Go.Wallet.Api.Controllers
                                 }
                             }
                         }
-                        foreach (var userId in us)
+                        foreach (var userId in userIds)
                         {
                             var wallet = walletDic.FirstOrDefault(p => p.Value == "V" + userId);
                             SoltaLin.User.Service.Model.View.UserIdsInfo user = info.FirstOrDefault(p => p.UserID == userId);
@@ -570,8 +569,8 @@ namespace Go.Wallet.Api.Controllers
         private List<MWalletListViewV2> GetWalletListAndUserV2(List<MWalletListViewV2> list)
         {
             List<string> outAccount = new List<string>();
-            List<int> us = new List<int>();
-            List<int> comps = new List<int>();
+            List<int> userIds = new List<int>();
+            List<int> companyIds = new List<int>();
             try
             {
                 if (list.Any())
@@ -586,11 +585,11 @@ namespace Go.Wallet.Api.Controllers
                         w.OutAccount = w.OutAccountName;
                         w.OutAccountName =string.Empty;
                     }
-                    var info = GetUserByOutAccount(outAccount, us, comps);
+                    var info = GetUserByOutAccount(outAccount, userIds, companyIds);
 
                     if (info.Any())
                     {
-                        foreach (var companyId in comps)
+                        foreach (var companyId in companyIds)
                         {
                             KeyValuePair<string, string> wallet = walletDic.FirstOrDefault(p => p.Value == "S" + companyId);
                             SoltaLin.User.Service.Model.View.UserIdsInfo user = info.FirstOrDefault(p => p.CompanyID == companyId);
@@ -603,7 +602,7 @@ namespace Go.Wallet.Api.Controllers
                                 }
                             }
                         }
-                        foreach (var userId in us)
+                        foreach (var userId in userIds)
                         {
                             var wallet = walletDic.FirstOrDefault(p => p.Value == "V" + userId);
                             SoltaLin.User.Service.Model.View.UserIdsInfo user = info.FirstOrDefault(p => p.UserID == userId);
@@ -700,22 +699,22 @@ namespace Go.Wallet.Api.Controllers
         private List<string> GetUserOutAccount(string name, string account)
         {
             var info = GetUserInfo(name, account);
-            var re = new List<string>();
+            var outAccounts = new List<string>();
             if (info.Any())
             {
                 foreach (var i in info)
                 {
                     if (i.UserType == 2)
                     {
-                        re.Add("V" + i.UserID);
+                        outAccounts.Add("V" + i.UserID);
                     }
                     if (i.UserType == 1)
                     {
-                        re.Add("S" + i.CompanyID);
+                        outAccounts.Add("S" + i.CompanyID);
                     }
                 }
             }
-            return re;
+            return outAccounts;
         }
 
         /// <summary>
@@ -767,8 +766,7 @@ namespace Go.Wallet.Api.Controllers
             {
                 LogManager.Exception(e, "通过钱包外部账号获取用户信息异常");
             }
-            var result = info.Distinct().ToList();
-            return result;
+            return info.Distinct().ToList();
         }
         [ExecutionPoint]
         private UserIdsInfoWallet ToUserIdsInfoWallet(UserIdsInfo info)
@@ -797,7 +795,7 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 var model = request.Data.DeserializeObject<UserNameAndLoginId>();
-                List<string> outAccounts = new List<string>();
+                List<string> walletIds = new List<string>();
                 // Without a user name or login ID, no user lookup is made and every group is
                 // requested.
                 if (model != null && (!string.IsNullOrWhiteSpace(model.UserName) || !string.IsNullOrWhiteSpace(model.LoginID)))
@@ -805,21 +803,20 @@ namespace Go.Wallet.Api.Controllers
                     var userIdsWalletList = GetUserIdsWalletList();
                     if (!string.IsNullOrWhiteSpace(model.UserName))
                     {
-                        // The filter collects wallet IDs, not external accounts, despite the
-                        // variable name. Name and login ID matches are appended, so both filters
-                        // widen the set rather than narrow it.
-                        outAccounts.AddRange(userIdsWalletList.Where(p => p.UserName == model.UserName).Select(p => p.WalletId));
+                        // Name and login ID matches are appended, so both filters widen the set
+                        // rather than narrow it.
+                        walletIds.AddRange(userIdsWalletList.Where(p => p.UserName == model.UserName).Select(p => p.WalletId));
                     }
                     if (!string.IsNullOrWhiteSpace(model.LoginID))
                     {
-                        outAccounts.AddRange(userIdsWalletList.Where(p => p.LoginID == model.LoginID).Select(p => p.WalletId));
+                        walletIds.AddRange(userIdsWalletList.Where(p => p.LoginID == model.LoginID).Select(p => p.WalletId));
                     }
                     // No wallet matches: a fresh GUID as the only id, so that no group is returned instead of every one.
-                    if (!outAccounts.Any()) outAccounts.Add(Guid.NewGuid().ToString());
+                    if (!walletIds.Any()) walletIds.Add(Guid.NewGuid().ToString());
                 }
                 // Without a filter the empty list is sent as null.
-                outAccounts = outAccounts.Any() ? outAccounts : null;
-                var result = WalletManageHelper.GetRepaymentNotifyGroupList(outAccounts);
+                walletIds = walletIds.Any() ? walletIds : null;
+                var result = WalletManageHelper.GetRepaymentNotifyGroupList(walletIds);
                 response = GetResponse(result);
             }
             catch (Exception ex)
@@ -1081,7 +1078,7 @@ namespace Go.Wallet.Api.Controllers
                 var remark = model.Amount > 0 ? string.Format("向上调账{0}元", model.Amount) : string.Format("向下调账{0}元", -model.Amount);
                 // The direction selects the sub-business code: 10 for upward and 11 for downward,
                 // under business code 1. The operator's own remark is appended after " ； ".
-                MAdjustInfo m = new MAdjustInfo()
+                MAdjustInfo adjustInfo = new MAdjustInfo()
                 {
                     Amount = model.Amount,
                     BusinessCode = 1,
@@ -1092,8 +1089,8 @@ namespace Go.Wallet.Api.Controllers
                     SubBusinessCode = model.Amount > 0 ? 10 : 11,
                     WalletId = model.WalletId
                 };
-                var result = WalletManageHelper.Adjust(m);
-                LogManager.Info("WalletManageHelper.Adjust", m, result);
+                var result = WalletManageHelper.Adjust(adjustInfo);
+                LogManager.Info("WalletManageHelper.Adjust", adjustInfo, result);
                 response.Code = result.IsSuccessed ? 200 : 400;
                 response.Mesg = result.Message;
             }
@@ -1172,16 +1169,16 @@ namespace Go.Wallet.Api.Controllers
                 {
                     // An item without a comma, or with a non-integer value, throws. The exception
                     // is caught and logged, and none of the parsed lines are returned.
-                    var temps = value.Split('|');
-                    if (temps != null && temps.Any())
+                    var pairs = value.Split('|');
+                    if (pairs != null && pairs.Any())
                     {
-                        foreach (var item in temps)
+                        foreach (var item in pairs)
                         {
-                            CreditBizType m = new CreditBizType();
-                            var temp = item.Split(',');
-                            m.Name = temp[0];
-                            m.Value = Convert.ToInt32(temp[1]);
-                            list.Add(m);
+                            CreditBizType bizType = new CreditBizType();
+                            var parts = item.Split(',');
+                            bizType.Name = parts[0];
+                            bizType.Value = Convert.ToInt32(parts[1]);
+                            list.Add(bizType);
                         }
                     }
                 }
