@@ -118,11 +118,12 @@ namespace Go.Wallet.Api.Controllers
                     response.Mesg = "参数错误";
                     return response;
                 }
-                var isOpter = IsWalletKeyOpter();
+                var isWalletKeyOperator = IsWalletKeyOpter();
                 var employee = GetEmployee(null);
                 // An operator is let through without an employee record, so employee may be null
-                // below; the isOpter branch must stay ahead of any employee.Model access.
-                if (employee?.Model == null && !isOpter)
+                // below; the isWalletKeyOperator branch must stay ahead of any employee.Model
+                // access.
+                if (employee?.Model == null && !isWalletKeyOperator)
                 {
                     response.Mesg = "用户信息获取失败";
                     return response;
@@ -141,7 +142,7 @@ namespace Go.Wallet.Api.Controllers
                 };
                 // Wallet-key operators take precedence over the employee check and are always
                 // limited to the current Wallet.ID, even when an employee record also exists.
-                if (isOpter)
+                if (isWalletKeyOperator)
                 {
                     reqObj.WalletId = Wallet.ID;
                 }
@@ -247,8 +248,8 @@ namespace Go.Wallet.Api.Controllers
             var stream = DownReportHelper.BuildToExcel(dt);
             // The stream is rewound so StreamContent sends the workbook from its first byte.
             stream.Seek(0, SeekOrigin.Begin);
-            // "hh" is the 12-hour clock and no minutes are included, so 14:05:30 gives "02" then
-            // "30", e.g. 授信账单明细2024-01-02-0230.xls.
+            // "HH" is the 24-hour clock, followed by minutes and seconds, so 14:05:30 gives
+            // "140530", e.g. 授信账单明细2024-01-02-140530.xls.
             var fileName = "授信账单明细"+ DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";  // 文件名称  
             var responseMessage = new HttpResponseMessage(HttpStatusCode.OK)
             {

@@ -31,10 +31,10 @@ namespace Go.Wallet.Api.Controllers
                     return response;
                 }
 
-                bool isOper = IsWalletKeyOpter();
+                bool isWalletKeyOperator = IsWalletKeyOpter();
 
                 var employee = GetEmployee();
-                if ((employee == null || employee.Model == null) && !isOper)
+                if ((employee == null || employee.Model == null) && !isWalletKeyOperator)
                 {
                     response.Mesg = "用户信息获取失败";
                     return response;
@@ -49,7 +49,7 @@ namespace Go.Wallet.Api.Controllers
                     PageSize = requestData.PageSize
                 };
 
-                if (isOper)
+                if (isWalletKeyOperator)
                 {
                     requestData.Params.WalletId = Wallet.ID;
                 }
