@@ -149,7 +149,7 @@ namespace Go.Wallet.Api.Controllers
                     Operation = GetOperation("钱包网站发起线上充值申请"),
                     PaymentAccountName = "易宝",
                     PaymentAccount = "易宝",
-                    PaymentType = ((int)PaymentType.yeepay).GetHashCode().ToString(),
+                    PaymentType = ((int)PaymentType.yeepay).ToString(),
                     PaymentDate = DateTime.Now,
                     PayeeAccountId = "样例易宝",
                     PaymentTradeNo = "",
@@ -231,7 +231,7 @@ namespace Go.Wallet.Api.Controllers
                     subBusinessCode = redisSour == 1 ? 19 : redisSour;
                 }
                 subBusinessCode = GetSubBusinessCode(subBusinessCode,model.Sour,model.PaymentType);
-                bool isWexin = model.PaymentType == (int)PaymentType.WEICHARTPAYMENT || model.PaymentType == (int)PaymentType.WECHARTPAYMENTV2;
+                bool isWechat = model.PaymentType == (int)PaymentType.WEICHARTPAYMENT || model.PaymentType == (int)PaymentType.WECHARTPAYMENTV2;
 
                 mrecharge = new MRechargeInfo()
                 {
@@ -248,7 +248,7 @@ namespace Go.Wallet.Api.Controllers
                     PayeeAccountName = model.PayeeAccountName,
                     PaymentTradeNo = model.PayeeAccount,
                     RechargeType = RechargeType.OnLine,
-                    Remark = isWexin ? new { RxIp = IPAddress, AppId = model.AppId, OpenId = model.OpenId }.SerializeObject() : string.Empty,
+                    Remark = isWechat ? new { RxIp = IPAddress, AppId = model.AppId, OpenId = model.OpenId }.SerializeObject() : string.Empty,
                     SubBusinessCode = subBusinessCode,
                     WalletId = companyWalletID.IsNullOrEmpty() ? Wallet.ID : companyWalletID,
                     VankVoucherUrl = "",
@@ -285,13 +285,13 @@ namespace Go.Wallet.Api.Controllers
         }
 
         private int GetSubBusinessCode(int subCode,int sour, int paymentType) {
-            var IsWexin = paymentType == (int)PaymentType.WECHARTPAYMENTV2 || paymentType == (int)PaymentType.WEICHARTPAYMENT;
+            var isWechat = paymentType == (int)PaymentType.WECHARTPAYMENTV2 || paymentType == (int)PaymentType.WEICHARTPAYMENT;
             
             if (sour == 1) subCode = 19;
-            else if (sour == 2 && !IsWexin) subCode = 20;
-            else if (sour == 3 && !IsWexin) subCode = 21;
-            else if (sour == 2 && IsWexin) subCode = 23;
-            else if (sour == 3 && IsWexin) subCode = 24;
+            else if (sour == 2 && !isWechat) subCode = 20;
+            else if (sour == 3 && !isWechat) subCode = 21;
+            else if (sour == 2 && isWechat) subCode = 23;
+            else if (sour == 3 && isWechat) subCode = 24;
             else if (sour == 4) subCode = 22;
             else if (sour == 5) subCode = 40;
 
@@ -513,7 +513,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    dt = model.Params.IsPlatform ? toDisWithdrawTable(result.Data) : toWithdrawTable(result.Data);
+                    dt = model.Params.IsPlatform ? ToPlatformRechargeTable(result.Data) : ToRechargeTable(result.Data);
                 }
                  
             }
@@ -528,21 +528,18 @@ namespace Go.Wallet.Api.Controllers
 
             stream.Seek(0,SeekOrigin.Begin);
             string fileName = "充值记录报表" + DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";
-            HttpResponseMessage result1 = new HttpResponseMessage(HttpStatusCode.OK);
-            result1.Content = new StreamContent(stream);
-            {
-            var result = result1;
-            result.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
-            result.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
+            HttpResponseMessage responseMessage = new HttpResponseMessage(HttpStatusCode.OK);
+            responseMessage.Content = new StreamContent(stream);
+            responseMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
+            responseMessage.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
             {
                 FileName = fileName
             };
 
-            return result;
-            }
+            return responseMessage;
         }
 
-        private DataTable toWithdrawTable(List<RechargeListView> data)
+        private DataTable ToRechargeTable(List<RechargeListView> data)
         {
             DataTable dt = new DataTable("dataTable");
             dt.Columns.Add("充值时间", typeof(string));
@@ -587,7 +584,7 @@ namespace Go.Wallet.Api.Controllers
             }
         }
 
-        private DataTable toDisWithdrawTable(List<RechargeListView> data)
+        private DataTable ToPlatformRechargeTable(List<RechargeListView> data)
         {
             DataTable dt = new DataTable("dataTable");
             dt.Columns.Add("充值时间", typeof(string));
@@ -661,12 +658,12 @@ namespace Go.Wallet.Api.Controllers
         /// 判断是否为IPv4地址格式
         /// </summary>
         /// <returns></returns>
-        private bool IsIPAddress(string str1)
+        private bool IsIPAddress(string ip)
         {
-            if (str1 == null || str1 == string.Empty || str1.Length < 7 || str1.Length > 15) return false;
+            if (ip == null || ip == string.Empty || ip.Length < 7 || ip.Length > 15) return false;
             string regformat = @"^\d{1,3}[\.]\d{1,3}[\.]\d{1,3}[\.]\d{1,3}$";
             Regex regex = new Regex(regformat, RegexOptions.IgnoreCase);
-            return regex.IsMatch(str1);
+            return regex.IsMatch(ip);
         }
 
         /// <summary>
@@ -691,15 +688,15 @@ namespace Go.Wallet.Api.Controllers
                         {
                             //有“,”，估计多个代理。取第一个不是内网的IP。
                             result = result.Replace(" ", "").Replace("'", "");
-                            string[] temparyip = result.Split(",;".ToCharArray());
-                            for (int i = 0; i < temparyip.Length; i++)
+                            string[] ips = result.Split(",;".ToCharArray());
+                            for (int i = 0; i < ips.Length; i++)
                             {
-                                if (IsIPAddress(temparyip[i])
-                                && temparyip[i].Substring(0, 3) != "10."
-                                && temparyip[i].Substring(0, 7) != "192.168"
-                                && temparyip[i].Substring(0, 7) != "172.16.")
+                                if (IsIPAddress(ips[i])
+                                && ips[i].Substring(0, 3) != "10."
+                                && ips[i].Substring(0, 7) != "192.168"
+                                && ips[i].Substring(0, 7) != "172.16.")
                                 {
-                                    return temparyip[i];    //找到不是内网的地址
+                                    return ips[i];    //找到不是内网的地址
                                 }
                             }
                             result = null;    //没有可用的外网地址，取连接的IP
@@ -733,9 +730,9 @@ namespace Go.Wallet.Api.Controllers
             Response response = new Response { Code = 400 };
             try
             {
-                Result<decimal> retRes = WalletManageHelper.QueH5RechargeRate();
-                response.Code = retRes.IsSucceed ? 200 : 400;
-                response.Data = retRes.Data.ToString();
+                Result<decimal> result = WalletManageHelper.QueH5RechargeRate();
+                response.Code = result.IsSucceed ? 200 : 400;
+                response.Data = result.Data.ToString();
 
             }
             catch (Exception ex)
@@ -756,12 +753,12 @@ namespace Go.Wallet.Api.Controllers
         public Response GetOpenId([FromBody]Request request)
         {
             Response response = new Response { Code = 400 };
-            Result ret1 = null;
+            Result result = null;
             try
             {
-                ret1 = WalletManageHelper.GetOpenId(request.Data);
-                response.Code = ret1.ErrorCode > 0 ? ret1.ErrorCode : (ret1.IsSucceed ? 200 : 400);
-                response.Data = ret1.Message;
+                result = WalletManageHelper.GetOpenId(request.Data);
+                response.Code = result.ErrorCode > 0 ? result.ErrorCode : (result.IsSucceed ? 200 : 400);
+                response.Data = result.Message;
 
             }
             catch (Exception ex)
@@ -769,7 +766,7 @@ namespace Go.Wallet.Api.Controllers
                 response.Mesg = ex.Message;
                 Log.Core.Log.LogManager.Exception(ex, "获取h5充值手续费费率异常", response);
             }
-            finally { Log.Core.Log.LogManager.Debug("GetOpenId-api", request.Data, ret1); }
+            finally { Log.Core.Log.LogManager.Debug("GetOpenId-api", request.Data, result); }
             return response;
         }
 
@@ -785,10 +782,10 @@ namespace Go.Wallet.Api.Controllers
             try
             {
 
-                Result<bool> RetRes = WalletManageHelper.RepeatVerifion(request.Data);
-                if (RetRes.IsSucceed)
+                Result<bool> result = WalletManageHelper.RepeatVerifion(request.Data);
+                if (result.IsSucceed)
                 {
-                    if (RetRes.Data)
+                    if (result.Data)
                         response.Data = "false";
                     else
                         response.Data = "true";
@@ -797,7 +794,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else {
                     response.Code = 400;
-                    response.Mesg = RetRes.Message;
+                    response.Mesg = result.Message;
                 }
 
             }
@@ -843,8 +840,8 @@ namespace Go.Wallet.Api.Controllers
             Response response = new Response { Code = 400 };
             try
             {
-                var wallter = WalletManageHelper.QueryWalletBaseInfoByOutAccountId("Z1", GetOperation());
-                var result = WalletManageHelper.QueryPaymentAccountList(wallter.Result.ID, GetOperation());
+                var wallet = WalletManageHelper.QueryWalletBaseInfoByOutAccountId("Z1", GetOperation());
+                var result = WalletManageHelper.QueryPaymentAccountList(wallet.Result.ID, GetOperation());
                 response = GetResponse(result);
             }
             catch (Exception ex)
