@@ -178,14 +178,14 @@ namespace Go.Wallet.Api.Controllers
                 Code = 400
             };
             string walletId = null;
-            MWithdrawAccountsView response1 = null;
+            MWithdrawAccountsView withdrawAccounts = null;
             try
             {
                 if (IsWalletKeyOpter())//策略调用平台账户
                 {
                     dynamic platformWalletId = GetWalletIdV2(0);
-                    response1 = WalletManageHelper.QueryWithdrawAccounts2(platformWalletId.WalletId);
-                    return GetResponse<MWithdrawAccountsView>(response1);
+                    withdrawAccounts = WalletManageHelper.QueryWithdrawAccounts2(platformWalletId.WalletId);
+                    return GetResponse<MWithdrawAccountsView>(withdrawAccounts);
                 }
                 if (string.IsNullOrWhiteSpace(request.Data))
                 {
@@ -199,8 +199,8 @@ namespace Go.Wallet.Api.Controllers
                     return response;
                 }
                 walletId = GetWalletOutAccountByCompanyId(param.CompanyId, param.BizType);
-                response1 = WalletManageHelper.QueryWithdrawAccounts(walletId);
-                response = GetResponse(response1);
+                withdrawAccounts = WalletManageHelper.QueryWithdrawAccounts(walletId);
+                response = GetResponse(withdrawAccounts);
             }
             catch (Exception ex)
             {
@@ -209,7 +209,7 @@ namespace Go.Wallet.Api.Controllers
             }
             finally
             {
-                LogManager.Info("WalletManageHelper.QueryWithdrawAccounts", walletId, response1);
+                LogManager.Info("WalletManageHelper.QueryWithdrawAccounts", walletId, withdrawAccounts);
             }
             return response;
         }
@@ -386,19 +386,19 @@ namespace Go.Wallet.Api.Controllers
             Response response = new Response() { Code = 400 };
             try
             {
-                var param1 = request.Data.DeserializeObject<PagingCondition<QueryWithdrawCondition>>();
+                var param = request.Data.DeserializeObject<PagingCondition<QueryWithdrawCondition>>();
                 EmployeeAndVipInfo me = GetEmployee()?.Model;
-                param1.Params.Paging = this.ToPaging(param1);
+                param.Params.Paging = this.ToPaging(param);
                 if (me == null)
-                    param1.Params.IsPlatform = false;
+                    param.Params.IsPlatform = false;
                 else
-                    param1.Params.IsPlatform = GetEmployee().Model.CompanyType == SoltaLin.NetFrameWork.Enum.CompanyType.学校 && me.UserType != SoltaLin.NetFrameWork.Enum.UserType.后台用户;
-                param1.Params.WalletId = Wallet.ID;
+                    param.Params.IsPlatform = GetEmployee().Model.CompanyType == SoltaLin.NetFrameWork.Enum.CompanyType.学校 && me.UserType != SoltaLin.NetFrameWork.Enum.UserType.后台用户;
+                param.Params.WalletId = Wallet.ID;
                 Dictionary<string, EmployeeAndVipInfo> UserDic = new Dictionary<string, EmployeeAndVipInfo>(); //记录查询出来的可以提现的用户信息（需要员工）
-                if (!string.IsNullOrWhiteSpace(param1.Params.Account))
+                if (!string.IsNullOrWhiteSpace(param.Params.Account))
                 {
-                    var userList = UserHelperApi.QueryUserListByLoginId(param1.Params.Account);
-                    param1.Params.UserIdList = new List<string>();
+                    var userList = UserHelperApi.QueryUserListByLoginId(param.Params.Account);
+                    param.Params.UserIdList = new List<string>();
                     foreach (var item in userList)
                     {
                         string walletoutaccount = CalWalletOutAccount(item);
@@ -406,11 +406,11 @@ namespace Go.Wallet.Api.Controllers
                         {
                             UserDic.Add(walletoutaccount, item);
                         }
-                        param1.Params.UserIdList.Add(walletoutaccount);
+                        param.Params.UserIdList.Add(walletoutaccount);
                     }
                 }
-                param1.Params.Operation = GetOperation("查询提现列表");
-                var data = WalletManageHelper.QueryWithdrawCashList(param1.Params);
+                param.Params.Operation = GetOperation("查询提现列表");
+                var data = WalletManageHelper.QueryWithdrawCashList(param.Params);
                 response = GetResponse(data);
             }
             catch (Exception ex)
@@ -489,12 +489,12 @@ namespace Go.Wallet.Api.Controllers
         public HttpResponseMessage DownLoadWithdrawList(string val, string token)
         {
             DataTable dt = null;
-            PagingCondition<QueryWithdrawCondition> param1 = null;
-            MWalletPagedResult<WithdrawCashListView> response1 = null;
+            PagingCondition<QueryWithdrawCondition> param = null;
+            MWalletPagedResult<WithdrawCashListView> withdrawList = null;
             try
             {
-                param1 = val.DeserializeObject<PagingCondition<QueryWithdrawCondition>>();
-                param1.Params.Paging = new Model.Response.Paging()
+                param = val.DeserializeObject<PagingCondition<QueryWithdrawCondition>>();
+                param.Params.Paging = new Model.Response.Paging()
                 {
                     PageSize = 10000,
                     PageIndex = 0,
@@ -503,14 +503,14 @@ namespace Go.Wallet.Api.Controllers
                     RowsCount = 0
                 };
                 var employee = Common.UserUtility.GetEmployee(token);
-                param1.Params.IsPlatform = employee.Model.CompanyType == SoltaLin.NetFrameWork.Enum.CompanyType.学校 && employee.Model.UserType != SoltaLin.NetFrameWork.Enum.UserType.后台用户;
-                param1.Params.WalletId = GetWallet(employee.Model).ID;
+                param.Params.IsPlatform = employee.Model.CompanyType == SoltaLin.NetFrameWork.Enum.CompanyType.学校 && employee.Model.UserType != SoltaLin.NetFrameWork.Enum.UserType.后台用户;
+                param.Params.WalletId = GetWallet(employee.Model).ID;
 
                 Dictionary<string, EmployeeAndVipInfo> UserDic = new Dictionary<string, EmployeeAndVipInfo>(); //记录查询出来的可以提现的用户信息（需要员工）
-                if (!string.IsNullOrWhiteSpace(param1.Params.Account))
+                if (!string.IsNullOrWhiteSpace(param.Params.Account))
                 {
-                    var userList = UserHelperApi.QueryUserListByLoginId(param1.Params.Account);
-                    param1.Params.UserIdList = new List<string>();
+                    var userList = UserHelperApi.QueryUserListByLoginId(param.Params.Account);
+                    param.Params.UserIdList = new List<string>();
                     foreach (var item in userList)
                     {
                         var walletoutaccount = CalWalletOutAccount(item);
@@ -518,20 +518,20 @@ namespace Go.Wallet.Api.Controllers
                         {
                             UserDic.Add(walletoutaccount, item);
                         }
-                        param1.Params.UserIdList.Add(walletoutaccount);
+                        param.Params.UserIdList.Add(walletoutaccount);
 
                     }
                 }
-                param1.Params.Operation = new MWalletOperation();
-                response1 = WalletManageHelper.QueryWithdrawCashList(param1.Params);
-                if (response1?.Data == null || !response1.Data.Any())
+                param.Params.Operation = new MWalletOperation();
+                withdrawList = WalletManageHelper.QueryWithdrawCashList(param.Params);
+                if (withdrawList?.Data == null || !withdrawList.Data.Any())
                 {
                     dt = new DataTable("dataTable");
                     dt.Columns.Add("查询无数据导出", typeof(string));
                 }
                 else
                 {
-                    dt = param1.Params.IsPlatform ? toDisWithdrawTable(response1.Data) : toWithdrawTable(response1.Data);
+                    dt = param.Params.IsPlatform ? ToPlatformWithdrawTable(withdrawList.Data) : ToWithdrawTable(withdrawList.Data);
                 }
 
 
@@ -544,7 +544,7 @@ namespace Go.Wallet.Api.Controllers
             }
             finally
             {
-                LogManager.Debug("DownLoadWithdrawList-debug", param1, response1);
+                LogManager.Debug("DownLoadWithdrawList-debug", param, withdrawList);
             }
 
 
@@ -566,7 +566,7 @@ namespace Go.Wallet.Api.Controllers
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        private DataTable toWithdrawTable(List<WithdrawCashListView> data)
+        private DataTable ToWithdrawTable(List<WithdrawCashListView> data)
         {
             DataTable dt = new DataTable("dataTable");
             dt.Columns.Add("交易流水号", typeof(string));
@@ -600,7 +600,7 @@ namespace Go.Wallet.Api.Controllers
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        private DataTable toDisWithdrawTable(List<WithdrawCashListView> data)
+        private DataTable ToPlatformWithdrawTable(List<WithdrawCashListView> data)
         {
             DataTable dt = new DataTable("dataTable");
             dt.Columns.Add("提现申请人", typeof(string));
@@ -643,7 +643,7 @@ namespace Go.Wallet.Api.Controllers
         [HttpGet]
         public HttpResponseMessage GetBindWechatQrCode(string walletId, string thirdAccountId, int scale = 4)
         {
-            System.IO.Stream s = null;
+            System.IO.Stream stream = null;
             try
             {
                 CommissionId commission = new CommissionId(0, 0, 0, RalmevanShopId, 0, 0, 0, 0, 0);
@@ -663,7 +663,7 @@ namespace Go.Wallet.Api.Controllers
                 qr.ImgBackSize = 50;
                 qr.Scale = scale;
                 var img = qr.CreateCodeByte();
-                s = new MemoryStream(img);
+                stream = new MemoryStream(img);
 
             }
             catch (Exception ex)
@@ -673,7 +673,7 @@ namespace Go.Wallet.Api.Controllers
             }
             HttpResponseMessage result = new HttpResponseMessage(HttpStatusCode.OK)
             {
-                Content = new StreamContent(s)
+                Content = new StreamContent(stream)
             };
             result.Content.Headers.ContentType = new MediaTypeHeaderValue("image/jpg");
             return result;
@@ -904,8 +904,8 @@ namespace Go.Wallet.Api.Controllers
         }
         public static VipUser GetWechatUser(string openId, int officialAccountId)
         {
-            string reidsKey = string.Format("{0},{1}", openId, officialAccountId);
-            VipUser user = Redis.GetRedis<VipUser>(reidsKey, UserRedisConnectString);
+            string redisKey = string.Format("{0},{1}", openId, officialAccountId);
+            VipUser user = Redis.GetRedis<VipUser>(redisKey, UserRedisConnectString);
             if (user == null || user.Id <= 0 || user.UserCenterUserId <= 0)
             {
                 user = WeiXinShopUserHelper.QueryVipInfoByOpenId(openId, officialAccountId);
@@ -919,7 +919,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     throw new CustomException("未获取到微信用户信息");
                 }
-                Redis.SetRedis(reidsKey, user, DateTime.Now.AddDays(1), UserRedisConnectString);
+                Redis.SetRedis(redisKey, user, DateTime.Now.AddDays(1), UserRedisConnectString);
             }
             return user;
         }
@@ -1003,7 +1003,7 @@ namespace Go.Wallet.Api.Controllers
             {
                 var param = request.Data.DeserializeObject<GetBoundWithdrawAccoutParam>();
                 string qrKey = "BindWechat" + string.Format("BindWechat{0}", param.WalletId).ToMD5String();
-                var redisParam = Redis.GetRedis<CreateBindwithdrawAccountQrCodeParam>(qrKey, UserRedisConnectString); ;
+                var redisParam = Redis.GetRedis<CreateBindwithdrawAccountQrCodeParam>(qrKey, UserRedisConnectString);
                 VipUser user = redisParam?.VipUser;
                 response = GetResponse(user);
             }
