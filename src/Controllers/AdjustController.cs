@@ -56,12 +56,12 @@ namespace Go.Wallet.Api.Controllers
             DataTable dtInfo = null;
             try
             {
-                var paging_json = val.DeserializeObject<PagingCondition<QueAdustsParam>>();
-                var queryAdusts = paging_json.Params;
+                var condition = val.DeserializeObject<PagingCondition<QueAdustsParam>>();
+                var queryAdusts = condition.Params;
 
                 queryAdusts.PageInfo = new Go.Wallet.Model.Response.Paging() { GetRowsCount = false, PageSize = 60000, PageIndex = 0, PageCount = 0, RowsCount = 0 };
 
-                var result = Go.Wallet.WcfHelper.WalletManageHelper.QueAdjusts(paging_json.Params);
+                var result = Go.Wallet.WcfHelper.WalletManageHelper.QueAdjusts(condition.Params);
                 if (result == null || !result.IsSuccessed || result.Data.Count() == 0)
                 {
                     dtInfo = new DataTable("dataTable");
@@ -85,14 +85,14 @@ namespace Go.Wallet.Api.Controllers
             MemoryStream mem = DownReportHelper.BuildToExcel(dtInfo);
             mem.Seek(0, SeekOrigin.Begin);
             string fileName = "调账记录" + DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";
-            var result2 = new HttpResponseMessage(HttpStatusCode.OK);
-            result2.Content = new StreamContent(mem);
-            result2.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
-            result2.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
+            var responseMessage = new HttpResponseMessage(HttpStatusCode.OK);
+            responseMessage.Content = new StreamContent(mem);
+            responseMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
+            responseMessage.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
             {
                 FileName = fileName
             };
-            return result2;
+            return responseMessage;
         }
 
         /// <summary>
@@ -111,16 +111,16 @@ namespace Go.Wallet.Api.Controllers
             dtInfo.Columns.Add("备注", typeof(string));
 
             //填充数据
-            foreach (var effluent in data)
+            foreach (var record in data)
             {
                 DataRow dr = dtInfo.NewRow();
-                dr["调账时间"] = effluent.TradeDateTime.ToString("yyyy-MM-dd HH:mm:ss");
-                dr["钱包订单号"] = effluent.TradeNo;
-                dr["钱包账号"] = effluent.WalletID;
-                dr["用户账号"] = effluent.OutAccountName;
-                dr["用户名称"] = effluent.LinkMan;
-                dr["调账金额"] = effluent.Amount > 0 ? string.Format("+{0}", effluent.Amount) : effluent.Amount.ToString();
-                dr["备注"] = effluent.Remark;
+                dr["调账时间"] = record.TradeDateTime.ToString("yyyy-MM-dd HH:mm:ss");
+                dr["钱包订单号"] = record.TradeNo;
+                dr["钱包账号"] = record.WalletID;
+                dr["用户账号"] = record.OutAccountName;
+                dr["用户名称"] = record.LinkMan;
+                dr["调账金额"] = record.Amount > 0 ? string.Format("+{0}", record.Amount) : record.Amount.ToString();
+                dr["备注"] = record.Remark;
                 dtInfo.Rows.Add(dr);
             }
 

@@ -41,21 +41,21 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 condition = request.Data.DeserializeObject<PagingCondition<BillDetailRequest2>>();
-                var dd = condition.Params;
-                dd.Paging = new Go.Wallet.Model.Response.Paging() { GetRowsCount = true, PageSize = condition.PageSize, PageIndex = condition.PageNo, PageCount = 0, RowsCount = 0 };
-                Go.Wallet.Model.Response.MWalletPagedResult<MBillDetailView2> resw = WalletManageHelper.QueryUserBillDetail(dd.SerializeObject());
+                var queryParams = condition.Params;
+                queryParams.Paging = new Go.Wallet.Model.Response.Paging() { GetRowsCount = true, PageSize = condition.PageSize, PageIndex = condition.PageNo, PageCount = 0, RowsCount = 0 };
+                Go.Wallet.Model.Response.MWalletPagedResult<MBillDetailView2> billResult = WalletManageHelper.QueryUserBillDetail(queryParams.SerializeObject());
                 var result = new QueryResult<QueryBillDetailModel2>(new SoltaLin.NetFrameWork.Common.Code.Paging()
                 {
-                    GetRowsCount = resw.Paging.GetRowsCount,
-                    PageCount = resw.Paging.PageCount,
-                    PageIndex = resw.Paging.PageIndex,
-                    PageSize = resw.Paging.PageSize,
-                    RowsCount = resw.Paging.RowsCount
+                    GetRowsCount = billResult.Paging.GetRowsCount,
+                    PageCount = billResult.Paging.PageCount,
+                    PageIndex = billResult.Paging.PageIndex,
+                    PageSize = billResult.Paging.PageSize,
+                    RowsCount = billResult.Paging.RowsCount
                 }, new List<QueryBillDetailModel2>());
                 var redisBuses = BusesCommon.GetBussins("钱包_wallet_busins", RedisConfig.redisDictionConfiguration);
-                if (null != resw.Data && resw.Data.Any())
+                if (null != billResult.Data && billResult.Data.Any())
                 {
-                    foreach (var item in resw.Data)
+                    foreach (var item in billResult.Data)
                     {
                         var model = item.CopyToModel<MBillDetailView2, QueryBillDetailModel2>();
                         if (null == model) continue;
@@ -66,7 +66,7 @@ namespace Go.Wallet.Api.Controllers
                 response = GetResponseV2<QueryBillDetailModel2>(result, new DetailTotalView2()
                 {
                     MBillDetailListView = result.Data,
-                    TotalView = resw.TotalView,
+                    TotalView = billResult.TotalView,
                 });
             }
             catch (Exception e)
@@ -87,17 +87,17 @@ namespace Go.Wallet.Api.Controllers
             try
             {
                 var condition = val.DeserializeObject<PagingCondition<BillDetailRequest2>>();
-                var dd = condition.Params;
-                dd.Paging = new Go.Wallet.Model.Response.Paging() { GetRowsCount = false, PageSize = 60000, PageIndex = 0, PageCount = 0, RowsCount = 0 };
-                var resw = WalletManageHelper.QueryUserBillDetail(dd.SerializeObject());
-                if (resw == null || !resw.IsSuccessed || !resw.Data.Any())
+                var queryParams = condition.Params;
+                queryParams.Paging = new Go.Wallet.Model.Response.Paging() { GetRowsCount = false, PageSize = 60000, PageIndex = 0, PageCount = 0, RowsCount = 0 };
+                var billResult = WalletManageHelper.QueryUserBillDetail(queryParams.SerializeObject());
+                if (billResult == null || !billResult.IsSuccessed || !billResult.Data.Any())
                 {
                     dt = new DataTable("dataTable");
                     dt.Columns.Add("查询无数据导出", typeof(string));
                 }
                 else
                 {
-                    dt = ToBillDetailDataTable(resw.Data);
+                    dt = ToBillDetailDataTable(billResult.Data);
                 }
             }
             catch (Exception e)
@@ -106,12 +106,12 @@ namespace Go.Wallet.Api.Controllers
                 dt = new DataTable("dataTable");
                 dt.Columns.Add("查询无数据导出", typeof(string));
             }
-            var f = DownReportHelper.BuildToExcel(dt);
-            f.Seek(0, SeekOrigin.Begin);
+            var stream = DownReportHelper.BuildToExcel(dt);
+            stream.Seek(0, SeekOrigin.Begin);
             string fileName = "用户账单明细报表" + DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".xls";
             var response = new HttpResponseMessage(System.Net.HttpStatusCode.OK)
             {
-                Content = new StreamContent(f)
+                Content = new StreamContent(stream)
             };
             response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
             response.Content.Headers.ContentDisposition =
