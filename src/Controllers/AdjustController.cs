@@ -70,7 +70,7 @@ namespace Go.Wallet.Api.Controllers
                 }
                 else
                 {
-                    dtInfo = ToBillDetailDataTable(result.Data);
+                    dtInfo = ToAdjustDataTable(result.Data);
                 }
 
             }
@@ -98,7 +98,7 @@ namespace Go.Wallet.Api.Controllers
         /// <summary>
         /// 填充调账数据
         /// </summary>
-        private DataTable ToBillDetailDataTable(List<QueAdustsMod> data)
+        private DataTable ToAdjustDataTable(List<QueAdustsMod> data)
         {
 
             DataTable dtInfo = new DataTable("dataTable");
