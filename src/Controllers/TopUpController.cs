@@ -873,7 +873,7 @@ namespace Go.Wallet.Api.Controllers
                         response.Mesg = "头信息以及入参 缺少参数 walletId";
                         return response;
                     }
-                    walletId = (string)model.walletId.ToString();
+                    walletId = model.walletId.ToString();
                 }
 
                 var result = WalletManageHelper.GetWalletInfoById(walletId); 
