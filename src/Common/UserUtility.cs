@@ -44,15 +44,15 @@ namespace Go.Wallet.Api.Common
                         {
                             //有","，估计多个代理。取第一个不是内网的IP。
                             result = result.Replace(" ", "").Replace("'", "");
-                            string[] forwardedIps = result.Split(",;".ToCharArray());
-                            for (int i = 0; i < forwardedIps.Length; i++)
+                            string[] ips = result.Split(",;".ToCharArray());
+                            for (int i = 0; i < ips.Length; i++)
                             {
-                                if (IsIPAddress(forwardedIps[i])
-                                    && forwardedIps[i].Substring(0, 3) != "10."
-                                    && forwardedIps[i].Substring(0, 7) != "192.168"
-                                    && forwardedIps[i].Substring(0, 7) != "172.16.")
+                                if (IsIPAddress(ips[i])
+                                    && ips[i].Substring(0, 3) != "10."
+                                    && ips[i].Substring(0, 7) != "192.168"
+                                    && ips[i].Substring(0, 7) != "172.16.")
                                 {
-                                    return forwardedIps[i];    //找到不是内网的地址
+                                    return ips[i];    //找到不是内网的地址
                                 }
                             }
                             result = null;    //没有可用的外网地址，取连接的IP
