@@ -72,12 +72,12 @@ namespace Go.Wallet.Api.Controllers
             string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.xls";//获取下载文件名
 
 
-            var result1 = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
-            result1.Content = new StreamContent(stream);
-            result1.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
-            result1.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = fileName };
+            var responseMessage = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
+            responseMessage.Content = new StreamContent(stream);
+            responseMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
+            responseMessage.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = fileName };
 
-            return result1;
+            return responseMessage;
         }
 
         private HttpResponseMessage DownloadBillDetailByRept(string val, string token)
@@ -122,12 +122,12 @@ namespace Go.Wallet.Api.Controllers
             stream.Seek(0, SeekOrigin.Begin);
             string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.xls";//获取下载文件名
 
-            var result1 = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
-            result1.Content = new StreamContent(stream);
-            result1.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
-            result1.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = fileName };
+            var responseMessage = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
+            responseMessage.Content = new StreamContent(stream);
+            responseMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
+            responseMessage.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = fileName };
 
-            return result1;
+            return responseMessage;
         }
 
         private HttpResponseMessage DownloadBillDetailForAccount(string val)
@@ -167,12 +167,12 @@ namespace Go.Wallet.Api.Controllers
             string fileName = $"账单明细报表{DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.xls";//获取下载文件名
 
 
-            var result1 = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
-            result1.Content = new StreamContent(stream);
-            result1.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
-            result1.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = fileName };
+            var responseMessage = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
+            responseMessage.Content = new StreamContent(stream);
+            responseMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
+            responseMessage.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = fileName };
 
-            return result1;
+            return responseMessage;
         }
 
         private HttpResponseMessage DownloadPayRecord(string val, string token)
@@ -230,12 +230,12 @@ namespace Go.Wallet.Api.Controllers
             string fileName = $"交易记录报表{DateTime.Now.ToString("yyyy-MM-dd-HHmmss")}.xls";//获取下载文件名
 
 
-            var result1 = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
-            result1.Content = new StreamContent(stream);
-            result1.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
-            result1.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = fileName };
+            var responseMessage = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
+            responseMessage.Content = new StreamContent(stream);
+            responseMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel");
+            responseMessage.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = fileName };
 
-            return result1;
+            return responseMessage;
         }
 
 

@@ -199,8 +199,8 @@ namespace Go.Wallet.Api.Controllers
                 //设置支付密码
                 if (model.ValidateType != ValidateTypeEnum.phone)
                 {
-                    var result2 = WalletManageHelper.SetWalletPayPassword(walletId, model.PayPassword);
-                    response = GetResponse(result2);
+                    var setPasswordResult = WalletManageHelper.SetWalletPayPassword(walletId, model.PayPassword);
+                    response = GetResponse(setPasswordResult);
 
                 }
                 else
@@ -277,8 +277,8 @@ namespace Go.Wallet.Api.Controllers
                 //设置支付密码
                 if (model.ValidateType != ValidateTypeEnum.phone)
                 {
-                    var result2 = WalletManageHelper.SetWalletPayPassword(walletId, model.PayPassword);
-                    response = GetResponse(result2);
+                    var setPasswordResult = WalletManageHelper.SetWalletPayPassword(walletId, model.PayPassword);
+                    response = GetResponse(setPasswordResult);
 
                 }
                 else
