@@ -152,7 +152,7 @@ namespace Go.Wallet.Api.Controllers
         /// 是否钱包类操作员 （不登记用户中心登记，但可以登录系统的员工,如收银人员）
         /// </summary>
         /// <returns></returns>
-        protected static bool IsWalletKeyOpter()
+        protected static bool IsWalletKeyOperator()
         {
             // A wallet-key operator signs in without an Authorization token and carries only a
             // WalletKey header.

@@ -256,7 +256,7 @@ namespace Go.Wallet.Api.Controllers
                     responseModel.Mesg = "参数错误";
                     return responseModel;
                 }
-                if (IsWalletKeyOpter())//如果是钱包，则用钱包对应的公司类型做查询
+                if (IsWalletKeyOperator())//如果是钱包，则用钱包对应的公司类型做查询
                 {
                     getResult = WalletManageHelper.QueryBillSummary(Wallet.ID, queryParam.Time, queryParam.SummaryType);
                     responseModel = this.GetResponse(getResult);
@@ -366,7 +366,7 @@ namespace Go.Wallet.Api.Controllers
                 var queryParam = pageRequest.Params;
                 queryParam.Paging = new Go.Wallet.Model.Response.Paging() { GetRowsCount = true, PageSize = pageRequest.PageSize, PageIndex = pageRequest.PageNo, PageCount = 0, RowsCount = 0 };
                 //获取登录钱包信息
-                if (IsWalletKeyOpter())
+                if (IsWalletKeyOperator())
                 {
                     queryParam.WalletId = Wallet.ID;
                 }
@@ -429,7 +429,7 @@ namespace Go.Wallet.Api.Controllers
                 var queryParam = pageRequest.Params;
                 queryParam.Paging = new Go.Wallet.Model.Response.Paging() { GetRowsCount = true, PageSize = pageRequest.PageSize, PageIndex = pageRequest.PageNo, PageCount = 0, RowsCount = 0 };
                 //获取登录钱包信息
-                if (IsWalletKeyOpter())
+                if (IsWalletKeyOperator())
                 {
                     queryParam.WalletId = Wallet.ID;
                 }

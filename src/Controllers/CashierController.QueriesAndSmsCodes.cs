@@ -66,7 +66,7 @@ namespace Go.Wallet.Api.Controllers
 
                 var walletId = string.Empty;
 
-                if (IsWalletKeyOpter())
+                if (IsWalletKeyOperator())
                 {
                     walletId = Wallet.ID;
                 }
@@ -274,7 +274,7 @@ namespace Go.Wallet.Api.Controllers
             var result = new Response { Code = 400 };
             try
             {
-                if (IsWalletKeyOpter())
+                if (IsWalletKeyOperator())
                 {
                     result.Code = 200;
                     result.Data = Wallet.SerializeObject();

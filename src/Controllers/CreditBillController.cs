@@ -118,7 +118,7 @@ namespace Go.Wallet.Api.Controllers
                     response.Mesg = "参数错误";
                     return response;
                 }
-                var isWalletKeyOperator = IsWalletKeyOpter();
+                var isWalletKeyOperator = IsWalletKeyOperator();
                 var employee = GetEmployee(null);
                 // An operator is let through without an employee record, so employee may be null
                 // below; the isWalletKeyOperator branch must stay ahead of any employee.Model

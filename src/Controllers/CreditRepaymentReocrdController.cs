@@ -31,7 +31,7 @@ namespace Go.Wallet.Api.Controllers
                     return response;
                 }
 
-                bool isWalletKeyOperator = IsWalletKeyOpter();
+                bool isWalletKeyOperator = IsWalletKeyOperator();
 
                 var employee = GetEmployee();
                 if ((employee == null || employee.Model == null) && !isWalletKeyOperator)

@@ -413,7 +413,7 @@ namespace Go.Wallet.Api.Controllers
                 var model = request.Data.DeserializeObject<PagingCondition<QueryRechargeCondition>>();
 
                 model.Params.Operation = new MWalletOperation();
-                if(BaseController.IsWalletKeyOpter())
+                if(BaseController.IsWalletKeyOperator())
                 {
                     model.Params.IsPlatform = false;
                 }

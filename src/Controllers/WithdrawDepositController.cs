@@ -181,7 +181,7 @@ namespace Go.Wallet.Api.Controllers
             MWithdrawAccountsView withdrawAccounts = null;
             try
             {
-                if (IsWalletKeyOpter())//策略调用平台账户
+                if (IsWalletKeyOperator())//策略调用平台账户
                 {
                     dynamic platformWalletId = GetWalletIdV2(0);
                     withdrawAccounts = WalletManageHelper.QueryWithdrawAccounts2(platformWalletId.WalletId);
@@ -254,7 +254,7 @@ namespace Go.Wallet.Api.Controllers
                 {
                     param.WalletId = param.WalletId.Length != 18 ? "S" + param.WalletId : param.WalletId;
                     string key = null;
-                    if (IsWalletKeyOpter())
+                    if (IsWalletKeyOperator())
                     {
                         key = HttpContext.Current.Request.Headers["WalletKey"];
                         key = key.Length > 32 ? key.Substring(0, 32) : key;
